@@ -1,0 +1,16 @@
+using System.ComponentModel.Composition;
+using CYSAREX.Foundation;
+
+namespace CYSAREX.Implement
+{
+    /// <summary>
+    /// Has no state or members; the constructor does nothing.
+    /// </summary>
+    public class LocalServiceImpl
+    {
+        public LocalServiceImpl()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System;                                                    //no I18N
+using System.Runtime.InteropServices;
+using CYSAREX.Foundation;
+using CYSAREX.Foundation.Device.Backup.GroupItems;
+using CYSAREX.Foundation.Data.Note;
+using CYSAREX.Foundation.Data.Backup;
+using CYSAREX.Framework.Patterns.Events;
+using CYSAREX.Framework.Messages;
+using CYSAREX.Client;
+using CYSAREX.Foundation.Device.Database;
+using System.ComponentModel.Composition;
+using CYSAREX.Foundation.Data.Device;
+using CYSAREX.Foundation.Data.Device.Excption;
+using Enums = CYSAREX.Foundation.Enums;
+using libts.service.ios.framework;
+namespace CYSAREX.Implement
+{
+    [Export(typeof (INoteManager))]
+    public class NoteManagerImpl : INoteManager,IDisposable
+    {
+        /// <summary>
+        /// The native manager pointer is accepted but not stored.
+        /// </summary>
+        public unsafe NoteManagerImpl(TSNoteManager* pNoteManager)
+        {
+        }
+        /// <summary>
+        /// Has no body, so Dispose releases nothing.
+        /// </summary>
+        private void Release()
+        {
+        }
+        /// <summary>
+        /// Release runs only on explicit disposal.
+        /// </summary>
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            if(A_0)
+            {
+                Release();
+            }
+        }
+        public void Dispose()
+        {
+            Dispose(true);
+            System.GC.SuppressFinalize(this);
+        }
+    }
+}

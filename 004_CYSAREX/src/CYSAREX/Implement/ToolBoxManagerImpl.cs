@@ -1,0 +1,62 @@
+using System;
+using CYSAREX.Foundation;
+using System.Runtime.InteropServices;
+using CYSAREX.Foundation.UtilityClasses;
+using libts.service.ios;
+using CYSAREX.Framework.Patterns.Events;
+using CYSAREX.Framework.Messages;
+using CYSAREX.Client;
+using CYSAREX.Foundation.Enums;
+using System.ComponentModel.Composition;
+using Enums = CYSAREX.Foundation.Enums;
+
+namespace CYSAREX.Implement
+{
+    [Export(typeof (IToolBoxManager))]
+    public class ToolBoxManagerImpl : IToolBoxManager,IDisposable
+    {
+        /// <summary>
+        /// The pointer parameter is ignored and nothing is stored.
+        /// </summary>
+        public unsafe ToolBoxManagerImpl(TSToolboxManager* pDesktopManager)
+        {
+        }
+        private void Release()
+        {
+        }
+        /// <summary>
+        /// Always reports true for any device and switch type.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public virtual bool CheckAccessibility(string deviceID,EnumAppleDevSwitchType switchType)
+        {
+            bool result = true;
+            return result;
+        }
+        /// <summary>
+        /// Reports success without changing anything; isEnable is ignored.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public virtual bool ChangeAccessibility(string deviceID,EnumAppleDevSwitchType switchType,[MarshalAs(UnmanagedType.U1)] bool isEnable)
+        {
+            var result = true;
+
+            return result;
+        }
+        /// <summary>
+        /// Release has no body, so disposing frees nothing.
+        /// </summary>
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            if(A_0)
+            {
+                Release();
+            }
+        }
+        public void Dispose()
+        {
+            Dispose(true);
+            System.GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Runtime.InteropServices;
+using CYSAREX.Client;
+using CYSAREX.Foundation;
+using System.ComponentModel.Composition;
+using CYSAREX.Foundation.Data.Backup;
+using libts.service.ios;
+
+[Export(typeof (IProfileManager))]
+public partial class ProfileManagerImpl : IProfileManager,IDisposable
+{
+    /// <summary>
+    /// Native manager and query callback; both are released by Free.
+    /// </summary>
+    private unsafe TSProfileManager* m_pProfileManager;
+    private unsafe TSProfileQueryCallback* m_pProfileQueryCallback;
+    /// <summary>
+    /// Native objects are released only on an explicit Dispose.
+    /// </summary>
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+    {
+        if(A_0)
+        {
+            Free();
+        }
+    }
+    public void Dispose()
+    {
+        Dispose(true);
+        System.GC.SuppressFinalize(this);
+    }
+}

@@ -1,0 +1,13 @@
+namespace ICloudRecovery.Module.Enum
+{
+    /// <summary>
+    /// Token枚举
+    /// </summary>
+    public enum TypeCheckToken
+    {
+        /// <summary>
+        /// Single member with value 0.
+        /// </summary>
+        Checked
+    }
+}

@@ -1,0 +1,9 @@
+using Microsoft.WindowsAPICodePack.Dialogs;
+
+namespace ICloudRecovery.Module.Helper
+{
+    class OpenDialogGetPathHelper
+    {
+
+    }
+}

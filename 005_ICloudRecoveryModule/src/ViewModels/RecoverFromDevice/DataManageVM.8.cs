@@ -1,0 +1,33 @@
+using TS.UI.Presentations;
+using TS.Framework;
+using TS.Framework.Base;
+using ICloudRecovery.Module.Models.RecoverFromDevice;
+using ICloudRecovery.Module.Views.RecoverFromDevice;
+using System.Windows;
+using TS.UI.Pages;
+using TS.UI.Helper;
+using ICloudRecovery.Module.Service.Implements;
+using AppService.VVM;
+
+namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
+{
+    public partial class DataManageVM : AppService.VVM.ViewModelBase
+    {
+        /// <summary>
+        /// Fires CheckedSelectData with the ticked item as its parameter.
+        /// </summary>
+        public RelayCommand CheckedSelectCommand
+        {
+            get
+            {
+                if (_checkedSelectCommand == null)
+                {
+                    // Created on first read and cached, so every binding shares one instance; the
+                    // predicate disables the command whenever the bound parameter is null.
+                    _checkedSelectCommand = new RelayCommand(CheckedSelectData, o => o != null);
+                }
+                return _checkedSelectCommand;
+            }
+        }
+    }
+}
