@@ -1,9 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
-using CYSAREX.Client;
-using CYSAREX.Foundation;
+using TS.Foundation;
 using System.ComponentModel.Composition;
-using CYSAREX.Foundation.Data.Backup;
 using libts.service.ios;
 
 [Export(typeof (IProfileManager))]

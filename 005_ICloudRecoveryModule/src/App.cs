@@ -8,7 +8,6 @@ using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.Model;
 using TS.UI.Presentations;
-using ICloudRecovery.Module.Views.Dialogs;
 
 namespace ICloudRecovery.Module
 {

@@ -2,7 +2,6 @@ using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.Model;
-using ICloudRecovery.Module.Views.Dialogs;
 using System.Collections.Generic;
 using System.Windows;
 using TS.UI.Presentations;

@@ -7,7 +7,6 @@ using System.Text;
 using TS.Common.Helper;
 using TS.Foundation;
 using TS.Foundation.Data.iTunes;
-using TS.Foundation.Utilities;
 using CYSAREX.Implement;
 
 namespace ICloudRecovery.Service

@@ -146,7 +146,7 @@ namespace ICloudRecovery.Service
 			return text;
 		}
 
-		public static void UpdateCreateTime(string path, DateTime dt)
+		public static void UpdateCreateTime(this string path, DateTime dt)
 		{
 			try
 			{

@@ -6,6 +6,10 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using ICloudRecovery.Module.Helper;
+using ICloudRecovery.Module.Model.iCloud;
+using ICloudBackupServerRegionData = ICloudRecovery.Module.Helper.ICloudBackupServerRegion;
+using JsonSerializableHelper = ICloudRecovery.Module.Helper.SerializableHelper;
 
 namespace iCloudBackupWorker
 {
@@ -28,7 +32,7 @@ namespace iCloudBackupWorker
         private static readonly libTSiCloudBackup.iCloudBackupStatusCallBack StatusCallback = OnBackupStatus;
         private static readonly libTSiCloudBackup.iCloudBackupProgressCallBack ProgressCallback = OnBackupProgress;
 
-        private static libTSiCloudBackup.TSiCloudBackup Backup;
+        internal static libTSiCloudBackup.TSiCloudBackup Backup;
         private static NamedPipeServerStream _writePipeServer;
         private static NamedPipeServerStream _readPipeServer;
         private static string _writePipeName;
@@ -138,7 +142,7 @@ namespace iCloudBackupWorker
                     continue;
                 }
 
-                HandlePipeMessage(Encoding.UTF8.GetString(messageBytes.ToArray()));
+                SendResponse(HandlePipeMessage(Encoding.UTF8.GetString(messageBytes.ToArray())));
             }
         }
 
@@ -230,13 +234,13 @@ namespace iCloudBackupWorker
             return Assembly.LoadFrom(assemblyPath);
         }
 
-        private static void HandlePipeMessage(string json)
+        internal static PipeMsg<string> HandlePipeMessage(string json)
         {
             PipeMsg<string> msg = JsonSerializableHelper.JsonDerialize<PipeMsg<string>>(json);
             if (msg == null)
             {
                 BackupWorkerLogger.Error("invalid request json", null);
-                return;
+                return null;
             }
 
             // The cast is not checked. Numbers outside the enum reach the default branch and get
@@ -473,13 +477,13 @@ namespace iCloudBackupWorker
 
             // The reply echoes the request's raw Cmd number, even for unknown commands, so the
             // client can match the reply to its request.
-            SendResponse(new PipeMsg<string>
+            return new PipeMsg<string>
             {
                 Cmd = msg.Cmd,
                 Code = result,
                 Msg = message,
                 Data = responseData
-            });
+            };
         }
 
         private static void SendResponse(PipeMsg<string> response)

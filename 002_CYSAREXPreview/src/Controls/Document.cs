@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using CYSAREX.ControlLibV2.Enums;
+using TS.ControlLibV2.Enums;
 using CYSAREX.Preview.Enums;
 
 namespace CYSAREX.Preview.Controls

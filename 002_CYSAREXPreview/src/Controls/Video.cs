@@ -5,13 +5,13 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using CYSAREX.ControlLibV2.Controls;
-using CYSAREX.ControlLibV2.Enums;
-using CYSAREX.Media;
+using TS.ControlLibV2.Controls;
+using TS.ControlLibV2.Enums;
+using TS.Media;
 using CYSAREX.Preview.Commands;
 using CYSAREX.Preview.Enums;
 using CYSAREX.Preview.Utils;
-using MediaElement = CYSAREX.Media.MediaElement;
+using MediaElement = TS.Media.MediaElement;
 
 namespace CYSAREX.Preview.Controls
 {
@@ -55,6 +55,7 @@ namespace CYSAREX.Preview.Controls
         {
             // With direct routing, only handlers attached to this control receive the event.
             ShowRegisteredEvent = EventManager.RegisterRoutedEvent(nameof(ShowRegistered), RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(Video));
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(Video), new FrameworkPropertyMetadata(typeof(Video)));
         }
 
         /// <summary>

@@ -10,6 +10,19 @@ namespace CYSAREX.Preview.Enums
         /// <summary>视频</summary>
         Video,
         /// <summary>文档</summary>
-        Document
+        Document,
+        OTHER,
+        Evernote,
+        IMAGE = Image,
+        Photo = Image,
+        JPG = Image,
+        VIDEO = Video,
+        AUDIO = Audio,
+        Music = Audio,
+        AudioFile = Audio,
+        Media = Audio,
+        Doc = Document,
+        PDF = Document,
+        File = Document
     }
 }

@@ -12,6 +12,9 @@ namespace CYSAREX.Preview.Enums
         /// <summary>超时</summary>
         Timeout,
         /// <summary>资源格式不支持</summary>
-        UnsupportedFormats
+        UnsupportedFormats,
+        Unknown,
+        OverSize = MaxSize,
+        Unsupported = UnsupportedFormats
     }
 }

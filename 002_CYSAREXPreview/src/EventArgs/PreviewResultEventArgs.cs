@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using CYSAREX.ControlLibV2.Enums;
+using TS.ControlLibV2.Enums;
 using CYSAREX.Preview.Enums;
 using CYSAREX.Preview.Interfaces;
 

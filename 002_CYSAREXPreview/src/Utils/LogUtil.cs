@@ -1,5 +1,5 @@
 using System;
-using CYSAREX.Base;
+using TS.Base;
 
 namespace CYSAREX.Preview.Utils
 {

@@ -222,6 +222,16 @@ namespace DeviceProcessor.Bases
         /// </summary>
         public List<string> ErrorMessages { get; set; } = new List<string>();
 
+        /// <summary>
+        /// Failures of this run: the error messages recorded above
+        /// </summary>
+        public List<string> FailInfo => ErrorMessages;
+
+        /// <summary>
+        /// Number of chat sessions selected for recovery
+        /// </summary>
+        public int SelectedChatDataNum => ChatDatas?.Sum(x => x.Sessions.Count) ?? 0;
+
         protected Action WriteHtml;
 
         #endregion

@@ -10,7 +10,7 @@ using Svg;
 using TS.ControlLibV2.Controls;
 using TS.ControlLibV2.Enums;
 using CYSAREX.Preview.Interfaces;
-using PxImage = TS.ControlLibV2.Controls.Image;
+using PxImage = ICloudRecovery.Module.Controls.Image;
 
 namespace ICloudRecovery.Module.Controls
 {

@@ -8,14 +8,10 @@ using System.Windows.Input;
 using ICloudRecovery.Module.Helper;
 using AppService;
 using System.Windows.Interop;
-using AppService.Validation;
-using AppService.Data;
 using AppService.Component;
 using System.Diagnostics;
-using AppService.Converter;
 using TSUI.MessageBox;
 using ICloudRecovery.Module.ViewModels.Manager.WeChat;
-using ICloudRecovery.Module.Models;
 using ICloudRecovery.Module.Enum;
 
 namespace ICloudRecovery.Module.Controls

@@ -3,10 +3,7 @@ using System.Windows.Controls;
 using ICloudRecovery.Module.Helper;
 using AppService;
 using System.Windows.Interop;
-using AppService.Validation;
-using AppService.Data;
 using AppService.Component;
-using AppService.Converter;
 
 namespace ICloudRecovery.Module.Controls
 {

@@ -16,7 +16,7 @@ namespace ICloudRecovery.Module.Controls;
 /// Image that, when no local source is given, resolves a download URL for the bound cloud file,
 /// downloads it with up to 3 attempts, and caches the path by DownloadID.
 /// </summary>
-public class iCloudImage : TS.ControlLibV2.Controls.Image
+public class iCloudImage : ICloudRecovery.Module.Controls.Image
 {
     //加载图片
     protected override void OnLoaded(string sourceImage, int width = 0, int height = 0)

@@ -1,4 +1,3 @@
-using ICloudRecovery.Module.ViewModels.SetPro;
 using System.Windows.Data;
 using System.Drawing;
 using ICloudRecovery.Module.Helper;

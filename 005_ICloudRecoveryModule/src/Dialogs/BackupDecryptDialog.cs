@@ -11,7 +11,6 @@ using AppService;
 using AppService.Component;
 using AppService.Core;
 using log4net;
-using TS.Base.NLog;
 using TS.Common.Helper;
 using TS.Foundation;
 using TS.Foundation.Data.Backup;
@@ -28,11 +27,11 @@ using TS.Foundation.Route;
 using ICloudRecovery.Themes.Controls;
 using ICloudRecovery.Themes.Helper;
 using ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
-using ICloudRecovery.Module.Ads;
 using ICloudRecovery.Module.ViewModels;
 using ICloudRecovery.Module.Views;
 using TS.Foundation.Device;
 using TSCommon;
+using ILog = log4net.ILog;
 
 namespace ICloudRecovery.Module.Dialogs
 {

@@ -1,7 +1,5 @@
-using AppService.Component.Controls;
 using AppService.Core;
 using ICloudRecovery.Module.Manager;
-using ICloudRecovery.Module.ViewModels.iCloud;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;

@@ -1,4 +1,3 @@
-using AppService.Component.Controls;
 using AppService.Core;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;

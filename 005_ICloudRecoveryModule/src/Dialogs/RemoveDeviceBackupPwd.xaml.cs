@@ -21,6 +21,7 @@ using TS.Foundation.Data.iCloud;
 using TS.UI.Controls;
 using TS.UI.Presentations;
 using TSCommon;
+using ILog = log4net.ILog;
 
 namespace ICloudRecovery.Module.Dialogs
 {

@@ -1,4 +1,3 @@
-using ICloudRecovery.Module.Themes.Controls;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;

@@ -16,6 +16,8 @@ namespace ICloudRecovery.Module.Enum
         /// <summary>
         /// 通过ListView点击添加
         /// </summary>
-        AddFromListView
+        AddFromListView,
+        AddFromButton = AddFromAddView,
+        AddFromButtonAdd = AddFromListView
     }
 }

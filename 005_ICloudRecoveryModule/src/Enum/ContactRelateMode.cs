@@ -16,6 +16,7 @@ namespace ICloudRecovery.Module.Enum
         /// <summary>
         /// 显示为联系表
         /// </summary>
-        ShowContact
+        ShowContact,
+        ShowMessage
     }
 }

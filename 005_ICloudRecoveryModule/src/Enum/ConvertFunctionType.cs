@@ -12,6 +12,8 @@ namespace ICloudRecovery.Module.Enum
         /// <summary>
         /// epub 电子书转换成 PDF文档
         /// </summary>
-        EpubToPdf
+        EpubToPdf,
+        HEIC2JPG = HeicToJpg,
+        HEIC_JPG = HeicToJpg
     }
 }

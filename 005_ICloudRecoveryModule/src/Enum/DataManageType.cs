@@ -109,7 +109,7 @@ namespace ICloudRecovery.Module.Enum
         [Data("Kik", "Kik")]
         Kik,
         [Data("KikAttachment", "KikAttachment")]
-        KikAttachment
-
+        KikAttachment,
+        None
     }
 }

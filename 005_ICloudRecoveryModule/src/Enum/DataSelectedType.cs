@@ -11,5 +11,7 @@ namespace ICloudRecovery.Module.Enum
         PartSelect = 0,
         AllSelect = 1,
         UnSelect = 2,
+        NONE = UnSelect,
+        None = UnSelect
     }
 }

@@ -26,6 +26,8 @@ namespace ICloudRecovery.Module.Enum
         /// <summary>
         /// 草稿
         /// </summary>
-        Draft = 4
+        Draft = 4,
+        Send = Sended,
+        Receive = Recved
     }
 }

@@ -42,6 +42,8 @@ namespace ICloudRecovery.Module.Enum
         /// <summary>
         /// 点击退出恢复模式
         /// </summary>
-        ClickExitRecovery
+        ClickExitRecovery,
+        StopScan = Auto_ScanStopped,
+        ScanEnd = Auto_ScanCompleted
     }
 }

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using ICloudRecovery.Module.ViewModels;
 using System.Windows.Media.Effects;
 using AppService.Component;
-using AppService.Events;
-using AppService.Manager;
 
 namespace ICloudRecovery.Module.Events
 {

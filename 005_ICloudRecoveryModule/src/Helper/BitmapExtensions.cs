@@ -13,7 +13,6 @@ using System.Windows.Media.Imaging;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using ICloudRecovery.Module.Model.iCloud;
-using ICloudRecovery.Module.Tools;
 using DrawingImage = System.Windows.Media.DrawingImage;
 
 namespace ICloudRecovery.Module.Helper

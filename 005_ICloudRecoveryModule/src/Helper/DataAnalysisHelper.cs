@@ -15,7 +15,6 @@ using UltDataLibs.Protobuf.Assistant;
 using UltDataLibs.Protobuf.BackupServices;
 using ICloudRecovery.Module.Model;
 using System.Linq.Expressions;
-using ICloudRecovery.Module.Common;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
 using System.Collections.Concurrent;
 using TS.Common.Helper;

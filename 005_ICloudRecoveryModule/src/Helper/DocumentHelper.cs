@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using DeviceProcessor.Utils;
 using ICloudRecovery.Module.Manager;
-using ICloudRecovery.TS.Service;
 using TS.Document;
 
 namespace ICloudRecovery.Module.Helper

@@ -1,4 +1,3 @@
-using DeviceProcessor.Enum;
 using ICloudRecovery.Module.Base;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Model;

@@ -8,7 +8,6 @@ using AppService.Core;
 using DeviceProcessor;
 using DeviceProcessor.Extends;
 using DeviceProcessor.Utils;
-using ICloudRecovery.Module.AppDataBase.iCloud;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;

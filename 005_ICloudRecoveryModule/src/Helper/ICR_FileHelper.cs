@@ -14,6 +14,7 @@ using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.Model;
 using ICloudRecovery.Module.WebHelper;
+using DownloadProgressChangedEventArgs = ICloudRecovery.Module.CustomizeEventArgs.DownloadProgressChangedEventArgs;
 
 namespace ICloudRecovery.Module.Helper
 {

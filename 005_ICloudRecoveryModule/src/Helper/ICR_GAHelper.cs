@@ -1,18 +1,7 @@
     using NReco.VideoInfo;
-    using AppService.Base.Interlayer;
     using DeviceProcessor;
-    using DeviceProcessor.Driver;
-    using DeviceProcessor.Enums.DriverInterlayers;
     using DeviceProcessor.Enums.Interlayers;
-    using DeviceProcessor.Extend;
-    using DeviceProcessor.Helper;
-    using ICloudRecovery.Module.Driver;
     using UltData.Driver;
-using DeviceProcessor.Driver.IOSDeviceDriver;
-using DeviceProcessor.Entities.Command;
-using DeviceProcessor.Entities.Interface;
-using AppService.Extend;
-using DeviceProcessor.Entities.Response;
 
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.Enum;

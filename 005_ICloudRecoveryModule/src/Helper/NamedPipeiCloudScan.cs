@@ -417,7 +417,7 @@ namespace ICloudRecovery.Module.Helper
             PipeMsg<string> outdata = null;
             SendScanMsg(SerializableHelper.JsonSerialize(new PipeMsg<string>
             {
-                Cmd = (int)CloudCmd.Login,
+                Cmd = (int)ICloudCmd.Login,
                 Data = SerializableHelper.JsonSerialize(new Tuple<string, string>(userName, pwd))
             }), out outdata);
             // -1 means no reply was received. Any other value is the service's code.
@@ -440,7 +440,7 @@ namespace ICloudRecovery.Module.Helper
             PipeMsg<string> outdata = null;
             SendScanMsg(SerializableHelper.JsonSerialize(new PipeMsg<string>
             {
-                Cmd = (int)CloudCmd.LoginCode,
+                Cmd = (int)ICloudCmd.LoginCode,
                 Data = SerializableHelper.JsonSerialize(new Tuple<string, bool, int>(code, isMsg, phoneId))
             }), out outdata);
             if (outdata == null)
@@ -459,7 +459,7 @@ namespace ICloudRecovery.Module.Helper
             PipeMsg<string> outdata = null;
             SendScanMsg(SerializableHelper.JsonSerialize(new PipeMsg<string>
             {
-                Cmd = (int)CloudCmd.SendPhoneMsg,
+                Cmd = (int)ICloudCmd.PhoneMessage,
                 Data = SerializableHelper.JsonSerialize(new Tuple<int>(phoneId))
             }), out outdata);
             if (outdata == null)
@@ -479,7 +479,7 @@ namespace ICloudRecovery.Module.Helper
             PipeMsg<string> outdata = null;
             SendScanMsg(SerializableHelper.JsonSerialize(new PipeMsg<string>
             {
-                Cmd = (int)CloudCmd.SendVerify,
+                Cmd = (int)ICloudCmd.SendVerify,
                 Data = SerializableHelper.JsonSerialize(new Tuple<bool, int>(isMsg, phoneId))
             }), out outdata);
             if (outdata == null)
@@ -507,7 +507,7 @@ namespace ICloudRecovery.Module.Helper
             PipeMsg<string> outdata = null;
             SendScanMsg(SerializableHelper.JsonSerialize(new PipeMsg<string>
             {
-                Cmd = (int)CloudCmd.RefreshType,
+                Cmd = (int)ICloudCmd.RefreshType,
                 Data = SerializableHelper.JsonSerialize(new Tuple<List<ICloudTypeNumber>>(types))
             }), out outdata);
         }
@@ -538,7 +538,7 @@ namespace ICloudRecovery.Module.Helper
             PipeMsg<string> outdata = null;
             SendScanMsg(SerializableHelper.JsonSerialize(new PipeMsg<string>
             {
-                Cmd = (int)CloudCmd.Start,
+                Cmd = (int)ICloudCmd.StartScan,
                 Data = SerializableHelper.JsonSerialize(new Tuple<Dictionary<ICloudTypeNumber, int>, string>(ScanTypes, downloadDir))
             }), out outdata);
             // The local iCloudDrive folder is walked in parallel with the service scan. This feeds
@@ -634,7 +634,7 @@ namespace ICloudRecovery.Module.Helper
             PipeMsg<string> outdata = null;
             SendScanMsg(SerializableHelper.JsonSerialize(new PipeMsg<string>
             {
-                Cmd = (int)CloudCmd.Stop
+                Cmd = (int)ICloudCmd.StopScan
             }), out outdata);
             // Completion is reported locally with AbortScan, without waiting for the service to
             // send a ScanResult. This also unblocks Start.
@@ -651,7 +651,7 @@ namespace ICloudRecovery.Module.Helper
             PipeMsg<string> outdata = null;
             SendScanMsg(SerializableHelper.JsonSerialize(new PipeMsg<string>
             {
-                Cmd = (int)CloudCmd.StopRecovery
+                Cmd = (int)ICloudCmd.StopRecovery
             }), out outdata);
         }
 
@@ -682,7 +682,7 @@ namespace ICloudRecovery.Module.Helper
                     }
                     string json = SerializableHelper.JsonSerialize(new PipeMsg<string>
                     {
-                        Cmd = (int)CloudCmd.Recovery,
+                        Cmd = (int)ICloudCmd.StartRecovery,
                         Data = SerializableHelper.JsonSerialize(new Tuple<string, string>(docFileId, recoveryPath))
                     });
                     byte[] outbuffer = Encoding.UTF8.GetBytes(json);

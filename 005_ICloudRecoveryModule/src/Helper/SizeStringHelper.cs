@@ -8,7 +8,7 @@ namespace ICloudRecovery.Module.Helper
     /// #D1-2190
     ///  需要4位小数，不然存储视频数据的时候，转换不准确
     /// </summary>
-    public class SizeStringHelper
+    public static class SizeStringHelper
     {
         public const long GB = 1024 * 1024 * 1024;//定义GB的计算常量 
         public const long MB = 1024 * 1024;//定义MB的计算常量 
@@ -28,7 +28,7 @@ namespace ICloudRecovery.Module.Helper
             PercentGroupSeparator = "",
         };
 
-        public static string ByteToString(object value, byte digits = 2, SizeUnit unit = SizeUnit.Auto, bool showUnit = false)
+        public static string ByteToString(this object value, byte digits = 2, SizeUnit unit = SizeUnit.Auto, bool showUnit = false)
         {
             try
             {

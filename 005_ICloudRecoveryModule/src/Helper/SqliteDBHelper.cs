@@ -1,10 +1,8 @@
-using DeviceProcessor.iCloud.Helper;
 using ICloudRecovery.Module.Base;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Model;
 using ICloudRecovery.Module.ViewModels.Manager.WeChat;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
-using ICloudRecovery.Resources.Culture;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Newtonsoft.Json;
 using ServiceStack.OrmLite;
@@ -21,7 +19,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using TS.Common.Helper;
-using TS.UI.Controls.Dialogs;
 using UltDataLibs.DataAnalysis;
 
 namespace ICloudRecovery.Module.Helper
@@ -925,5 +922,80 @@ namespace ICloudRecovery.Module.Helper
         }
 
         #endregion Update
+
+        /// <summary>
+        /// Every message of one chat.
+        /// </summary>
+        public List<MsgModel> GetMessageListByChatId(string chatId, Type t)
+        {
+            return GetList(chatId, t);
+        }
+
+        /// <summary>
+        /// One page of 20 messages of a chat, counted from the newest: offset 0 gives the newest
+        /// 20, offset 20 the 20 before them. Each page is in time order.
+        /// </summary>
+        public List<MsgModel> GetListByCommandTextByPage(string chatId, Type t, int offset = 0)
+        {
+            var list = GetList(chatId, t);
+            if (list == null)
+            {
+                return null;
+            }
+            return list.OrderByDescending(x => x.SendTime).Skip(offset).Take(20).OrderBy(x => x.SendTime).ToList();
+        }
+
+        /// <summary>
+        /// Ids of the chats with a message whose text, title or subtitle contains the key (case
+        /// ignored).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public List<string> GetChatIdsBySearchKey(string searchKey, Type t)
+        {
+            var result = new List<string>();
+            if (string.IsNullOrEmpty(searchKey))
+            {
+                return result;
+            }
+            foreach (var msg in SelectAll(t))
+            {
+                var data = string.IsNullOrEmpty(msg.DataStruct) ? null : JsonConvert.DeserializeObject<StructWechatMessage>(msg.DataStruct);
+                if (data == null || result.Contains(msg.MsgKey))
+                {
+                    continue;
+                }
+                if (new[] { data.text, data.title, data.sub_title }.Any(s => s != null && s.IndexOf(searchKey, StringComparison.OrdinalIgnoreCase) >= 0))
+                {
+                    result.Add(msg.MsgKey);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Every stored message of the type; an unknown type gives none.
+        /// </summary>
+        private List<MsgModel> SelectAll(Type t)
+        {
+            switch (t.Name)
+            {
+                case "WeChatMessageModel":
+                    return _conn.Select(OrmLiteReadExpressionsApi.From<WeChatMessageModel>(_conn)).Cast<MsgModel>().ToList();
+                case "WhatsAppMessageModel":
+                    return _conn.Select(OrmLiteReadExpressionsApi.From<WhatsAppMessageModel>(_conn)).Cast<MsgModel>().ToList();
+                case "KakaoTalkMessageModel":
+                    return _conn.Select(OrmLiteReadExpressionsApi.From<KakaoTalkMessageModel>(_conn)).Cast<MsgModel>().ToList();
+                case "LineMessageModel":
+                    return _conn.Select(OrmLiteReadExpressionsApi.From<LineMessageModel>(_conn)).Cast<MsgModel>().ToList();
+                case "KikMessageModel":
+                    return _conn.Select(OrmLiteReadExpressionsApi.From<KikMessageModel>(_conn)).Cast<MsgModel>().ToList();
+                case "ViberMessageModel":
+                    return _conn.Select(OrmLiteReadExpressionsApi.From<ViberMessageModel>(_conn)).Cast<MsgModel>().ToList();
+                case "InstagramMessageModel":
+                    return _conn.Select(OrmLiteReadExpressionsApi.From<InstagramMessageModel>(_conn)).Cast<MsgModel>().ToList();
+                default:
+                    return new List<MsgModel>();
+            }
+        }
     }
 }

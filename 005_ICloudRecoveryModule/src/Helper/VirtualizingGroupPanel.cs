@@ -67,7 +67,7 @@ namespace ICloudRecovery.Module.Helper
 
 
         public static readonly DependencyProperty HeaderHeightProperty =
-            DependencyProperty.RegisterAttached("HeaderHeight", typeof(double), typeof(VirtualizingWrapPanel),
+            DependencyProperty.RegisterAttached("HeaderHeight", typeof(double), typeof(VirtualizingGroupPanel),
             new FrameworkPropertyMetadata(50.0));
 
         #endregion

@@ -5,15 +5,15 @@ using System.Collections.Generic;
 using System.Data;
 using ICloudRecovery.Module.Enum;
 using iCloudMethod = ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
-using Manager = ICloudRecovery.Module.ViewModels.Manager;
 using ICloudRecovery.Module.ViewModels;
-using ICloudRecovery.Module.ViewModels.Guide;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
 using ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
 using ICloudRecovery.Module.Views;
 
 namespace ICloudRecovery.Module.Helper
 {
+    using Manager = ICloudRecovery.Module.ViewModels.Manager;
+
     public class iCloudMethodAction
     {
         internal static string RegUserIdStr { get; private set; } = string.Empty;

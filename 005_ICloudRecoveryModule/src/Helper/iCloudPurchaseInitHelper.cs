@@ -1,8 +1,6 @@
 using AppService;
 using AppService.Component;
 using AppService.Core;
-using ICloudRecovery.Module.Bussiness;
-using ICloudRecovery.Module.Const;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Hosting;
 using ICloudRecovery.Module.ViewModels;
@@ -238,7 +236,7 @@ namespace ICloudRecovery.Module.Helper
 
             Application.Current.Resources[ResourcesLoadedMarker] = true;
             // Runs once, after every style it depends on has been merged.
-            MessageBox.Init("ICR_MessageBoxBaseStyle", null, null);
+            TS.ControlLibV2.Controls.MessageBox.Init("ICR_MessageBoxBaseStyle", null, null);
         }
 
         /// <summary>

@@ -88,7 +88,12 @@ namespace ICloudRecovery.Module.Manager
         /// <summary>
         /// 其他模块类型
         /// </summary>
-        Others
+        Others,
+        Convert_Heic = Tools_Convert_Heic,
+        Convert_Epub = Tools_Convert_Epub,
+        HEIC_JPG = Tools_Convert_Heic,
+        Epub_Pdf = Tools_Convert_Epub,
+        BackupHistoryRecover
     }
 
     /// <summary>
@@ -248,6 +253,8 @@ namespace ICloudRecovery.Module.Manager
         Setting,
         MultiPC,
         BackupPassword,
-        iTunes
+        iTunes,
+        RAClick,
+        RecoverToPC
     }
 }

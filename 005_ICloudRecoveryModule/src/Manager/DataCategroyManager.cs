@@ -1,4 +1,3 @@
-using ICloudRecovery.Module.Constants;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.ViewModel;

@@ -3,22 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using ICloudRecovery.IMobileDevice.Manager;
-using TS.Base.iOSManager;
-using ICloudRecovery.Backup.Manager;
 using System.IO;
 using AppService.Core;
-using ICloudRecovery.Service.Interface;
 using ICloudRecovery.Service.Core;
 using System.Drawing;
-using ICloudRecovery.Service.Protobuf;
-using ICloudRecovery.Service.CoreService;
 using ICloudRecovery.Service;
-using ICloudRecovery.Utility;
-using ICloudRecovery.Utility.Download;
-using ICloudRecovery.IMobileDevice.Device.Operation;
-using AppService.Util;
-using ICloudRecovery.IMobileDevice.Model;
 using TS.Foundation.Data.Device;
 using TS.Foundation.Data.Backup;
 using TS.Foundation.Data.Message;
@@ -26,10 +15,10 @@ using AppService.Component;
 using TS.Foundation;
 using ICloudRecovery.Module.Helper;
 using TS.Foundation.Data.File;
-using ICloudRecovery.Service.Helper;
 using TS.Foundation.Data.Json;
 using Newtonsoft.Json;
 using FileInfo = TS.Foundation.Data.File.FileInfo;
+using IDeviceContext = TS.Foundation.Data.Device.IDeviceContext;
 
 namespace ICloudRecovery.Module.Manager
 {

@@ -4,12 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.ExceptionServices;
 using System.Windows;
-using TS.Base.ApplicationConfigs;
 using AppService.Core;
 using ICloudRecovery.Module.Enum;
-using AppService.Util;
 using UltData.Libs;
 using ICloudRecovery.Module.Helper;
+using ILog = log4net.ILog;
 
 namespace ICloudRecovery.Module.Manager
 {
@@ -115,7 +114,7 @@ namespace ICloudRecovery.Module.Manager
 
     [HandleProcessCorruptedStateExceptions]
     [System.Security.SecurityCritical]
-    public void SendMultiCoreFuncLabelGAReportAsyn(CoreFunc coreFunc, string eventType, int stepNum, GACategory category, GAction action, Dictionary<string, string> labels, string result_lable)
+    public void SendMultiCoreFuncLabelGAReportAsyn(CoreFunc coreFunc, string eventType, int stepNum, GACategory category, GAction action, Dictionary<string, string> labels, string result_lable = "")
     {
     }
     

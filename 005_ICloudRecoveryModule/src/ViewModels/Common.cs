@@ -5,32 +5,22 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xaml;
 using AppService.Component;
-using DeviceProcessor.Enums.Connect;
-using DeviceProcessor.Enums.ErrorCode;
-using DeviceProcessor.Enums.File;
 using DeviceProcessor.Enums.Interlayers;
-using DeviceProcessor.Remoting;
 using Newtonsoft.Json;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;
-using ICloudRecovery.Module.Models;
-using ICloudRecovery.Module.Models.Common;
-using ICloudRecovery.Module.Models.RecoverFromDevice;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;
-using ICloudRecovery.Module.Models.Attachments;
 using ICloudRecovery.Module.ViewModels.Manager.WeChat;
-using ICloudRecovery.Module.ViewModels.Min;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
 using ICloudRecovery.Module.Views.Content;
-using ICloudRecovery.Module.Views.Manager.Contacts;
 using ICloudRecovery.Module.Views.Manager.Line;
 using ICloudRecovery.Module.Views.Manager.Message;
 using ICloudRecovery.Module.Views.Manager.Viber;
 using ICloudRecovery.Module.Views.Manager.WeChat;
 using ICloudRecovery.Module.Views.Manager.Whatsapp;
-using ICloudRecovery.TS.Service.Bll;
 using log4net;
+using ILog = log4net.ILog;
 
 
 namespace ICloudRecovery.Module.ViewModels

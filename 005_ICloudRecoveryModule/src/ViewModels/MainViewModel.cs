@@ -9,8 +9,10 @@ using System.Collections.Concurrent;
 using ICloudRecovery.Service;
 using System.Windows.Controls;
 using TS.UI.Presentations;
+using RelayCommand = TS.UI.Presentations.RelayCommand;
 using TS.ControlLibV2.Commands;
 using TS.ControlLibV2.Enums;
+using TS.ControlLibV2.Extends;
 using ICloudRecovery.Themes.Controls;
 using AppService;
 using AppService.VVM;
@@ -31,7 +33,6 @@ using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
 using TS.Foundation.Data.Backup;
 using System.Reflection;
 using System.Diagnostics;
-using ICloudRecovery.Module.Models;
 
 namespace ICloudRecovery.Module.ViewModels
 {

@@ -1,12 +1,8 @@
 using AppService.Component;
 using ICloudRecovery.Module.Commands;
 using ICloudRecovery.Module.Enum;
-using ICloudRecovery.Module.Extensions;
 using ICloudRecovery.Module.Helper;
-using ICloudRecovery.Module.Helper.RecoverFromDevice;
-using ICloudRecovery.Module.Helper.RecoverFromiCloud;
 using ICloudRecovery.Module.Manager;
-using ICloudRecovery.Module.Setting;
 using ICloudRecovery.Module.ViewModels.Manager;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;
 using ICloudRecovery.Module.ViewModels.Manager.Photos;
@@ -32,22 +28,18 @@ using CYSAREX.Preview.Interfaces;
 using TS.UI.Controls;
 using Application = System.Windows.Application;
 using MessageBoxResult = TS.UI.Controls.MessageBoxResult;
-using Panel = ICloudRecovery.Module.Enum.Panel;
-using ContactsService = ICloudRecovery.Module.ViewModels.Manager.Contacts.ContactsService;
-using ICloudRecovery.Module.Views.Main;
 using System.Windows.Xps;
 using ICloudRecovery.Module.Views.Manager;
 using System.Xml.Serialization;
 using System.IO.Compression;
 using ICloudRecovery.Module.Controls;
-using ICloudRecovery.Module.ViewModels.Manager.Bookmark;
 using ICloudRecovery.Module.ViewModels.Manager.Contacts;
 using ICloudRecovery.Module.ViewModels.Manager.Note;
 using ICloudRecovery.Module.ViewModels.RecoverFromiTunes;
 using ContactModel = ICloudRecovery.Module.ViewModels.Manager.Contacts.ContactModel;
 using MessageModel = ICloudRecovery.Module.ViewModels.Manager.Message.MessageModel;
-using PasswordModel = ICloudRecovery.Module.ViewModels.Manager.Accounts.PasswordModel;
 using ICloudRecovery.Module.Model.iCloud;
+using ILog = log4net.ILog;
 
 namespace ICloudRecovery.Module.ViewModels
 {

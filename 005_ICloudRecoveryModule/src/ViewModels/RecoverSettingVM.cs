@@ -1,5 +1,4 @@
 using AppService.VVM;
-using ICloudRecovery.Module.Config;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;

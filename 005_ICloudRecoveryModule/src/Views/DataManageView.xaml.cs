@@ -1,7 +1,6 @@
 using AppService.Component;
 using AppService.Core;
 using ICloudRecovery.Module.Manager;
-using ICloudRecovery.Module.ViewModels.DataManage;
 using ICloudRecovery.Module.ViewModels.UserControls;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,9 +10,7 @@ using TS.UI.Presentations;
 using System.Windows.Interop;
 using ICloudRecovery.Module.Enum;
 using TS.MvvmLight.Messaging;
-using ICloudRecovery.Module.Views.Dialogs.DataManage;
 using TS.Foundation.IO;
-using ICloudRecovery.Module.Views.Dialogs;
 using ICloudRecovery.Module.ViewModels;
 using ICloudRecovery.Module.Model;
 

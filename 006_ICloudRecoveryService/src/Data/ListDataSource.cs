@@ -23,6 +23,14 @@ namespace ICloudRecovery.Service.Data
             return this.data[index];
         }
 
+        /// <summary>
+        /// The items are plain objects that carry no byte size, so the list reports none.
+        /// </summary>
+        public long GetDataSize()
+        {
+            return 0;
+        }
+
         private List<object> data;
     }
 }

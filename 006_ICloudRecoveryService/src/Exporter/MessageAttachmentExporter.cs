@@ -2,9 +2,9 @@ using ICloudRecovery.Service.Data;
 using ICloudRecovery.Service.Message;
 using System;
 using System.Collections.Generic;
-using CYSAREX.Foundation;
-using CYSAREX.Foundation.Data.Contact;
-using CYSAREX.Foundation.Message.Contact;
+using TS.Foundation;
+using TS.Foundation.Data.Contact;
+using TS.Foundation.Message.Contact;
 
 namespace ICloudRecovery.Service.Exporter
 {

@@ -1,6 +1,6 @@
 using ICloudRecovery.Service.Data;
 using ICloudRecovery.Service.Message;
-using CYSAREX.Foundation.Data.Contact;
+using TS.Foundation.Data.Contact;
 
 namespace ICloudRecovery.Service.Exporter
 {

@@ -1,9 +1,9 @@
 #region
 
 using System.Collections.Generic;
-using CYSAREX.Foundation;
-using CYSAREX.Foundation.Data.Contact;
-using CYSAREX.Foundation.Message.Contact;
+using TS.Foundation;
+using TS.Foundation.Data.Contact;
+using TS.Foundation.Message.Contact;
 
 #endregion
 

@@ -1,10 +1,10 @@
 #region
 
 using System;
-using CYSAREX.Foundation;
-using CYSAREX.Foundation.Data.Device;
-using CYSAREX.Foundation.Data.iCloud;
-using CYSAREX.Foundation.Message.Device;
+using TS.Foundation;
+using TS.Foundation.Data.Device;
+using TS.Foundation.Data.iCloud;
+using TS.Foundation.Message.Device;
 
 #endregion
 

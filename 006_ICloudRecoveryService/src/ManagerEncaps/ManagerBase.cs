@@ -1,4 +1,4 @@
-using CYSAREX.Foundation;
+using TS.Foundation;
 
 namespace ICloudRecovery.Service.ManagerEncaps
 {

@@ -2,8 +2,8 @@ using ICloudRecovery.Service.Data;
 using ICloudRecovery.Service.Exporter;
 using log4net;
 using System.Threading.Tasks;
-using CYSAREX.Foundation.Data.Contact;
-using CYSAREX.Foundation.Message.Contact;
+using TS.Foundation.Data.Contact;
+using TS.Foundation.Message.Contact;
 
 namespace ICloudRecovery.Service.ManagerEncaps
 {

@@ -147,7 +147,9 @@ namespace DeviceProcessor.Enums.Interlayers
         /// <summary>
         /// Calculator
         /// </summary>
-        Calculator
-
+        Calculator,
+        Album = Photo,
+        IMessage = Sms,
+        Unknown
     }
 }

@@ -13,6 +13,15 @@ namespace DeviceProcessor.Enums.Interlayers
         Image,
         Audio,
         Video,
-        Document
+        Document,
+        StructVideo = Video,
+        DataInPhoto = Image,
+        StructDocument = Document,
+        StructMedia = Audio,
+        Photo = Image,
+        INSIMAGE = Image,
+        INSAUDIO = Audio,
+        INSVIDEO = Video,
+        INSDOCUMENT = Document
     }
 }

@@ -17,5 +17,6 @@ namespace DeviceProcessor.Enums.Interlayers
         /// 已完成
         /// </summary>
         Finished = 1,
+        Completed = Finished
     }
 }

@@ -20,6 +20,10 @@ namespace DeviceProcessor.Enums.Interlayers
         /// <summary>
         /// 已删除
         /// </summary>
-        Delete
+        Delete,
+        Recalled = Delete,
+        Successed = Success,
+        Error = Fail,
+        Sent = Success
     }
 }

@@ -20,6 +20,9 @@ namespace DeviceProcessor.Enums.Interlayers
         /// <summary>
         /// 群发
         /// </summary>
-        Broadcast
+        Broadcast,
+        GroupChat = Group,
+        Personal = Normal,
+        PrivateChat = Normal
     }
 }

@@ -1,11 +1,9 @@
 using System;                                                    //no I18N
 using System.Runtime.InteropServices;
-using CYSAREX.Foundation;
+using TS.Foundation;
 using System.ComponentModel.Composition;
 using libts.service.itunes;
-using CYSAREX.Foundation.Data.Media;
-using Enums = CYSAREX.Foundation.Enums;
-using CYSAREX.Foundation.Data.Media.Encoding;
+using TS.Foundation.Data.Media;
 namespace CYSAREX.Implement
 {
     [Export(typeof (ILocalMediaManager))]

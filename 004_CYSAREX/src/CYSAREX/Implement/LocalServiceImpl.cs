@@ -1,5 +1,5 @@
 using System.ComponentModel.Composition;
-using CYSAREX.Foundation;
+using TS.Foundation;
 
 namespace CYSAREX.Implement
 {

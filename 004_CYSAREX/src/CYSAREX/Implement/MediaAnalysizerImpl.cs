@@ -1,14 +1,10 @@
-using CYSAREX.Foundation;
-using CYSAREX.Foundation.UtilityClasses;
+using TS.Foundation;
+using TS.Foundation.UtilityClasses;
 using libts.common;
 using System.ComponentModel.Composition;
-using CYSAREX.Foundation.Data.Media;
-using Enums = CYSAREX.Foundation.Enums;
+using TS.Foundation.Data.Media;
 using iosslc.falcon.@interface;
-using CYSAREX.Framework.Patterns.Events;
-using CYSAREX.Framework.Messages;
-using CYSAREX.Client;
-using CYSAREX.Foundation.Data.Media.Encoding;
+using TS.Framework.Patterns.Events;
 namespace CYSAREX.Implement
 {
     public class MediaAnalysizerImpl : IMediaAnalysizer

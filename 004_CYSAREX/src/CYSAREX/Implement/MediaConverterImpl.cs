@@ -1,4 +1,4 @@
-using CYSAREX.Foundation;
+using TS.Foundation;
 using System.ComponentModel.Composition;
 using libts.common;
 using System.Threading.Tasks;
@@ -6,7 +6,7 @@ using System.Threading;
 
 namespace CYSAREX.Implement
 {
-    public class MediaConverterImpl : IMediaConverter
+    public partial class MediaConverterImpl : IMediaConverter
     {
         /// <summary>
         /// Reports conversion progress as a percentage from 0 to 100.

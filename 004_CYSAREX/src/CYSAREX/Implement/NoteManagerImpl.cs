@@ -1,17 +1,10 @@
 using System;                                                    //no I18N
 using System.Runtime.InteropServices;
-using CYSAREX.Foundation;
-using CYSAREX.Foundation.Device.Backup.GroupItems;
-using CYSAREX.Foundation.Data.Note;
-using CYSAREX.Foundation.Data.Backup;
-using CYSAREX.Framework.Patterns.Events;
-using CYSAREX.Framework.Messages;
-using CYSAREX.Client;
-using CYSAREX.Foundation.Device.Database;
+using TS.Foundation;
+using TS.Foundation.Data.Note;
+using TS.Framework.Patterns.Events;
 using System.ComponentModel.Composition;
-using CYSAREX.Foundation.Data.Device;
-using CYSAREX.Foundation.Data.Device.Excption;
-using Enums = CYSAREX.Foundation.Enums;
+using TS.Foundation.Data.Device;
 using libts.service.ios.framework;
 namespace CYSAREX.Implement
 {

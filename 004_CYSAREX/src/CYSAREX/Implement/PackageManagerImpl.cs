@@ -1,14 +1,11 @@
 using System;
-using CYSAREX.Foundation;
+using TS.Foundation;
 using System.Runtime.InteropServices;
-using CYSAREX.Foundation.UtilityClasses;
+using TS.Foundation.UtilityClasses;
 using libts.common;
 using System.ComponentModel.Composition;
 using libts.service.itunes;
-using CYSAREX.Framework.Patterns.Events;
-using CYSAREX.Framework.Messages;
-using CYSAREX.Client;
-using Enums = CYSAREX.Foundation.Enums;
+using TS.Framework.Patterns.Events;
 namespace CYSAREX.Implement
 {
     public class PackageManagerImpl : IPackageManager,IDisposable

@@ -1,16 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using CYSAREX.Foundation;
-using CYSAREX.Foundation.Data.Photo;
-using CYSAREX.Foundation.Data.DecreaseSqlite;
+using TS.Foundation;
+using TS.Foundation.Data.Photo;
+using TS.Foundation.Data.DecreaseSqlite;
 using libts.service.ios;
 using System.ComponentModel.Composition;
-using CYSAREX.Foundation.Data;
+using TS.Foundation.Data;
 namespace CYSAREX.Implement
 {
     [Export(typeof (IPhotoManager))]
-    public class PhotoManagerImpl : IPhotoManager,IDisposable
+    public partial class PhotoManagerImpl : IPhotoManager,IDisposable
     {
         private unsafe TSPhotoManager* m_pPhotoManager;
         private unsafe TSPhotoSyncCallback* m_pPhotoSyncCallback;

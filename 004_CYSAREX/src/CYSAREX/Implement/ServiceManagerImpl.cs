@@ -1,17 +1,11 @@
 using System;
-using CYSAREX.Foundation;
-using CYSAREX.Foundation.Device.Backup.GroupItems;
-using CYSAREX.Foundation.Data.Book;
-using CYSAREX.Framework.Patterns.Events;
-using CYSAREX.Framework.Messages;
-using CYSAREX.Client;
-using CYSAREX.Foundation.Data.Device;
-using CYSAREX.Foundation.Device.Database;
+using TS.Foundation;
+using TS.Framework.Patterns.Events;
+using TS.Foundation.Data.Device;
 using libts.service.ios;
 using System.Runtime.InteropServices;
 using System.ComponentModel.Composition;
-using CYSAREX.Foundation.Extensions;
-using CYSAREX.Foundation.Data;
+using TS.Foundation.Data;
 
 namespace CYSAREX.Implement
 {

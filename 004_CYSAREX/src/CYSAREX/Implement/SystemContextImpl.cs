@@ -4,13 +4,10 @@ using libts.client;
 using libts.service.ios;
 using System.Threading;
 using System.ComponentModel.Composition;
-using CYSAREX.Foundation;
+using TS.Foundation;
 using System.IO;
-using CYSAREX.Foundation.Enums;
-using CYSAREX.Foundation.Data.Media.Encoding;
-using CYSAREX.Foundation.UtilityClasses;
-using CYSAREX.Framework.Messages;
-using CYSAREX.Framework.Patterns.Events;
+using TS.Foundation.UtilityClasses;
+using TS.Framework.Patterns.Events;
 
 namespace CYSAREX.Implement
 {

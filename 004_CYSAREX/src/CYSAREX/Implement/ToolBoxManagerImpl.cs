@@ -1,14 +1,10 @@
 using System;
-using CYSAREX.Foundation;
+using TS.Foundation;
 using System.Runtime.InteropServices;
-using CYSAREX.Foundation.UtilityClasses;
+using TS.Foundation.UtilityClasses;
 using libts.service.ios;
-using CYSAREX.Framework.Patterns.Events;
-using CYSAREX.Framework.Messages;
-using CYSAREX.Client;
-using CYSAREX.Foundation.Enums;
+using TS.Framework.Patterns.Events;
 using System.ComponentModel.Composition;
-using Enums = CYSAREX.Foundation.Enums;
 
 namespace CYSAREX.Implement
 {

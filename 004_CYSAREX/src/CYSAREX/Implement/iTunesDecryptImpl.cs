@@ -1,9 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
-using CYSAREX.Foundation;
-using CYSAREX.Foundation.Data.Backup;
-using CYSAREX.Foundation.Data.Device;
-using CYSAREX.Client;
+using TS.Foundation;
+using TS.Foundation.Data.Device;
 using System.ComponentModel.Composition;
 namespace CYSAREX.Implement
 {

@@ -1,11 +1,11 @@
 using System;
-using CYSAREX.Foundation;
+using TS.Foundation;
 using System.Runtime.InteropServices;
 using TunesEnvFit;
-using CYSAREX.Foundation.UtilityClasses;
+using TS.Foundation.UtilityClasses;
 using System.ComponentModel.Composition;
 using iosslc.falcon.@interface;
-using CYSAREX.Foundation.Data.BatteryLife;
+using TS.Foundation.Data.BatteryLife;
 namespace CYSAREX.Implement
 {
     [Export(typeof (iTunesEnvManager))]

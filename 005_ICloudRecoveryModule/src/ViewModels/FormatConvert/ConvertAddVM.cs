@@ -1,15 +1,8 @@
-using ICloudRecovery.Component;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
-using ICloudRecovery.Module.Models;
 using ICloudRecovery.Module.Properties;
-using ICloudRecovery.Module.Repositorys;
-using ICloudRecovery.Module.Service;
 using ICloudRecovery.Module.Views;
-using ICloudRecovery.Module.Views.iOSDeviceData;
-using ICloudRecovery.Module.Views.AnalysisResult;
 using ICloudRecovery.Themes.Controls;
-using ICloudRecovery.Themes.Models;
 using log4net;
 using System;
 using System.IO;
@@ -20,7 +13,6 @@ using System.Windows.Threading;
 using TS.ControlLibV2.Interfaces;
 using TS.UI.Presentations;
 using AppService.VVM;
-using AppService.Tools;
 using AppService.Core;
 using AppService.Component;
 

@@ -1,5 +1,4 @@
 using AppService.VVM;
-using ICloudRecovery.Module.Common;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;
 using System;
 using System.Collections.Generic;

@@ -18,7 +18,6 @@ using ICloudRecovery.Module.ViewModels.Manager.Safari;
 using ICloudRecovery.Module.ViewModels.Manager.Videos;
 using ICloudRecovery.Module.ViewModels.Manager.Voice;
 using ICloudRecovery.Module.ViewModels.Manager.WeChat;
-using ICloudRecovery.Module.Views.RecoverFromDevice.Manage;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,9 +1,7 @@
 using AppService.Component;
 using AppService.VVM;
 using ICloudRecovery.Module.Enum;
-using ICloudRecovery.Module.Helpers;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;
-using ICloudRecovery.TS.Service;
 using System.Linq;
 using System.Windows;
 

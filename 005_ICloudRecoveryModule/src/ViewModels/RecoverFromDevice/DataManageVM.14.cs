@@ -20,10 +20,7 @@ using ICloudRecovery.Module.ViewModels.Manager.WeChat;
 using ICloudRecovery.Module.ViewModels.Manager.Note;
 using ICloudRecovery.Module.ViewModels.Manager.Photos;
 using System.Windows.Documents;
-using AppService.FromMaster.RecoverSystem;
 using TS.MvvmLight.Messaging;
-using ICloudRecovery.Module.LocalTasks.Messages.Imagine;
-using ICloudRecovery.Module.LocalTasks.Messages.DriveMessages;
 using AppService;
 using System.Windows.Threading;
 

@@ -1,13 +1,7 @@
 using AppService.VVM;
 using DeviceProcessor.iCloud;
-using DeviceProcessor.iCloud.JsonResult;
-using DeviceProcessor.iCloud.ObtainICloudData;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
-using ICloudRecovery.Module.Models;
-using ICloudRecovery.Module.ViewModels.Agent;
-using ICloudRecovery.Module.ViewModels.Common;
-using ICloudRecovery.Module.ViewModels.Home;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;
 using ICloudRecovery.Module.ViewModels.Manager.Calendar;
 using ICloudRecovery.Module.ViewModels.Manager.Call;
@@ -27,7 +21,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Linq;
-using ICloudRecovery.Agent;
 using ICloudRecovery.Module.Views;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
 using UltDataLibs.DataAnalysis;
@@ -35,15 +28,11 @@ using UltData.Web.WXMessage;
 using Newtonsoft.Json;
 using UltData.Json.Sort;
 using UltData.Json.Sort.DataBase;
-using ICloudRecovery.Module.Lib;
-using ICloudRecovery.Module.ViewModels.Account.AccountLogin;
-using ICloudRecovery.Module.ViewModels.Account;
-using ICloudRecovery.Module.ViewModels.Account.AccountRecovery;
 using System.Data;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {
-    public class DataManageVM : ViewModelBase
+    public partial class DataManageVM : ViewModelBase
     {
         /// <summary>
         /// Loads one category of cached data into the matching screen's singleton view model on a

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Timers;
 
-using ICloudRecovery.Core.DataModel;
-using ICloudRecovery.Core.DataModel.DataModel;
 using ICloudRecovery.Module.Dialog;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;
-using ICloudRecovery.Module.ViewModels.iTunesRecover;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;
 using ICloudRecovery.Module.ViewModels.Manager.Calculator;
 using ICloudRecovery.Module.ViewModels.Manager.Calendar;
@@ -26,13 +23,8 @@ using ICloudRecovery.Module.ViewModels.Manager.Safari;
 using ICloudRecovery.Module.ViewModels.Manager.Videos;
 using ICloudRecovery.Module.ViewModels.Manager.Voice;
 using ICloudRecovery.Module.ViewModels.Manager.WeChat;
-using ICloudRecovery.Module.ViewModels.RecoverFromBackups;
 using ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
-using ICloudRecovery.TS.Service;
 
-using MediaToolkit;
-using MediaToolkit.Model;
-using MediaToolkit.Options;
 
 using TS.Foundation.Data.Backup;
 using CYSAREX.Preview;

@@ -7,12 +7,10 @@ using System.Windows;
 using ICloudRecovery.Module.Model;
 using ICloudRecovery.Module.ViewModels.Manager;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;
-using ICloudRecovery.Module.ViewModels.Manager.Native;
 using ICloudRecovery.Module.Helper;
 using AssistantSupport;
 using System.Windows.Controls;
 using DeviceProcessor;
-using ICloudRecovery.Common;
 using AssistantSupport.Fix;
 using System.Security.Cryptography;
 

@@ -8,12 +8,10 @@ using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Dialogs;
 using ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
 using AppService.VVM;
-using AppService.Interfaces;
 using AppService.Component;
 using System.Threading.Tasks;
 using TS.Common.Helper;
 using TS.UI.Controls;
-using DeviceProcessor.iCloud.Model;
 using TS.Common.Extend;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;
 using ICloudRecovery.Themes.Controls;
@@ -21,13 +19,8 @@ using TS.UI.Presentations;
 using ICloudRecovery.Module.Helper;
 using System.Windows;
 using TS.Device.Backup;
-using ICloudRecovery.Module.Service.AppRepair;
-using ICloudRecovery.Module.AppRepair.Tools;
-using ICloudRecovery.Module.AppRepair.Tools.ZoomManager;
-using ICloudRecovery.Module.Util;
 using static ICloudRecovery.Module.AppRepair.Tools.ZoomManager.ZoomStatusManager;
 using static AppService.Component.Components;
-using ICloudRecovery.Module.ViewModels.Manager.RecoveryAppData.Messages;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {

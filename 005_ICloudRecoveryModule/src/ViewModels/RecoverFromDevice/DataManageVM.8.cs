@@ -1,12 +1,7 @@
 using TS.UI.Presentations;
 using TS.Framework;
 using TS.Framework.Base;
-using ICloudRecovery.Module.Models.RecoverFromDevice;
-using ICloudRecovery.Module.Views.RecoverFromDevice;
 using System.Windows;
-using TS.UI.Pages;
-using TS.UI.Helper;
-using ICloudRecovery.Module.Service.Implements;
 using AppService.VVM;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice

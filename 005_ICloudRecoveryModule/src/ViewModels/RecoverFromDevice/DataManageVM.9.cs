@@ -27,7 +27,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
     /// View model for the device data-management screen; this handler toggles whole categories of
     /// recovered items on or off.
     /// </summary>
-    public class DataManageVM:ViewModelBase
+    public partial class DataManageVM:ViewModelBase
     {
         /// <summary>
         /// Command handler for a category check box. para must be a DataModel: a null or other type

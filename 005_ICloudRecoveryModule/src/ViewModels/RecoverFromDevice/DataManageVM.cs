@@ -7,30 +7,18 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using AppService;
 using AppService.Component;
-using ICloudRecovery.Index;
-using ICloudRecovery.Module.AnalyzePreview;
-using ICloudRecovery.Module.DataProcessing;
 using ICloudRecovery.Module.Dialogs;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Events;
 using ICloudRecovery.Module.Helper;
-using ICloudRecovery.Module.Models;
 using ICloudRecovery.Module.ViewModels.Manager;
-using ICloudRecovery.Module.ViewModels.RecoverFromDevice.ExportToCompuer;
-using ICloudRecovery.Module.ViewModels.RecoverFromDevice.RecoveryDevice;
 using ICloudRecovery.Module.Views;
 using ICloudRecovery.Module.Views.Manager;
-using ICloudRecovery.Module.Views.RecoverFromDevice;
-using ICloudRecovery.Module.Views.RecoverFromDevice.ExportToComputer;
-using ICloudRecovery.Module.Views.RecoverFromDevice.RecoveryDevice;
-using ICloudRecovery.Module.Views.RecoverFromDevice.RecoveryList;
 using ICloudRecovery.Resource;
 using Index.ViewModels;
 using TS.ControlLibV2.Controls;
 using TS.ControlLibV2.Extends;
 using TS.UI.Presentations;
-using TS.UI.Presentations.Base;
-using TS.UI.Presentations.CustomProgress;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {

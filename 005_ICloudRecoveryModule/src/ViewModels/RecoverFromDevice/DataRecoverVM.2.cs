@@ -1,10 +1,6 @@
 using AppService.VVM;
-using ICloudRecovery.Common;
 using ICloudRecovery.Module.Enum;
-using ICloudRecovery.Module.WindowsViewModels;
 using ICloudRecovery.Service.Core;
-using ICloudRecovery.TS.Service.Enums;
-using ICloudRecovery.Utils.Helpers.Common;
 using iOS.Entity;
 using iOS.Util;
 using System;
@@ -22,6 +18,37 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
     /// </summary>
     internal partial class DataRecoverVM : ViewModelBase, IProgressor
     {
+        /// <summary>
+        /// Builds the wrapper for one analysed contact: the name, work, note and photo fields
+        /// here, the multi-value fields through the iCloud or the device/backup mapping below.
+        /// </summary>
+        private TS.Foundation.Data.Contact.ContactInfoWrapper ConvertContactStruct(UltDataLibs.DataAnalysis.StructContactData data)
+        {
+            var wrap = new TS.Foundation.Data.Contact.ContactInfoWrapper();
+            wrap.Prefix = data.Prefix ?? "";
+            wrap.FirstName = data.First ?? "";
+            wrap.MiddleName = data.Middle ?? "";
+            wrap.LastName = data.Last ?? "";
+            wrap.Suffix = data.Suffix ?? "";
+            wrap.FirstNameYomi = data.FirstPhonetic ?? "";
+            wrap.MiddleNameYomi = data.MiddlePhonetic ?? "";
+            wrap.LastNameYomi = data.LastPhonetic ?? "";
+            wrap.NickName = data.Nickname ?? "";
+            wrap.Company = data.Organization ?? "";
+            wrap.Department = data.Department ?? "";
+            wrap.Job = data.JobTitle ?? "";
+            wrap.Note = data.Note ?? "";
+            wrap.Birthday = data.birthday ?? "";
+            // The photo is taken as the exports take it: the full image, else the thumbnail.
+            var photo = !string.IsNullOrEmpty(data.image_path) && System.IO.File.Exists(data.image_path) ? data.image_path : data.thumb_path;
+            if (!string.IsNullOrEmpty(photo) && System.IO.File.Exists(photo)) wrap.Headshot = System.IO.File.ReadAllBytes(photo);
+            if (MainViewModel.Instance.DataRecoveryMode == DataRecoveryMode.FromiCloud)
+                ConvertContactStructByiCloud(wrap, data);
+            else
+                ConvertContactStructByDeviceOriTunes(wrap, data);
+            return wrap;
+        }
+
         /// <summary>
         /// Maps one contact record read from the device or a computer backup into the wrapper.
         /// System labels arrive wrapped as "_$!&lt;Name&gt;!$_", and each section strips the

@@ -11,37 +11,19 @@ using ICloudRecovery.Module.Model;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.ViewModels.Manager;
-using ICloudRecovery.Module.ViewModels.Manager.File;
 using ICloudRecovery.Module.ViewModels.Manager.Note;
-using ICloudRecovery.Module.ViewModels.Manager.Photo;
-using ICloudRecovery.Module.ViewModels.Manager.Video;
-using ICloudRecovery.Module.ViewModels.Manager.Contact;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
-using ICloudRecovery.Module.ViewModels.Manager.Message.review;
 using ICloudRecovery.Module.ViewModels.Manager.WeChat;
-using ICloudRecovery.Module.ViewModels.Manager.Contact.review;
 using ICloudRecovery.Module.ViewModels.Manager.Calendar;
-using ICloudRecovery.Module.Views.DataAnalysis;
-using ICloudRecovery.Module.Views.DataExport;
-using ICloudRecovery.Module.Views.DataRecover;
-using ICloudRecovery.Module.Views.DataManager;
-using ICloudRecovery.Module.Views.Recover;
 using ICloudRecovery.Service.Core;
-using ICloudRecovery.TS.Service.Core;
-using ICloudRecovery.TS.Service.UICompomnent;
-using ICloudRecovery.DeviceProcessor.Helper;
-using ICloudRecovery.DeviceProcessor.Utility;
-using ICloudRecovery.DeviceProcessor.Properties;
 using Res = ICloudRecovery.Module.Properties.Resources;
 using Res_recover = ICloudRecovery.Module.Views.Resources.Recover.Properties.Resources;
 using Res_manager = ICloudRecovery.Module.Views.Resources.DataManager.Properties.Resources;
-using Microsoft.WindowsAPICodePack.Shell;
 using AppService.VVM;
 using TS.Common.Helper;
 using TS.Foundation.Data.Message;
 using TS.Common;
 using UltDataLibs.DataAnalysis;
-using ICloudRecovery.Module.Helper.BackupRestore;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {

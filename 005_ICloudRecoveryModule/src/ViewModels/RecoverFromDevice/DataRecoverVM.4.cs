@@ -1,17 +1,13 @@
-using AppService.Base;
 
 using DeviceProcessor.Models.Converts;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using AppService.Component.Enum;
-using AppService.Component.Language;
 using AppService.VVM;
 using DeviceProcessor.Enums.Interlayers;
 using DeviceProcessor.Extends;
 using ICloudRecovery.Module.Base;
-using ICloudRecovery.Module.Control.RestorePages;
 using ICloudRecovery.Module.CustomizeEventArgs;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;

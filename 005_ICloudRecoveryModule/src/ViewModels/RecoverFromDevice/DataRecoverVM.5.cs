@@ -6,7 +6,6 @@ using System.IO;
 using AppService.VVM;
 using ICloudRecovery.Module.Model;
 using System.Windows.Controls;
-using ICloudRecovery.Themes.Icon;
 using TS.Foundation.Data.Contact;
 using AppService.Core;
 using System.Linq;
@@ -24,7 +23,6 @@ using CYSAREX.Preview.Interfaces;
 using System.IO.Compression;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
-using ICloudRecovery.Module.ViewModels.Manager.CSVToExcel;
 using ICloudRecovery.Module.ViewModels.Manager;
 using ICloudRecovery.Module.ViewModels.Manager.WeChat;
 using ICloudRecovery.Module.ViewModels.Manager.Calendar;
@@ -44,6 +42,7 @@ using UltDataLibs.Overall;
 using ICloudRecovery.Module.ViewModels.Manager.Calculator;
 using ICloudRecovery.Module.ViewModels.Manager.CallRecording;
 using Newtonsoft.Json;
+using static AppService.Component.Components;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {

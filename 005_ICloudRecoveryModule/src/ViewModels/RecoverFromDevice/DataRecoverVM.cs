@@ -993,6 +993,14 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
             return result;
         }
 
+        /// <summary>
+        /// Writes all contacts into one Contacts.csv under localPath with the service's CSV writer.
+        /// </summary>
+        private RecoverResult ExportToCSV(string localPath, List<ContactInfoWrapper> items)
+        {
+            return ContactExportProcessor.ExportToCSV(Path.Combine(localPath, "Contacts.csv"), items) == 0 ? RecoverResult.Success : RecoverResult.Fail;
+        }
+
         private void AssemblyAddress(AddressInfoWrapper obj, ref StringBuilder sb)
         {
             if (!string.IsNullOrEmpty(obj.Street))

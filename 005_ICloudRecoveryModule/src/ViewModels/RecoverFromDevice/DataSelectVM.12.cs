@@ -3,7 +3,6 @@ using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Service;
 using ICloudRecovery.Service.Core;
-using ICloudRecovery.Service.DeviceConnection;
 using ICloudRecovery.Themes.Controls;
 using AppService.Component;
 using AppService.Core;
@@ -428,7 +427,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
             // Passing true also subscribes this instance to the decrypt messages it handles.
             TryEnsureApplicationContext(true);
 
-            _languageSer = IoC.Get<ILanguageService>();
+            _languageSer = IoC.Get<AppService.Component.ILanguageService>();
             if (_languageSer != null)
             {
                 // Removing before adding keeps a repeated Init from attaching the handler twice.

@@ -7,7 +7,6 @@ using System.Windows;
 using TS.ControlLibV2.Extends;
 using TS.Foundation;
 using TS.MvvmLight;
-using TS.MvvmLightEx;
 using System.Timers;
 using System.Collections.Generic;
 using ICloudRecovery.Module.Views;
@@ -15,29 +14,20 @@ using ICloudRecovery.Module.Views.Manager;
 using System.Web;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.Helper;
-using ICloudRecovery.Module.Common;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
 using ICloudRecovery.Service.Core;
 using TS.Foundation.Message.iTunesDecrypt;
 using DeviceProcessor;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Threading;
-using Microsoft.WindowsAPICodePack.Taskbar;
-using static TS.MvvmLight.FileEncryptProvider;
 using TS.Json;
-using TS.Document.PDF;
 using AgentSupport;
 using Microsoft.Win32;
 using System.Net.Http;
-using static TS.MvvmLight.ActivationMaster;
 using CYSAREX.Preview;
 using LoggerModel;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using TS.Common;
-using ICloudRecovery.Module.Utility.Json;
-using ICloudRecovery.Module.Utility;
-using ICloudRecovery.Module.Views.RecoverFromDevice;
 using static ICloudRecovery.Module.ViewModels.RecoverFromiCloud.iMessageRecorveredVM;
 using static ICloudRecovery.Module.Utility.AndroidFactory;
 using static ICloudRecovery.Module.Utility.AndroidFactory.DataScanService;
@@ -47,7 +37,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
     /// <summary>
     /// 选择恢复数据类型VM
     /// </summary>
-    public partial class DataSelectVM : ViewModelBase, IProgressor, IHandle<iTunesBackupDecryptBeginMessage>, IHandle<iTunesBackupDecryptEndMessage>, IHandle<iTunesBackupDecryptProgressMessage>, IHandle<iTunesBackupDecryptErrorMessage>
+    public partial class DataSelectVM : AppService.VVM.ViewModelBase, IProgressor, IHandle<iTunesBackupDecryptBeginMessage>, IHandle<iTunesBackupDecryptEndMessage>, IHandle<iTunesBackupDecryptProgressMessage>, IHandle<iTunesBackupDecryptErrorMessage>
     {
         private void GA_ClickScanBut(CoreFunc coreFunc)
         {

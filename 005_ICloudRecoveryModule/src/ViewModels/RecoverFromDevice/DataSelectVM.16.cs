@@ -34,8 +34,6 @@ using TS.Foundation.Data.Device;
 using TS.Foundation.Data.iTunesDecrypt;
 using TS.Foundation.Message.iTunesDecrypt;
 using UltDataLibs.DataAnalysis;
-using ICloudRecovery.Module.ViewModels.Manager.WeChat.iOS;
-using ICloudRecovery.Module.ViewModels.Manager.Feature;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {

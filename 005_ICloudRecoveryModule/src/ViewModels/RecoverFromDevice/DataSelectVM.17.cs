@@ -23,37 +23,25 @@ using System.Reflection;
 using System.Net.Http;
 using ICloudRecovery.Module.Model;
 using ICloudRecovery.Module.Model.iCloud;
-using ICloudRecovery.Module.Interface;
 using TS.Common.Helper;
 using TS.Json;
 using System.Net.Http.Headers;
-using ICloudRecovery.TS.Service;
-using ICloudRecovery.Module.ViewModels.RecoverFromiDevice;
-using ICloudRecovery.Module.MessageHandler.DataExport;
 using System.IO;
 using TS.Foundation.Data;
-using ICloudRecovery.Module.Processor;
 using System.Security.Cryptography;
 using DeviceProcessor.iCloud;
 using TS.MvvmLight;
-using ICloudRecovery.Module.Action;
-using DeviceProcessor.Helpers;
-using ICloudRecovery.Module.Helper.iOSBackupMvvmHelper;
 using System.Windows.Threading;
-using ICloudRecovery.Module.MessageHandler.DataRecover;
 using TS.Common;
 using TS.Foundation.Device;
 using CYSAREX.Preview;
-using ICloudRecovery.Module.Helper.PreviewsHelper;
-using ICloudRecovery.Module.Control;
 using System.Windows.Documents;
-using ICloudRecovery.Module.Managers;
 using TS.Foundation.Data.AppInfo;
 using static AppService.Component.Components;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {
-    public partial class DataSelectVM : ViewModelBase, IProgressor, IHandle<iTunesBackupDecryptBeginMessage>, IHandle<iTunesBackupDecryptEndMessage>, IHandle<iTunesBackupDecryptProgressMessage>, IHandle<iTunesBackupDecryptErrorMessage>
+    public partial class DataSelectVM : AppService.VVM.ViewModelBase, IProgressor, IHandle<iTunesBackupDecryptBeginMessage>, IHandle<iTunesBackupDecryptEndMessage>, IHandle<iTunesBackupDecryptProgressMessage>, IHandle<iTunesBackupDecryptErrorMessage>
     {
         public void InitDataType()
         {

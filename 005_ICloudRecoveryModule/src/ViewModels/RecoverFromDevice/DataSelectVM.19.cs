@@ -11,26 +11,19 @@ using System.Linq;
 using System.Reflection;
 using Svg;
 using System.Windows.Shapes;
-using ICloudRecovery.Module.ViewModels.Manager.Common;
 using TS.Foundation.Data.Backup;
 using TS.Foundation.Data.Device;
 using TS.Foundation.Data.File;
 using ICloudRecovery.Module.Helper;
-using ICloudRecovery.Module.Services;
 using UltDataLibs.DataAnalysis;
 using System.Threading;
 using Path = System.IO.Path;
 using FileInfo = TS.Foundation.Data.File.FileInfo;
-using ICloudRecovery.Service.Interface;
 using System.Threading.Tasks;
-using ICloudRecovery.Service.Interface.Helper;
-using ICloudRecovery.Service.Interface.Services.Device;
 
 using AppService.VVM;
 
-using ICloudRecovery.Module.Attribute;
 using ICloudRecovery.Module.Dialogs;
-using ICloudRecovery.Module.Services.ShieldDevices;
 using ICloudRecovery.Module.Views.Manager;
 using TS.Foundation;
 
@@ -39,14 +32,8 @@ using ICloudRecovery.Module.ViewModels.Manager.Note;
 using ICloudRecovery.Module.ViewModels.Manager.Photos;
 using System.Windows;
 using TS.Foundation.Message.iTunesDecrypt;
-using ICloudRecovery.Module.ViewModels.ManagerIos13.FilterMenu;
-using ICloudRecovery.TSUILibrary.Data;
 using ICloudRecovery.Service.Core;
 using ICloudRecovery.Service.Message;
-using ICloudRecovery.Module.Extensions;
-using ICloudRecovery.Module.ViewModels.Manager.Photos44;
-using ICloudRecovery.RecoveryLogic.Helper;
-using ICloudRecovery.RecoveryLogic.Core;
 using ICloudRecovery.Module.ViewModels.Manager;
 
 
@@ -62,9 +49,9 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
         /// </summary>
         private void ActionExportAndAnalyze(bool EncryptMode, uint uiDataType, uint uiSecondDataType, bool bGetVoiceMemo, bool bGetPhotos, int iBackupType, Action action)
         {
-            // m_bStopThread is only checked once here; after the task starts, only m_bStopExport
-            // stops the export loops.
-            if (m_bStopThread)
+            // The stop flag set by StopOperate is only checked once here; after the task starts,
+            // only m_bStopExport stops the export loops.
+            if (m_bStopped)
             {
                 Logger.Info("User Canceled");
                 return;

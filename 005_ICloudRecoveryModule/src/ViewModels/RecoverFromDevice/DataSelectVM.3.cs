@@ -1,7 +1,6 @@
 using AppService.Component;
 using AppService.Core;
 using AppService.VVM;
-using ICloudRecovery.Helpers;
 using ICloudRecovery.Module.Dialogs;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
@@ -13,7 +12,6 @@ using ICloudRecovery.Module.Views;
 using ICloudRecovery.Module.Views.Manager;
 using ICloudRecovery.Themes;
 using ICloudRecovery.Themes.Controls;
-using ICloudRecovery.Ultdata.Model;
 using iTunesBackupDecrypt;
 using System;
 using System.Collections.Generic;

@@ -11,27 +11,17 @@ using Newtonsoft.Json;
 
 using AppService;
 
-using AppService.Component.Components;
-using AppService.Component.ControlBase;
-using AppService.Component.Extension;
+using static AppService.Component.Components;
 
 using DeviceProcessor;
 using DeviceProcessor.Utils;
 using DeviceProcessor.iCloud;
-using DeviceProcessor.Notifications;
-using DeviceProcessor.Service;
 
 using ICloudRecovery.Module.ViewModels.Manager.Calendar;
 using ICloudRecovery.Module.ViewModels.Manager.Photos;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
-using ICloudRecovery.Module.Modules.Manager.PhotosManage;
-using ICloudRecovery.Module.Modules.Manager.CalendarManage;
-using ICloudRecovery.Module.Modules.Manager.MessagesManage;
-using ICloudRecovery.Module.Modules.Manager.Data_VM;
-using ICloudRecovery.Service.DataAnalysis;
 
 using TS.ControlLibV2.Extends;
-using TS.ControlLibV2.Extends.Dialog;
 using TS.Foundation;
 using TS.Foundation.Data;
 using TS.Foundation.Data.Backup;
@@ -43,12 +33,9 @@ using ICloudRecovery.Module.ViewModels.Manager.Call;
 using AppService.VVM;
 using TS.Service.DataBaseStore;
 using ICloudRecovery.Module.ViewModels.Manager;
-using ICloudRecovery.Service.Part;
 using AgentSupport;
 using ICloudRecovery.Module.Enum;
-using static ICloudRecovery.Module.Enum.Common;
 using UltDataLibs.DataAnalysis;
-using ICloudRecovery.Module.Modules.Manager.FilesManage;
 using ICloudRecovery.Service.Core;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice

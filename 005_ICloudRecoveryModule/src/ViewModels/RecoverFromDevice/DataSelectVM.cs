@@ -4,21 +4,15 @@ using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.Model;
 using ICloudRecovery.Module.Model.iCloud;
-using ICloudRecovery.Module.Views.RecoverFromDevice;
 using ICloudRecovery.Service;
 using ICloudRecovery.Service.Core;
 using ICloudRecovery.Service.Data;
 using ICloudRecovery.Themes.Controls;
-using ICloudRecovery.TSData.Upload;
 using AppService.Component;
 using AppService.Core;
 using AppService.VVM;
 using DeviceClient.Module;
-using DeviceProcessor.Device;
 using LibiMobileDevice3;
-using MediaToolkit;
-using MediaToolkit.Model;
-using MediaToolkit.Options;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Newtonsoft.Json;
 using SoftInfo;
@@ -50,11 +44,8 @@ using UltData;
 using UltDataLibs;
 using UltDataLibs.DataAnalysis;
 using DeviceProcessor.iCloud;
-using ICloudRecovery.Module.Helper.APIServer;
-using TS.UI.Extend.Command;
 using System.Management;
 using TS.UI.Presentations;
-using DeviceProcessor.Device.DeviceModel;
 using UltData.iOSApps;
 using TS.UI;
 using UltDataLibs.FileInfo;
@@ -65,30 +56,23 @@ using System.Windows.Markup;
 using UltDataLibs.Backup;
 using UltDataLibs.AppAnalysis;
 using UltDataLibs.FileParser;
-using TS.UI.Views.Backup;
 using static UltDataLibs.DataAnalysis.BackupFileAnalysisHelper;
-using DeviceProcessor.iCloud.BackupFileParser;
-using TS.ControlLib;
 using System.Windows.Controls.Primitives;
 using System.Windows.VirtualizedContent;
 using UltDataLibs.iOSBackup;
-using TS.ControlLib.Controls;
 using System.Windows.Media.Effects;
 using System.ComponentModel.Composition;
 using TS.Foundation.Data.Scan;
-using ICloudRecovery.Module.Manager.EventManager;
 using System.Runtime.InteropServices;
 using TS.Foundation.Data.Event.IOS;
 using UltDataLibs.FolderFormat;
 using sqlite_service.Package.DataPersistenceEntity.Response;
 using System.Printing;
 using Svg;
-using TS.UI.Controls.Extend;
 using System.Windows.Controls;
 using sqlite_service.Package.DataPersistenceEntity.Request;
 using Container.Service.Data.Enum;
 using TS.WPF;
-using DeviceProcessor.iCloud.BackupFileParser.Files;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {
@@ -100,7 +84,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
     {
         #region 动态加载 means smart load predict data
 
-        protected ILanguageService LanService;
+        protected AppService.Component.ILanguageService LanService;
         ShowInputPwdDialog inputPwdDialog = null;
 
         RemoveDeviceBackupPwd removeDeviceBackupPwdDialog = null;
@@ -959,10 +943,12 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 
         ApplicationContext _AppContext;
         iTunesBackupDecrypter _iTunesBackupDecrypter;
-        ILanguageService _languageSer;
+        AppService.Component.ILanguageService _languageSer;
         internal List<StructPhotoData> LocalPhotos = new List<StructPhotoData>();
 
         DataAnalysisHelper analysisHelperSolution2;
+        // Progress share for the analysis that ShowDecryptDialog starts.
+        private double dbAnalysisRatio;
         #endregion Vars
 
         #region Properties

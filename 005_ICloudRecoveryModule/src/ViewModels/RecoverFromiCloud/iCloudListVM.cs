@@ -305,7 +305,7 @@ GAction.Info_ClickScan, new System.Collections.Generic.Dictionary<string, string
 
             try
             {
-                AppMediaFilesVM mediaFile = DataManageVM.Instance.FolderSort.FirstOrDefault(x => x.AppmediaType == FileMediaType.iCloud);
+                AppMediaFilesVM mediaFile = AttachmentsVM.Instance.AppDataItems.FirstOrDefault(x => x.AppmediaType == FileMediaType.iCloud);
                 List<iCloudFileModel> data = new List<iCloudFileModel>();
                 // The loop ends at the first index whose file is missing or shorter than two
                 // bytes, so a gap in the numbering hides every later part; i starts at 1 and the i

@@ -12,8 +12,6 @@ using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.Model.iCloud;
-using ICloudRecovery.Module.Model.ReportModel;
-using ICloudRecovery.Module.Themes.Resources;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
 using ICloudRecovery.Module.Views;
 using ICloudRecovery.Module.Views.RecoverFromiCloud;
@@ -21,10 +19,8 @@ using AppService.Component;
 using AppService.Core;
 using TS.MvvmLight;
 using TS.MvvmLight.Command;
-using TS.MvvmLight.CommonEnum;
 using TS.MvvmLight.Messaging;
 using TS.MvvmLight.Threading;
-using ICloudRecovery.Module.Helper.ControlParamHelpers;
 using ICloudRecovery.Themes.Controls;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud

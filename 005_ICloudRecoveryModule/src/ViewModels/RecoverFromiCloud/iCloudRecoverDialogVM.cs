@@ -1,6 +1,6 @@
 namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
 {
-    using AppService.Component.Components;
+    using static AppService.Component.Components;
     using AppService.Core;
     using ICloudRecovery.Module.Enum;
     using ICloudRecovery.Module.Helper;
@@ -170,7 +170,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                         // Every selected file is converted to a contact. The count is credited
                         // only when the import result is 0. Any other result leaves recoveredCount
                         // at 0, and the dialog then reports zero items recovered.
-                        var importResult = new ContactManager().ImportContacts(Singleton<DeviceManager>.GetInstance().GetCurDeviceId(), Files.Select(p => ConvertContactStruct(p)).ToList());
+                        var importResult = new ContactManager().ImportContacts(Singleton<ICloudRecovery.Module.Manager.DeviceManager>.GetInstance().GetCurDeviceId(), Files.Select(p => ConvertContactStruct(p)).ToList());
                         ICR_LogHelper.WriteLog("Recover contact to device: " + importResult);
                         if (importResult == 0)
                         {

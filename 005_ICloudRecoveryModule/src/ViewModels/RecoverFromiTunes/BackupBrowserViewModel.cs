@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using AppService;
 using AppService.Core;
-using AppService.Utility;
 using AppService.VVM;
 using ICloudRecovery.Module.Dialogs;
 using ICloudRecovery.Module.Enum;
@@ -25,6 +24,7 @@ using ICloudRecovery.Module.Base;
 using TS.Foundation.Data.Backup;
 using ICloudRecovery.Themes.Controls;
 using Microsoft.WindowsAPICodePack.Dialogs;
+using ILog = log4net.ILog;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromiTunes
 {

@@ -22,11 +22,9 @@ using AppService.Core;
 using TS.ControlLibV2.Extends;
 using DeviceProcessor.Utils;
 using log4net;
-using ICloudRecovery.Module.ViewModels.UserControls.RecoverFromBackup;
-using ICloudRecovery.Module.Manager.Logger;
 using TS.Foundation.Data.Device;
-using ICloudRecovery.Themes.Views;
 using TS.ControlLibV2.Commands;
+using ILog = log4net.ILog;
 
 namespace ICloudRecovery.Module.ViewModels.UserControls
 {

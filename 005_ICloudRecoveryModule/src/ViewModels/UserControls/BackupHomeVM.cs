@@ -1,10 +1,8 @@
 using AppService.Component;
 using AppService.Core;
-using AppService.Model;
 using AppService.VVM;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.ViewModels.UserControls;
-using ICloudRecovery.Themes.Views;
 using System.Windows;
 using TS.ControlLibV2.Commands;
 using TS.Foundation.Data.Device;

@@ -29,7 +29,6 @@ using ICloudRecovery.Module.ViewModels;
 using DeviceProcessor.Enums.Interlayers;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;
-using DeviceProcessor.Enums.iOS;
 
 namespace ICloudRecovery.Module.Views.Content
 {
@@ -339,7 +338,7 @@ namespace ICloudRecovery.Module.Views.Content
         {
             // The print click is reported before the payment check, so clicks from unpaid users
             // are counted as well. SelectedModel must be set, or building the label throws.
-            SendGAManager.GetInstance().SendMultiLabelGAReportAsyn(Manager.GACategory.Print, Manager.GAction.Click_Print,
+            SendGAManager.GetInstance().SendMultiLabelGAReportAsyn(Module.Manager.GACategory.Print, Module.Manager.GAction.Click_Print,
                    new Dictionary<string, string>() { { "Label1", (DataManageVM.Instance.SelectedModel.SwitchType).ToString() } });
 
             // Unpaid users get the upgrade dialog and return here, so no chat data is read and
@@ -350,7 +349,7 @@ namespace ICloudRecovery.Module.Views.Content
                 // reports carry the same print upgrade source.
                 ICR_GAHelper.Click_Buy_Label1 = "Upgrade";
                 ICR_GAHelper.Click_Buy_Label2 = "Upgrade_Print";
-                SendGAManager.GetInstance().SendMultiCoreFuncLabelGAReportAsyn(ICR_GAHelper.GetAllCoreFuncSource(), null, 0, Manager.GACategory.AllPurchase, Manager.GAction.Show_Buy, new Dictionary<string, string>() { { "Label1", "Upgrade" }, { "Label2", "Upgrade_Print" } });
+                SendGAManager.GetInstance().SendMultiCoreFuncLabelGAReportAsyn(ICR_GAHelper.GetAllCoreFuncSource(), null, 0, Module.Manager.GACategory.AllPurchase, Module.Manager.GAction.Show_Buy, new Dictionary<string, string>() { { "Label1", "Upgrade" }, { "Label2", "Upgrade_Print" } });
                 iCloudMethodAction.NotifyGa("AllPurchase", "Show_Buy", "Device_iCloud", new Dictionary<string, string>() { { "Label1", "Upgrade" }, { "Label2", "Upgrade_Print" } });
                 // LimitValue "DataPrint" selects which limit the dialog shows. The dialog is
                 // centred on the main window.

@@ -1,4 +1,3 @@
-using TS.UI.Control.View.Base;
 using ICloudRecovery.Module.Manager;
 using System.Timers;
 using System.Windows;

@@ -2,7 +2,6 @@ using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.ViewModels;
 using ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
-using ICloudRecovery.Module.Views.CustomModel;
 
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
-using ICloudRecovery.Module.ViewModels.RecoverFromiCloud.DataInfoIcloud;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -5,7 +5,6 @@ using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.Model;
 using ICloudRecovery.Module.ViewModels;
-using ICloudRecovery.Module.ViewModels.Dialogs;
 using TS.MvvmLight.Messaging;
 using TS.UI.Presentations;
 

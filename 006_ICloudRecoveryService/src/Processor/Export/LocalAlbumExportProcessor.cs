@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using ICloudRecovery.Service.Core;
 using ICloudRecovery.Service.Data;
-using CYSAREX.Common;
-using CYSAREX.Foundation;
-using CYSAREX.Foundation.Data.Photo;
+using TS.Common;
+using TS.Foundation;
+using TS.Foundation.Data.Photo;
 
 namespace ICloudRecovery.Service.Processor.Export
 {

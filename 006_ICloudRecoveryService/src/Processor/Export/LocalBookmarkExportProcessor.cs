@@ -5,9 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using CYSAREX.Common;
-using CYSAREX.Foundation;
-using CYSAREX.Foundation.Data.Bookmark;
+using TS.Common;
+using TS.Foundation;
+using TS.Foundation.Data.Bookmark;
 
 namespace ICloudRecovery.Service.Processor.Export
 {

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 using TS.Foundation.Data;
-using TS.Foundation.Data.Category;
-using TS.Foundation.Service;
 using ICloudRecovery.Service.Core;
 using ICloudRecovery.Service.Data;
-using TS.Foundation.Data.File;
 using TS.Common.Helper;
 using TS.Foundation.Data.Restore;
 using TS.Foundation.Data.Message;

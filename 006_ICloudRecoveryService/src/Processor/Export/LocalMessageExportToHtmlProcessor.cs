@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
-using CYSAREX.Foundation.Data.Message;
-using CYSAREX.Foundation.Data.Restore;
+using TS.Foundation.Data.Message;
+using TS.Foundation.Data.Restore;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
-using CYSAREX.Common.Helper;
+using TS.Common.Helper;
 using ICloudRecovery.Service.Core;
 using ICloudRecovery.Service.Data;
 

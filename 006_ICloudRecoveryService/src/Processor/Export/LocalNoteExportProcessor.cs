@@ -6,8 +6,8 @@ using System.Collections.Generic;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 
-using CYSAREX.Common.Helper;
-using CYSAREX.Foundation.Data.Note;
+using TS.Common.Helper;
+using TS.Foundation.Data.Note;
 using ICloudRecovery.Service.Data;
 using ICloudRecovery.Service.Core;
 

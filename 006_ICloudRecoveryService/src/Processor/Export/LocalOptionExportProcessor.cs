@@ -4,18 +4,16 @@ using System.Collections.Generic;
 
 using ICloudRecovery.Service.Data;
 using ICloudRecovery.Service.Core;
-using ICloudRecovery.Service.Properties;
 
-using CYSAREX.Foundation;
-using CYSAREX.Foundation.Data.Restore;
-using CYSAREX.Foundation.Data.Attachment;
-using CYSAREX.Foundation.Data.HEIC;
-using CYSAREX.Foundation.Data.Media;
-using CYSAREX.Foundation.Data.MetaData;
-using CYSAREX.Foundation.Data.Photo;
-using CYSAREX.Foundation.Data.Message;
-using CYSAREX.Foundation.Data.Voice;
-using CYSAREX.Foundation.Data.AppFile;
+using TS.Foundation;
+using TS.Foundation.Data.Restore;
+using TS.Foundation.Data.Attachment;
+using TS.Foundation.Data.Media;
+using TS.Foundation.Data.MetaData;
+using TS.Foundation.Data.Photo;
+using TS.Foundation.Data.Message;
+using TS.Foundation.Data.Voice;
+using TS.Foundation.Data.AppFile;
 
 namespace ICloudRecovery.Service.Processor.Export
 {

@@ -9,7 +9,7 @@ using System.Net.Security;
 using System.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Serialization;
-using CYSAREX.Common.Helper;
+using TS.Common.Helper;
 
 namespace CYSAREX.Native
 {

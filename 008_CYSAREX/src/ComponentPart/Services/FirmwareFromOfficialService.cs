@@ -8,10 +8,10 @@ using System.Security;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.Win32;
 using CYSAREX.Native;
-using CYSAREX.Common.PList;
+using TS.Common.PList;
 using static System.Data.DataRowExtensions;
 using System.Xml.Serialization;
-using CYSAREX.Common.PList.Nodes;
+using TS.Common.PList.Nodes;
 using System.IO.Compression;
 
 namespace ComponentPart.Services
@@ -113,7 +113,7 @@ namespace ComponentPart.Services
             // Only DeviceType is taken from the row; Info starts empty.
             return new MobileDeviceSoftwareVersion()
             {
-                DeviceType = Field<String>(row, "DeviceType"),
+                DeviceType = DataRowExtensions.Field<String>(row, "DeviceType"),
                 Info = new CYSAREX.Native.FirmwareInfo()
             };
         }

@@ -1,6 +1,7 @@
 using AppService;
 using AppService.Component;
 using AppService.Core;
+using IoC = AppService.Core.IoC;
 using AppService.VVM;
 using DeviceProcessor;
 using ICloudRecovery.Module.Enum;
@@ -13,7 +14,6 @@ using ICloudRecovery.Module.Views.Content;
 using ICloudRecovery.Module.Views.Manager.Attachments;
 using ICloudRecovery.Module.Views.Manager.iClouds;
 using ICloudRecovery.Themes.Controls;
-using ICloudRecovery.TS.Service;
 using iTransor.ComponentUtils.RegisterUtils;
 using System;
 using System.Linq;
@@ -29,6 +29,7 @@ using CYSAREX.Preview.Interfaces;
 using TS.UI;
 using TS.UI.Controls;
 using TS.UI.Presentations;
+using RelayCommand = TS.UI.Presentations.RelayCommand;
 using System.ComponentModel.Composition;
 using MessageBoxResult = TS.UI.Controls.MessageBoxResult;
 

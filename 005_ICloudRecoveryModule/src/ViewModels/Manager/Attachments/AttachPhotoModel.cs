@@ -10,8 +10,6 @@ using ICloudRecovery.Module.Model;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
 using ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
 using ICloudRecovery.Module.Views.Manager.Attachments;
-using MediaToolkit;
-using Microsoft.WindowsAPICodePack.Shell;
 using CYSAREX.Preview.Enums;
 using UltDataLibs.DataAnalysis;
 

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.ComponentModel;
-using ICloudRecovery.Module.Views.Component.CustomControl.Extends;
 using System.Runtime.CompilerServices;
 using System.Data.SQLite;
 using System.Windows;

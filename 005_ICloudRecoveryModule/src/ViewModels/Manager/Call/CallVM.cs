@@ -14,13 +14,8 @@ using ICloudRecovery.Module.Views.Manager.Call;
 using ICloudRecovery.Module.ViewModels.Manager.Photos;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
 using ICloudRecovery.Module.Dialog;
-using AppService.Selection;
 using System.Windows;
-using AppService.Dialog;
 using AppService.Component;
-using ICloudRecovery.Module.Engine;
-using ICloudRecovery.Module.Constants;
-using ICloudRecovery.Module.Import;
 using TS.DeviceProcessor.Session;
 using System.ComponentModel.Composition;
 

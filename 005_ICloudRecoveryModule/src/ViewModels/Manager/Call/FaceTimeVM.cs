@@ -1,9 +1,6 @@
 using AppService.Component;
-using ICloudRecovery.Module.Core.Extensions;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
-using ICloudRecovery.Module.Service;
-using ICloudRecovery.Module.ViewModels.Common;
 using ICloudRecovery.Module.ViewModels.Manager.Call;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
 using ICloudRecovery.Module.ViewModels.Manager.Photos;

@@ -10,22 +10,14 @@ using System.Windows;
 using System.ComponentModel.Composition;
 using TS.Foundation.Constants;
 using UltData.Data;
-using DeviceProcessor.Util;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
 using TS.Foundation.MEF;
 using System.Runtime.CompilerServices;
-using DeviceProcessor.Model.SwitchData;
 using ICloudRecovery.Module.ViewModels.Manager.Note;
 using ICloudRecovery.Module.Enum;
-using ICloudRecovery.Module.Extentions;
 using UltData.Extention;
-using ICloudRecovery.TS.Service.ViewModels;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Themes.Controls;
-using AppService.Device;
-using DeviceProcessor.Model;
-using AppService.Foundation.MEF;
-using ICloudRecovery.Module.DataBackup;
 using ICloudRecovery.Module.ViewModels.Manager.Photos;
 
 namespace ICloudRecovery.Module.ViewModels.Manager.CallRecording

@@ -1,5 +1,4 @@
 using ICloudRecovery.Module.Views.Content;
-using ICloudRecovery.Module.Views.Manager.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,8 +13,6 @@ using ICloudRecovery.Module.Enum;
 using AppService.Component;
 using AppService.Core;
 using AppService.VVM;
-using ICloudRecovery.Module.Result;
-using ICloudRecovery.Module.Service.Ultils;
 using Ultils;
 
 namespace ICloudRecovery.Module.ViewModels.Manager.Contacts

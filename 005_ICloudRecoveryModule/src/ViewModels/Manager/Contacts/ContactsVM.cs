@@ -1,6 +1,5 @@
 using AppService.Component;
 using AppService.Core;
-using AppService.Log;
 using AppService.VVM;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
@@ -16,10 +15,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using TS.UI.Presentations;
-using AppService.Tool;
-using ICloudRecovery.Module.Views.Main;
 using ICloudRecovery.Module.Views.Manager.Contact;
-using ICloudRecovery.Module.UControls.Manager;
 
 namespace ICloudRecovery.Module.ViewModels.Manager.Contacts
 {

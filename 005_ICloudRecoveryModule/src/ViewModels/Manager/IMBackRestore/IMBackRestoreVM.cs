@@ -20,6 +20,7 @@ using log4net;
 using TS.Common.Helper;
 using TS.Foundation.Data.Backup;
 using TS.UI.Presentations;
+using ILog = log4net.ILog;
 
 namespace ICloudRecovery.Module.ViewModels.Manager.IMBackRestore
 {

@@ -1,5 +1,6 @@
 using AppService.Component;
 using AppService.Core;
+using IoC = AppService.Core.IoC;
 using AppService.VVM;
 using ICloudRecovery.Module.Dialogs;
 using ICloudRecovery.Module.Enum;

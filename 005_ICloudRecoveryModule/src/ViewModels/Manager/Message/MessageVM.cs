@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using AppService.Component;
-using AppService.Component.Components;
+using static AppService.Component.Components;
 using AppService.Core;
 using AppService.VVM;
 using ICloudRecovery.Module.Enum;

@@ -18,6 +18,7 @@ using TS.ControlLibV2.Commands;
 using TS.ControlLibV2.Extends;
 using CYSAREX.Preview.Enums;
 using TS.UI.Presentations;
+using RelayCommand = TS.UI.Presentations.RelayCommand;
 
 namespace ICloudRecovery.Module.ViewModels.Manager.Music
 {

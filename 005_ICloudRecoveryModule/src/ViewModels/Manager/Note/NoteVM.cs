@@ -2,15 +2,12 @@ using AppService;
 using AppService.Component;
 using DeviceProcessor.Extends;
 using ICloudRecovery.Module.Enum;
-using ICloudRecovery.Module.GuideSys.WpfGuideView;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Model;
-using ICloudRecovery.Module.ViewModels.DBControl;
 using ICloudRecovery.Module.ViewModels.Manager.Photos;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
 using ICloudRecovery.Module.Views.Content;
 using ICloudRecovery.Module.Views.Manager.Note;
-using ICloudRecovery.Module.Views.Manager.WhatsApp;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -23,7 +20,6 @@ using TS.ControlLibV2.Extends;
 using TS.UI.Presentations;
 using UltDataLibs;
 using UltDataLibs.DataAnalysis;
-using SafeThread = TS.ControlLibV2.Extends.SafeThread;
 
 namespace ICloudRecovery.Module.ViewModels.Manager.Note
 {

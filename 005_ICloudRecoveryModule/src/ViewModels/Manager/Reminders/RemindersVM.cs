@@ -205,7 +205,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Reminders
             // check box matches this one.
             var dataType = DataManageVM.Instance.DataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.Reminders);
             dataType.SelectedType = reminders.SelectedType;
-            ICloudRecovery.Module.Common.SelectAllSelecteCtlType();
+            ICloudRecovery.Module.ViewModels.Common.SelectAllSelecteCtlType();
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Reminders
                 dataType.SelectedType = DataSelectedType.PartSelect;
                 Instance.SelectedType = DataSelectedType.PartSelect;
             }
-            ICloudRecovery.Module.Common.SelectAllSelecteCtlType();
+            ICloudRecovery.Module.ViewModels.Common.SelectAllSelecteCtlType();
         }
 
         // 显示筛选

@@ -17,7 +17,6 @@ using TS.UI.Presentations;
 using UltDataLibs.DataAnalysis;
 using System.Runtime.Versioning;
 using System.Windows;
-using ICloudRecovery.Module.Clss;
 
 
 namespace ICloudRecovery.Module.ViewModels.Manager.Safari

@@ -14,6 +14,7 @@ using TS.ControlLibV2.Commands;
 using TS.ControlLibV2.Extends;
 using CYSAREX.Preview.Interfaces;
 using TS.UI.Presentations;
+using RelayCommand = TS.UI.Presentations.RelayCommand;
 using static AppService.Component.Components;
 
 namespace ICloudRecovery.Module.ViewModels.Manager.Videos

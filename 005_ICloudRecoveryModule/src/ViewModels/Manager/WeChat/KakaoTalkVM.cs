@@ -12,15 +12,11 @@ using ICloudRecovery.Module;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.ViewModels;
-using ICloudRecovery.Module.ViewModels.AcquireDataDevice;
-using ICloudRecovery.Module.ViewModels.BackupRestore;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
 using ICloudRecovery.Module.ViewModels.Manager.Photos;
-using ICloudRecovery.Module.ViewModels.OtherMethods;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
 using ICloudRecovery.Module.Views.Content;
 using ICloudRecovery.Module.Views.Manager.KakaoTalk;
-using ICloudRecovery.Module.Views.Service;
 using System.Text;
 
 namespace ICloudRecovery.Module.ViewModels.Manager.WeChat

@@ -2,7 +2,6 @@ using AppService.Component;
 using AppService.VVM;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
-using ICloudRecovery.Module.ViewModels.Datas;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
 using ICloudRecovery.Module.ViewModels.Manager.Photos;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;

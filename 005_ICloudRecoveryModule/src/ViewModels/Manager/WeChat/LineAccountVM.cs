@@ -1,7 +1,6 @@
 using AppService.VVM;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
-using ICloudRecovery.Module.Template;
 using ICloudRecovery.Module.Views.Content;
 using ICloudRecovery.Module.Views.Manager.Line;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
@@ -589,7 +588,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
             else
                 parentDataModel.SelectedType = ICloudRecovery.Module.Enum.DataSelectedType.PartSelect;
             // Runs after the category state is set, so the select-all control reads the new value.
-            ICloudRecovery.Module.Common.SelectAllSelecteCtlType();
+            ICloudRecovery.Module.ViewModels.Common.SelectAllSelecteCtlType();
         }
 
         #endregion

@@ -9,7 +9,6 @@ using System.Windows.Media.Imaging;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;
 using ICloudRecovery.Module.Controls;
 using System.IO;
-using CYSAREX.Preview.SubPreview;
 using System.Windows.Threading;
 using TS.UI.Presentations;
 using ICloudRecovery.Module.Views.Manager.Photo;

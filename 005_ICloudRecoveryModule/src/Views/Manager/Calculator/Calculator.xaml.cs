@@ -36,7 +36,7 @@ namespace ICloudRecovery.Module.Views.Manager.Calculator
                 item.SelectedType = Enum.DataSelectedType.PartSelect;
             // Runs after the entry's state is updated, so the overall selection control sees the
             // new value.
-            Common.SelectAllSelecteCtlType();
+            ViewModels.Common.SelectAllSelecteCtlType();
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)

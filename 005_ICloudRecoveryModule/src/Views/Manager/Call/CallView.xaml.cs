@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using ICloudRecovery.Module.ViewModels.Manager.Call;
-using ICloudRecovery.Module.ViewModels.Manager.Housework;
 
 namespace ICloudRecovery.Module.Views.Manager.Call
 {

@@ -1,8 +1,5 @@
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Manager;
-using ICloudRecovery.Module.Util;
-using ICloudRecovery.Module.ViewModels.Manager.Im;
-using ICloudRecovery.Module.Views.Common;
 using System.Windows;
 
 namespace ICloudRecovery.Module.Views.Manager.IMBackRestore

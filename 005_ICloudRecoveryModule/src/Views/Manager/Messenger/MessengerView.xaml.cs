@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ICloudRecovery.Module.ViewModels.Manager.Messenger;
 
 namespace ICloudRecovery.Module.Views.Manager.Messenger
 {

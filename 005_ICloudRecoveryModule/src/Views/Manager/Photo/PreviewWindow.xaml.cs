@@ -19,8 +19,8 @@ using System.Windows.Media.Imaging;
 using CYSAREX.Preview.Enums;
 using ICloudRecovery.Module.ViewModels.FormatConvert;
 using TS.MvvmLight.Messaging;
-using TS.ControlLibV2.Helpers;
 using log4net;
+using ILog = log4net.ILog;
 
 namespace ICloudRecovery.Module.Views.Manager.Photo
 {
@@ -226,7 +226,7 @@ namespace ICloudRecovery.Module.Views.Manager.Photo
 
         private void Preview_CheckedChanged(object sender, RoutedEventArgs e)
         {
-            Messenger.Default.Send(true, TypeCheckToken.Checked);
+            TS.MvvmLight.Messaging.Messenger.Default.Send(true, TypeCheckToken.Checked);
             this.CheckedChanged?.Invoke(sender, e);
         }
 

@@ -1,11 +1,7 @@
 using ICloudRecovery.Module.Controls;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Model;
-using ICloudRecovery.Module.TS.Service;
-using ICloudRecovery.Module.Util;
 using ICloudRecovery.Module.ViewModels;
-using ICloudRecovery.Module.ViewModels.Manager.ICloud;
-using ICloudRecovery.Module.Views.Common;
 using System.Windows;
 using System.Windows.Controls;
 using UltData.Libs;

@@ -1,7 +1,4 @@
 using ICloudRecovery.Module.Controls;
-using ICloudRecovery.Module.TS.Service;
-using ICloudRecovery.Module.ViewModels.Manager.ICloud;
-using ICloudRecovery.Module.Views.Common;
 using System.Windows;
 using System.Windows.Controls;
 using UltData.Libs;

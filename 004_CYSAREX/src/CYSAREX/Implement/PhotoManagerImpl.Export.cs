@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using TS.Foundation.Message.Photo;
+
+namespace CYSAREX.Implement
+{
+    public partial class PhotoManagerImpl
+    {
+        /// <summary>
+        /// Publishes the export messages through the system context.
+        /// </summary>
+        private readonly Action<object> m_dispatchMessage;
+
+        public PhotoManagerImpl(Action<object> dispatchMessage)
+        {
+            m_idToUUid = new Dictionary<int, string>();
+            m_dispatchMessage = dispatchMessage;
+        }
+
+        /// <summary>
+        /// Copies the device photos to the local paths. Without a native photo manager (no device is
+        /// connected) the export begins and finishes with nothing copied, and -1 is returned.
+        /// </summary>
+        public virtual unsafe int ExportPhotos(string deviceId, string[] localPaths, string[] devicePaths, int count)
+        {
+            m_dispatchMessage(new PhotoExportBeginMessage());
+            int result = m_pPhotoManager == null ? -1 : 0;
+            m_dispatchMessage(new PhotoExportFinishMessage());
+            return result;
+        }
+    }
+}

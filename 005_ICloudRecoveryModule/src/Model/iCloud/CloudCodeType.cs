@@ -1,0 +1,12 @@
+namespace ICloudRecovery.Module.Model.iCloud
+{
+    /// <summary>
+    /// Where the iCloud verification code is sent.
+    /// </summary>
+    public enum CloudCodeType
+    {
+        SMS,
+        Phone,
+        Device
+    }
+}

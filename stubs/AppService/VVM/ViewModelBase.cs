@@ -1,0 +1,39 @@
+// Stand-in for the host shell's view-model base (AppService.VVM.ViewModelBase / IView / BaseView).
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Windows.Controls;
+using AppService.Component;
+
+namespace AppService.VVM
+{
+    public interface IView
+    {
+    }
+
+    public class BaseView : UserControl, IView
+    {
+    }
+
+    public class ViewModelBase : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>The shell's logger.</summary>
+        protected ILog Logger => Components.Logger;
+
+        public void RaisePropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>Called by the shell when the view model becomes the active one.</summary>
+        public virtual void OnActivate()
+        {
+        }
+
+        /// <summary>Called by the shell once the view bound to this view model has loaded.</summary>
+        public virtual void OnViewLoaded(IView view)
+        {
+        }
+    }
+}

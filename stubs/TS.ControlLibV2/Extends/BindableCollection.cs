@@ -1,0 +1,34 @@
+// Stand-in for the control library's bindable collection (TS.ControlLibV2.Extends.BindableCollection<T>).
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+
+namespace TS.ControlLibV2.Extends
+{
+    public class BindableCollection<T> : ObservableCollection<T>
+    {
+        public BindableCollection()
+        {
+        }
+
+        public BindableCollection(IEnumerable<T> collection)
+            : base(collection)
+        {
+        }
+
+        public void AddRange(IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                Items.Add(item);
+            }
+            Refresh();
+        }
+
+        /// <summary>Tells the bindings to read the whole collection again.</summary>
+        public void Refresh()
+        {
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+    }
+}
