@@ -102,7 +102,7 @@ namespace TS.Foundation.Data.Contact
     {
         public string ID { get; set; }
         public string Key { get; set; }
-        public string ContactID { get; set; }
+        public int ContactID { get; set; }
         public string Prefix { get; set; }
         public string FirstName { get; set; }
         public string MiddleName { get; set; }
@@ -194,11 +194,19 @@ namespace TS.Foundation.Data.Message
         FAILED_RECEIVED,
         FAILED_SENDED,
         DRAFT,
+        SendText,
+        SendFile,
+        RecvText,
+        RecvFile,
+        DataPull,
         Receive = RECEIVED,
         Send = SENDED,
         ReceiveFailed = FAILED_RECEIVED,
         SendFailed = FAILED_SENDED,
         Draft = DRAFT,
+        Received = RECEIVED,
+        Sent = SENDED,
+        Failed = FAILED_SENDED,
     }
 
     /// <summary>Kind of a message content; the upper-case names are the same values.</summary>
@@ -216,13 +224,22 @@ namespace TS.Foundation.Data.Message
         FILE = File,
     }
 
+    public class MessageContentWrapper
+    {
+        public string Title { get; set; }
+        public string Content { get; set; }
+        public DateTime Date { get; set; }
+        public MessageContentType ContentTypeFlag { get; set; }
+        public MessageType Type { get; set; }
+    }
+
     public class MessageInfoWrapper
     {
         public string Name { get; set; }
         public string Phone { get; set; }
         public string Email { get; set; }
         public string LocalAccount { get; set; }
-        public List<TS.Foundation.Data.Restore.MessageContentWrapper> Contents { get; set; }
+        public List<MessageContentWrapper> Contents { get; set; }
     }
 }
 
@@ -255,15 +272,6 @@ namespace TS.Foundation.Data.Restore
         Kik = KikMessages,
         Viber = ViberMessages,
         Tango = TangoMessages,
-    }
-
-    public class MessageContentWrapper
-    {
-        public string Title { get; set; }
-        public string Content { get; set; }
-        public DateTime Date { get; set; }
-        public TS.Foundation.Data.Message.MessageContentType ContentTypeFlag { get; set; }
-        public TS.Foundation.Data.Message.MessageType Type { get; set; }
     }
 }
 
@@ -349,11 +357,26 @@ namespace TS.Foundation.Data.Device
 {
     public interface IDeviceContext
     {
+        string DeviceID { get; }
+        string DeviceName { get; }
+        string DeviceType { get; }
+        DeviceMode Mode { get; }
+        bool IsTrust { get; }
+        TS.Foundation.Message.Device.DeviceProperty Property { get; }
     }
 
     public enum RestoreAppType
     {
         WhatsApp,
+        WhatsAppB,
+        WeChat,
+        Line,
+        Viber,
+        Kik,
+        IM_WHATSAPP,
+        IM_WECHAT,
+        IM_LINE,
+        IM_VIBER,
     }
 
     public enum BackupPasswordOperation
@@ -374,6 +397,9 @@ namespace TS.Foundation.Data.iCloud
     public enum iCloudType
     {
         FindMyiPhone,
+        iCloudType_findiphone = FindMyiPhone,
+        FindMyIphone = FindMyiPhone,
+        iCloudFindMyIphone = FindMyiPhone,
     }
 }
 

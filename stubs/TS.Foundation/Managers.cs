@@ -160,10 +160,14 @@ namespace TS.Foundation
 
     public interface IFileManager
     {
+        int GetFile(string deviceId, string remotePath, string localPath, ProgressEventHandler progress);
+        List<TS.Foundation.Data.File.FileInfo> ListFile(string deviceId, string remotePath, ProgressEventHandler progress);
+        void CancelOperation();
     }
 
     public interface IDeviceMediaManager
     {
+        int GetVideoImage(string videoPath, int second, int width, int height, ref byte[] image);
     }
 
     public interface ILocalMediaManager

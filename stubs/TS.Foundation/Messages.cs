@@ -103,6 +103,10 @@ namespace TS.Foundation.Message.Device
 
     public class DeviceProperty
     {
+        public string UniqueDeviceID { get; set; }
+        public string DeviceName { get; set; }
+        public string ProductType { get; set; }
+        public string ProductVersion { get; set; }
     }
 
     public class DeviceBatteryProperty

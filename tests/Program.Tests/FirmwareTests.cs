@@ -23,7 +23,6 @@ namespace Program.Tests
             "<key>20G75</key><dict><key>Restore</key><dict><key>ProductVersion</key><string>16.6</string><key>BuildVersion</key><string>20G75</string><key>FirmwareURL</key><string>http://example.invalid/b/iPhone9,1_16.6_20G75_Restore.ipsw</string></dict></dict>" +
             "</dict></dict></dict></dict></dict></plist>";
 
-        private static readonly object Gate = new object();
         private static int _port;
         private readonly HttpListener _listener = new HttpListener();
 
@@ -37,7 +36,6 @@ namespace Program.Tests
 
         public FirmwareTests()
         {
-            Monitor.Enter(Gate);
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             _port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -100,7 +98,6 @@ namespace Program.Tests
         public void Dispose()
         {
             _listener.Close();
-            Monitor.Exit(Gate);
         }
 
         [Theory]

@@ -6,7 +6,6 @@ using System.Windows.Media.Imaging;
 using TS.Json;
 using log4net;
 using TS.Common.Helper;
-using TS.Common.Converter;
 
 namespace ICloudRecovery.Module.Controls
 {

@@ -10,7 +10,6 @@ using AppService;
 using System.Windows.Interop;
 using AppService.Component;
 using System.Diagnostics;
-using TSUI.MessageBox;
 using ICloudRecovery.Module.ViewModels.Manager.WeChat;
 using ICloudRecovery.Module.Enum;
 

@@ -347,7 +347,8 @@ namespace ICloudRecovery.Module.Hosting
             System.ComponentModel.Composition.AttributedModelServices.AddExportedValue(batch, eventAggregator);
             System.ComponentModel.Composition.AttributedModelServices.AddExportedValue(batch, applicationContext);
 
-            var catalog = new System.ComponentModel.Composition.Hosting.AggregateCatalog();
+            var catalog = new System.ComponentModel.Composition.Hosting.AggregateCatalog(
+                new System.ComponentModel.Composition.Hosting.AssemblyCatalog(typeof(CYSAREX.Implement.SystemContextImpl).Assembly));
             _container = new System.ComponentModel.Composition.Hosting.CompositionContainer(catalog);
             System.ComponentModel.Composition.AttributedModelServices.AddExportedValue(batch, _container);
             System.ComponentModel.Composition.AttributedModelServices.AddExportedValue(batch, catalog);

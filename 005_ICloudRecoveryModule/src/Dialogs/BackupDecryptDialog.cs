@@ -23,13 +23,11 @@ using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Hosting;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
-using TS.Foundation.Route;
 using ICloudRecovery.Themes.Controls;
 using ICloudRecovery.Themes.Helper;
 using ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
 using ICloudRecovery.Module.ViewModels;
 using ICloudRecovery.Module.Views;
-using TS.Foundation.Device;
 using TSCommon;
 using ILog = log4net.ILog;
 

@@ -9,6 +9,7 @@ namespace ICloudRecovery.Module.Enum
         /// </summary>
         Scanning,
         Completed,
-        Stoped
+        Stoped,
+        Opened
     }
 }

@@ -44,6 +44,8 @@ namespace ICloudRecovery.Module.Enum
         /// </summary>
         ClickExitRecovery,
         StopScan = Auto_ScanStopped,
-        ScanEnd = Auto_ScanCompleted
+        ScanEnd = Auto_ScanCompleted,
+        ScanCompleted = Auto_ScanCompleted,
+        StopScanCompleted = Auto_ScanStopped
     }
 }

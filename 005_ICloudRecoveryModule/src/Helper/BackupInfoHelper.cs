@@ -1,14 +1,11 @@
 using System;
 using System.Security.Cryptography;
-using AgentSupport;
 using AppService.Core;
 using ICloudRecovery.Module.Manager;
 using TS.Common;
 using TS.Common.Helper;
 using TS.Common.PList;
 using TS.Common.PList.Nodes;
-using TS.Common.SQLite;
-using TS.Foundation.MessageManager;
 using TS.Foundation.Message.Device;
 using System.IO;
 using System.Runtime.Serialization.Json;

@@ -11,13 +11,12 @@ using System.Windows.Threading;
 using UltDataLibs.DataAnalysis;
 using UltDataLibs.JsonAnalysis;
 using GalaSoft.MvvmLight.Messaging;
-using UltDataLibs.Protobuf.Assistant;
-using UltDataLibs.Protobuf.BackupServices;
 using ICloudRecovery.Module.Model;
 using System.Linq.Expressions;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
 using System.Collections.Concurrent;
 using TS.Common.Helper;
+using BackupOptionType = TS.Foundation.Data.Backup.BackupOptionType;
 
 namespace ICloudRecovery.Module.Helper
 {
@@ -105,9 +104,9 @@ namespace ICloudRecovery.Module.Helper
                     var type = DataSelectVM.Instance.BackupSolution;
                     var bHavePhoto = DataSelectVM.Instance.m_bHaveExportPhoto;
                     var bHaveVoiceMemo = DataSelectVM.Instance.m_bHaveExportVoiceMemo;
-                    var aaa = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == Model.DataType.MediaTvVideos);
-                    var bbb = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == Model.DataType.MediaMusic);
-                    var ccc = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == Model.DataType.MediaRingtones);
+                    var aaa = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == BackupOptionType.MediaTvVideos);
+                    var bbb = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == BackupOptionType.MediaMusic);
+                    var ccc = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == BackupOptionType.MediaRingtones);
                     // Photo routing depends on TV videos or music being selected, and voice memo
                     // routing on ringtones. All three items are expected in DataTypeItems.
                     var bMedia = aaa.IsSelected || bbb.IsSelected;
@@ -222,9 +221,9 @@ namespace ICloudRecovery.Module.Helper
 
                 var bHavePhoto = DataSelectVM.Instance.m_bHaveExportPhoto;
                 var bHaveVoiceMemo = DataSelectVM.Instance.m_bHaveExportVoiceMemo;
-                var aaa = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == Model.DataType.MediaTvVideos);
-                var bbb = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == Model.DataType.MediaMusic);
-                var ccc = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == Model.DataType.MediaRingtones);
+                var aaa = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == BackupOptionType.MediaTvVideos);
+                var bbb = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == BackupOptionType.MediaMusic);
+                var ccc = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == BackupOptionType.MediaRingtones);
                 var bMedia = aaa.IsSelected || bbb.IsSelected;
                 var bMediaRingtones = ccc.IsSelected;
                 if (bHavePhoto)

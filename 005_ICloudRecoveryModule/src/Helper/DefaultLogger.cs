@@ -12,6 +12,11 @@ namespace ICloudRecovery.Module.Helper
             ICR_LogHelper.WriteLog(message);
         }
 
+        public void Error(string message)
+        {
+            ICR_LogHelper.WriteLog(message);
+        }
+
         public void Error(Exception ex)
         {
             ICR_LogHelper.WriteLog(ex?.Message, ex);

@@ -9,7 +9,7 @@ namespace ICloudRecovery.Module.Helper
     /// Maps data-manage types to the analytics data types used when reporting which kind of data
     /// was shown.
     /// </summary>
-    public class ICR_DataTypeMapHelper
+    public static class ICR_DataTypeMapHelper
     {
         public static readonly Dictionary<DataManageType, GAShowDataType> _Theremap = new Dictionary<DataManageType, GAShowDataType>
         {
@@ -28,7 +28,7 @@ namespace ICloudRecovery.Module.Helper
         /// Returns GAShowDataType.None for any type without an entry, so callers never see a
         /// missing-key exception.
         /// </summary>
-        public static GAShowDataType ThereMap(DataManageType sources)
+        public static GAShowDataType ThereMap(this DataManageType sources)
         {
             if (_Theremap.TryGetValue(sources, out GAShowDataType result))
             {

@@ -261,6 +261,30 @@ namespace ICloudRecovery.Module.Helper
         }
 
         /// <summary>
+        /// Deletes the folders in the backup folder that hold no backup of the history (left by
+        /// backups that did not finish).
+        /// </summary>
+        public static void BackupDeleteExtraFiles()
+        {
+            if (!Directory.Exists(BackupHistoryPath))
+            {
+                return;
+            }
+            var recordPaths = HistoryRecordSqliteHelper.Instance.ReadAll()
+                .Where(x => !string.IsNullOrEmpty(x.FolderPath))
+                .Select(x => Path.GetFullPath(x.FolderPath).TrimEnd('\\') + "\\")
+                .ToList();
+            foreach (var dir in Directory.GetDirectories(BackupHistoryPath))
+            {
+                string prefix = Path.GetFullPath(dir).TrimEnd('\\') + "\\";
+                if (!recordPaths.Any(p => p.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)))
+                {
+                    CmdHelper.DelDir(dir);
+                }
+            }
+        }
+
+        /// <summary>
         /// 创建目录
         /// </summary>
         public static string CreateDir(string dir)

@@ -14,7 +14,7 @@ namespace ICloudRecovery.Module.Helper
 {
     public static class ICR_FilePathHelper
     {
-        public static string ReplaceInvalidChars(string strFilePath, string strNewChar = "_")
+        public static string ReplaceInvalidChars(this string strFilePath, string strNewChar = "_")
         {
             if (strFilePath.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
             {

@@ -1,7 +1,6 @@
     using NReco.VideoInfo;
     using DeviceProcessor;
     using DeviceProcessor.Enums.Interlayers;
-    using UltData.Driver;
 
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.Enum;

@@ -43,6 +43,11 @@ namespace ICloudRecovery.Module.Helper
             BasicConfigurator.Configure(appender);
         }
 
+        public static void WriteLog(Exception ex)
+        {
+            _logger.Error(ex?.Message, ex);
+        }
+
         public static void WriteLog(string message, Exception ex = null)
         {
             if (ex == null)

@@ -32,7 +32,7 @@ namespace ICloudRecovery.Module.Helper
         private static Thread _parseThread;
         private static Action<byte[]> _saveAction;
         private static int _lastId;
-        private static long _parsing;
+        private static long _pending;
         private static long _scanTotalFileCount;
         private static long _scanTotalFileSize;
 
@@ -119,6 +119,7 @@ namespace ICloudRecovery.Module.Helper
         {
             if (buffer != null)
             {
+                Interlocked.Increment(ref _pending);
                 _queue.Add(buffer);
             }
         }
@@ -146,6 +147,7 @@ namespace ICloudRecovery.Module.Helper
             byte[] buffer;
             while (_queue.TryTake(out buffer))
             {
+                Interlocked.Decrement(ref _pending);
             }
         }
 
@@ -154,7 +156,7 @@ namespace ICloudRecovery.Module.Helper
         /// </summary>
         public static void WaitQueueCompleted(Action completed)
         {
-            while (_queue.Count > 0 || Interlocked.Read(ref _parsing) == 1)
+            while (Interlocked.Read(ref _pending) > 0)
             {
                 if (_parseThread == null || !_parseThread.IsAlive)
                 {
@@ -349,7 +351,6 @@ namespace ICloudRecovery.Module.Helper
 
         private static void ParseOne(byte[] buffer)
         {
-            Interlocked.Exchange(ref _parsing, 1);
             try
             {
                 _saveAction?.Invoke(buffer);
@@ -361,7 +362,7 @@ namespace ICloudRecovery.Module.Helper
             }
             finally
             {
-                Interlocked.Exchange(ref _parsing, 0);
+                Interlocked.Decrement(ref _pending);
             }
         }
 

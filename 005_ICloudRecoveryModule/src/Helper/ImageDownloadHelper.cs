@@ -202,7 +202,7 @@ namespace ICloudRecovery.Module.Helper
                 ImageExtension imageExtension;
                 try
                 {
-                    imageExtension = (ImageExtension)Enum.Parse(typeof(ImageExtension), fileclass);
+                    imageExtension = (ImageExtension)System.Enum.Parse(typeof(ImageExtension), fileclass);
                 }
                 catch
                 {

@@ -338,7 +338,7 @@ namespace ICloudRecovery.Module.Helper
             return msg.Code;
         }
 
-        public int StartDownloadAccountBackup(string udid, uint filter)
+        public int StartDownloadAccountBackup(string udid, uint filter = uint.MaxValue)
         {
             var msg = SendBackupMsg<string>(ICloudBackupPipeCmd.StartDownloadAccountBackup, Tuple.Create(udid, filter));
             LastMessage = msg?.Msg ?? string.Empty;
@@ -405,7 +405,7 @@ namespace ICloudRecovery.Module.Helper
             }
         }
 
-        public int StopCurrentTask(bool stop)
+        public int StopCurrentTask(bool stop = true)
         {
             var msg = SendBackupMsg<string>(ICloudBackupPipeCmd.Stop, Tuple.Create(stop));
             LastMessage = msg?.Msg ?? string.Empty;

@@ -6,7 +6,6 @@ using ICloudRecovery.Service.ManagerEncaps;
 using System;
 using TS.Common;
 using TS.Foundation.Message.Device;
-using TS.Foundation.MessageManager;
 
 namespace ICloudRecovery.Module.Helper
 {

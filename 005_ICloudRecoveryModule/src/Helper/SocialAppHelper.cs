@@ -9,7 +9,6 @@ using TS.Common.PList;
 using TS.Common.PList.Nodes;
 using TS.Foundation;
 using TS.Foundation.Data;
-using TS.Foundation.Data.App;
 using TS.Foundation.Data.Backup;
 using TS.Foundation.Data.Device;
 using TS.UI.Controls;
@@ -248,7 +247,7 @@ namespace ICloudRecovery.Module.Helper
                                 backupInfo.IsEncrypted = ((rootDic["IsEncrypted"] as BooleanNode).Value);
                                 // The date is converted to local time before formatting. The
                                 // info.plist step below may overwrite it.
-                                backupInfo.Date = TS.Foundation.Data.TimeHelper.ToStr((rootDic["Date"] as DateNode).Value.ToLocalTime());
+                                backupInfo.Date = ICloudRecovery.Module.Helper.TimeHelper.ToStr((rootDic["Date"] as DateNode).Value.ToLocalTime());
                                 var lockdown = rootDic["Lockdown"] as DictionaryNode;
                                 backupInfo.Name = (lockdown["DeviceName"] as StringNode).Value;
                                 // Model is built as the mapped model name plus " (iOS <version>)",
@@ -278,7 +277,7 @@ namespace ICloudRecovery.Module.Helper
                                 var root1 = PList.Load(filestream) as DictionaryNode;
                                 // "Last Backup Date" overrides the manifest date whenever it can
                                 // be read. Any failure keeps the earlier value.
-                                backupInfo.Date = TS.Foundation.Data.TimeHelper.ToStr((root1["Last Backup Date"] as DateNode).Value.ToLocalTime());
+                                backupInfo.Date = ICloudRecovery.Module.Helper.TimeHelper.ToStr((root1["Last Backup Date"] as DateNode).Value.ToLocalTime());
                                 ICR_LogHelper.WriteLog("Read backup file info from info.plist." + $"Last Backup Date ={backupInfo.Date}");
                             }
                         }

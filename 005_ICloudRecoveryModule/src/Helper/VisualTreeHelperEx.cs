@@ -11,7 +11,7 @@ namespace ICloudRecovery.Module.Helper
         /// <summary>
         /// First descendant of type T (depth first) whose Name matches, or any name when name is null or empty.
         /// </summary>
-        public static T GetChildObject<T>(DependencyObject obj, string name = null) where T : FrameworkElement
+        public static T GetChildObject<T>(this DependencyObject obj, string name = null) where T : FrameworkElement
         {
             if (obj == null)
             {
@@ -37,7 +37,7 @@ namespace ICloudRecovery.Module.Helper
         /// <summary>
         /// Nearest ancestor of type T whose Name matches, or any name when name is null or empty.
         /// </summary>
-        public static T GetParentObject<T>(DependencyObject obj, string name = null) where T : FrameworkElement
+        public static T GetParentObject<T>(this DependencyObject obj, string name = null) where T : FrameworkElement
         {
             var parent = obj == null ? null : VisualTreeHelper.GetParent(obj);
             while (parent != null)

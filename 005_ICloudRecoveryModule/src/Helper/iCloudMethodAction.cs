@@ -183,14 +183,14 @@ namespace ICloudRecovery.Module.Helper
             TwoStepVerifyAction?.Invoke();
         }
 
-        internal static void NotifyGa(string category, string action, string func_name, Dictionary<string, string> labels = null)
+        internal static void NotifyGa(string category, string action, string func_name = null, Dictionary<string, string> dataDict = null)
         {
             iCloudOnGaNotify?.Invoke(new iCloudGaNotifyEventArgs
             {
                 Category = category,
                 Action = action,
                 Func_name = func_name,
-                Labels = labels
+                Labels = dataDict
             });
         }
 

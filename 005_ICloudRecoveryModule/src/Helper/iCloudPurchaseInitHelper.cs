@@ -17,7 +17,6 @@ using System.Windows.Media;
 using System.Xml;
 using TS.ControlLibV2.Controls;
 using TS.Foundation.Data.Backup;
-using TS.Common.Util;
 
 namespace ICloudRecovery.Module.Helper
 {

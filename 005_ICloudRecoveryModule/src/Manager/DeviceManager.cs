@@ -15,7 +15,6 @@ using AppService.Component;
 using TS.Foundation;
 using ICloudRecovery.Module.Helper;
 using TS.Foundation.Data.File;
-using TS.Foundation.Data.Json;
 using Newtonsoft.Json;
 using FileInfo = TS.Foundation.Data.File.FileInfo;
 using IDeviceContext = TS.Foundation.Data.Device.IDeviceContext;
@@ -245,7 +244,7 @@ namespace ICloudRecovery.Module.Manager
       }
     }
 
-    public DeviceDiskInfo GetCurDeviceDiskInfo(bool bNeedDetail)
+    public DeviceDiskInfo GetCurDeviceDiskInfo(bool bNeedDetail = false)
     {
       if (deviceMgr != null) {
         string strUuid = GetCurDeviceId();

@@ -6,7 +6,6 @@ using System.Runtime.ExceptionServices;
 using System.Windows;
 using AppService.Core;
 using ICloudRecovery.Module.Enum;
-using UltData.Libs;
 using ICloudRecovery.Module.Helper;
 using ILog = log4net.ILog;
 
@@ -114,7 +113,7 @@ namespace ICloudRecovery.Module.Manager
 
     [HandleProcessCorruptedStateExceptions]
     [System.Security.SecurityCritical]
-    public void SendMultiCoreFuncLabelGAReportAsyn(CoreFunc coreFunc, string eventType, int stepNum, GACategory category, GAction action, Dictionary<string, string> labels, string result_lable = "")
+    public void SendMultiCoreFuncLabelGAReportAsyn(CoreFunc coreFunc, string eventType, int stepNum, GACategory category, GAction action, Dictionary<string, string> dicLabels = null, string result_lable = "")
     {
     }
     

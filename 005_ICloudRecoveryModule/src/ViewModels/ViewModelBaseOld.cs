@@ -21,7 +21,7 @@ namespace ICloudRecovery.Module.ViewModels
         {
         }
 
-        protected virtual void RaisePropertyChanged(string propertyName)
+        protected virtual void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
             // The handler is copied to a local so an unsubscribe on another thread between the
             // check and the call cannot leave it null.

@@ -10,7 +10,6 @@ using TS.UI.Presentations;
 using System.Windows.Interop;
 using ICloudRecovery.Module.Enum;
 using TS.MvvmLight.Messaging;
-using TS.Foundation.IO;
 using ICloudRecovery.Module.ViewModels;
 using ICloudRecovery.Module.Model;
 

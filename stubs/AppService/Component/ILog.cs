@@ -7,6 +7,8 @@ namespace AppService.Component
     {
         void Info(string message);
 
+        void Error(string message);
+
         void Error(Exception ex);
 
         void Error(string message, Exception ex);

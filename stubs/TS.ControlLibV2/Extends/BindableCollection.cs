@@ -16,11 +16,19 @@ namespace TS.ControlLibV2.Extends
         {
         }
 
-        public void AddRange(IEnumerable<T> items)
+        /// <summary>Adds the items at index, or at the end when index is negative.</summary>
+        public void AddRange(IEnumerable<T> items, int index = -1)
         {
             foreach (var item in items)
             {
-                Items.Add(item);
+                if (index < 0)
+                {
+                    Items.Add(item);
+                }
+                else
+                {
+                    Items.Insert(index++, item);
+                }
             }
             Refresh();
         }

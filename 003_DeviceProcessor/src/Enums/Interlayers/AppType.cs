@@ -148,8 +148,8 @@ namespace DeviceProcessor.Enums.Interlayers
         /// Calculator
         /// </summary>
         Calculator,
+        Unknown,
         Album = Photo,
-        IMessage = Sms,
-        Unknown
+        IMessage = Sms
     }
 }

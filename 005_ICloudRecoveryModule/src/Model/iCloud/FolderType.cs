@@ -1,7 +1,9 @@
 namespace ICloudRecovery.Module.Model.iCloud
 {
     /// <summary>
-    /// Kind of files an iCloud folder groups.
+    /// Kind of an iCloud file (lettered in display order: photos, videos, documents, audio,
+    /// archives, notes, others, all) and kind of the file-kind folders of iCloud Drive.
+    /// Document and FAudio are other names of DDocument and EAudio.
     /// </summary>
     public enum FolderType
     {
@@ -11,16 +13,16 @@ namespace ICloudRecovery.Module.Model.iCloud
         DDocument,
         EAudio,
         FArchive,
-        FAudio,
         GNote,
         IOther,
         JAll,
-        Document,
         PhotoFolder,
         VideoFolder,
         AudioFolder,
         CallFolder,
         ArchiveFolder,
-        FileFolder
+        FileFolder,
+        Document = DDocument,
+        FAudio = EAudio
     }
 }

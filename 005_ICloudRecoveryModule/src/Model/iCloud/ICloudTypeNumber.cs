@@ -1,7 +1,8 @@
 namespace ICloudRecovery.Module.Model.iCloud
 {
     /// <summary>
-    /// iCloud data category whose item count is reported by the scan.
+    /// iCloud data category whose item count is reported by the scan; the *Number names are the
+    /// same categories as the NUMBER_* names.
     /// </summary>
     public enum ICloudTypeNumber
     {
@@ -11,11 +12,11 @@ namespace ICloudRecovery.Module.Model.iCloud
         NUMBER_NOTE,
         NUMBER_REMINDER,
         NUMBER_CALENDAR,
-        DiskNumber,
-        PhotoNumber,
-        ContactNumber,
-        NoteNumber,
-        CalendarNumber,
-        BackupPack
+        BackupPack,
+        DiskNumber = NUMBER_DISK,
+        PhotoNumber = NUMBER_PHOTO,
+        ContactNumber = NUMBER_CONTACT,
+        NoteNumber = NUMBER_NOTE,
+        CalendarNumber = NUMBER_CALENDAR
     }
 }

@@ -1,6 +1,5 @@
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
-using ICloudRecovery.Module.Properties;
 using ICloudRecovery.Module.Views;
 using ICloudRecovery.Themes.Controls;
 using log4net;

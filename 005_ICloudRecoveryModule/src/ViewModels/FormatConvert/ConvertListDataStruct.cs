@@ -10,7 +10,6 @@ using TS.UI.Presentations;
 using System.Windows.Controls;
 using System.Collections.Concurrent;
 using UltDataLibs;
-using ICloudRecovery.Module.Properties;
 using TS.ControlLibV2.Enums;
 using Newtonsoft.Json;
 using System.IO;

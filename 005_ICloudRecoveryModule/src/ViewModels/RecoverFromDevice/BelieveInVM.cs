@@ -9,7 +9,6 @@ using ICloudRecovery.Module.Views.Manager.IMBackRestore;
 using TS.UI.Presentations;
 using System;
 using TS.Foundation;
-using TSCommon.WinAPI;
 using TSCommon;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice

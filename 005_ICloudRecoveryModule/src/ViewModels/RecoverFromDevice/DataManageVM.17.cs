@@ -24,10 +24,7 @@ using System.Linq;
 using ICloudRecovery.Module.Views;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
 using UltDataLibs.DataAnalysis;
-using UltData.Web.WXMessage;
 using Newtonsoft.Json;
-using UltData.Json.Sort;
-using UltData.Json.Sort.DataBase;
 using System.Data;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice

@@ -1,4 +1,3 @@
-using AgentSupportCLR;
 using AppService.Component;
 using static AppService.Component.Components;
 using AppService.Core;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Timers;
 
-using ICloudRecovery.Module.Dialog;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;

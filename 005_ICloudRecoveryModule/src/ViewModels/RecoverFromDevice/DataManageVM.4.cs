@@ -8,10 +8,8 @@ using ICloudRecovery.Module.Model;
 using ICloudRecovery.Module.ViewModels.Manager;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;
 using ICloudRecovery.Module.Helper;
-using AssistantSupport;
 using System.Windows.Controls;
 using DeviceProcessor;
-using AssistantSupport.Fix;
 using System.Security.Cryptography;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice

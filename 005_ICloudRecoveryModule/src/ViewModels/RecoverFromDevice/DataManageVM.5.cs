@@ -5,10 +5,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using System.Data;
-using TS.Foundation.Data.IO;
 using TS.Foundation.Data.Backup;
 using System.Net;
-using TS.Foundation.Service;
 using AppService.VVM;
 using System.Windows.Controls;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;
@@ -29,21 +27,15 @@ using ICloudRecovery.Module.ViewModels.Manager.Calendar;
 using ICloudRecovery.Module.ViewModels.Manager.Safari;
 using System.Security.Policy;
 using ICloudRecovery.Module.ViewModels.Manager.WeChat;
-using DeviceBackupDataShowModel = TS.Foundation.Service.DeviceBackupDataShowModel;
-using DeviceListModel = DeviceProcessor.iCloud.Structure.DeviceListModel;
-using Tuccus.Plist;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
 using ICloudRecovery.Module.Manager;
 using System.Windows.Media.Animation;
-using TS.Foundation.Utility;
-using TS.MobileDevice;
 using Microsoft.Win32;
 using TS.Foundation.Data;
 using System.Windows.Media.TextFormatting;
 using System.Windows.Shapes;
 using static System.Net.WebRequestMethods;
-using static DeviceProcessor.iCloud.AppDataBackupRestoreDatas.AppDataBackupRestoreEnums;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {

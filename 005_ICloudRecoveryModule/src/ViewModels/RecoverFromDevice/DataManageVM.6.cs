@@ -12,14 +12,11 @@ using AppService.Component;
 using System.Threading.Tasks;
 using TS.Common.Helper;
 using TS.UI.Controls;
-using TS.Common.Extend;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;
 using ICloudRecovery.Themes.Controls;
 using TS.UI.Presentations;
 using ICloudRecovery.Module.Helper;
 using System.Windows;
-using TS.Device.Backup;
-using static ICloudRecovery.Module.AppRepair.Tools.ZoomManager.ZoomStatusManager;
 using static AppService.Component.Components;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice

@@ -38,7 +38,6 @@ using ICloudRecovery.Module.Views.Manager.Videos;
 using ICloudRecovery.Module.Views.Manager.Voice;
 using ICloudRecovery.Module.Views.Manager.WeChat;
 using ICloudRecovery.Module.Views.Manager.Whatsapp;
-using ICloudRecovery.Resource;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

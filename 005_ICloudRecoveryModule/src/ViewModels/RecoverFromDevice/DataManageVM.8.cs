@@ -1,6 +1,4 @@
 using TS.UI.Presentations;
-using TS.Framework;
-using TS.Framework.Base;
 using System.Windows;
 using AppService.VVM;
 

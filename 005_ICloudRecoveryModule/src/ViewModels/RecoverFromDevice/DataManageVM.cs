@@ -14,8 +14,6 @@ using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.ViewModels.Manager;
 using ICloudRecovery.Module.Views;
 using ICloudRecovery.Module.Views.Manager;
-using ICloudRecovery.Resource;
-using Index.ViewModels;
 using TS.ControlLibV2.Controls;
 using TS.ControlLibV2.Extends;
 using TS.UI.Presentations;

@@ -7,15 +7,9 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using TS.Foundation.Data.Backup;
-using UltData.Libs;
-using TS.Foundation.Data.Backup.Enum;
-using TS.Foundation.Device;
-using TS.Foundation.Lean.Extension;
-using TS.Foundation.Lean.Utility;
-using TS.Foundation.IO;
-using TS.Foundation.Device.Enum;
 using System.Windows;
 using DeviceProcessor.iCloud.Enums.Interlayers;
+using iCloudDataType = DeviceProcessor.iCloud.Enums.Interlayers.iCloudDataType;
 using TS.Common.Helper;
 using TS.Json;
 

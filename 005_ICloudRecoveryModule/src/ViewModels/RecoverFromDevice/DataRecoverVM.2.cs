@@ -1,14 +1,11 @@
 using AppService.VVM;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Service.Core;
-using iOS.Entity;
-using iOS.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using TS.Foundation.Data.Contact;
-using TS.Foundation.Util;
 using UltDataLibs.DataAnalysis;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice

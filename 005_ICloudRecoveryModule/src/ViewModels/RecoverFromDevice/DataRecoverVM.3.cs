@@ -16,9 +16,6 @@ using ICloudRecovery.Module.ViewModels.Manager.Message;
 using ICloudRecovery.Module.ViewModels.Manager.WeChat;
 using ICloudRecovery.Module.ViewModels.Manager.Calendar;
 using ICloudRecovery.Service.Core;
-using Res = ICloudRecovery.Module.Properties.Resources;
-using Res_recover = ICloudRecovery.Module.Views.Resources.Recover.Properties.Resources;
-using Res_manager = ICloudRecovery.Module.Views.Resources.DataManager.Properties.Resources;
 using AppService.VVM;
 using TS.Common.Helper;
 using TS.Foundation.Data.Message;
@@ -572,7 +569,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
               // Outgoing messages count as sent only when send_status is 0; any other status is
               // exported as failed.
               body.Type = item.is_from_me == 1 ? (item.send_status == 0 ? MessageType.Sent : MessageType.Failed) : MessageType.Received;
-              body.ContentTypeFlag = MessageContentType.Text;
+              body.ContentTypeFlag = TS.Foundation.Data.Message.MessageContentType.Text;
               // send_date is parsed with invariant culture and then converted to UTC, so the
               // parsed value is taken as local time when it carries no zone.
               body.Date = DateTime.Parse(item.send_date, DateTimeFormatInfo.InvariantInfo).ToUniversalTime();

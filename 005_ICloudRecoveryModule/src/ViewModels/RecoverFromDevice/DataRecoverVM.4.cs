@@ -18,7 +18,6 @@ using DeviceProcessor.Utils;
 using ICloudRecovery.Module.Model;
 using ICloudRecovery.Service.Core;
 using System.IO;
-using UltDataLibs.DataAnalysis.MomChat;
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {
     internal partial class DataRecoverVM : ViewModelBase, IProgressor

@@ -16,7 +16,6 @@ using AppService.Core;
 using ICloudRecovery.Module.Manager;
 using DeviceManager = ICloudRecovery.Module.Manager.DeviceManager;
 using DeviceProcessor.Bases;
-using UltDataLibs.HtmlSerial;
 using TS.Foundation.Data.Message;
 using System.Text;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;

@@ -31,9 +31,6 @@ using ICloudRecovery.Service.Processor;
 using ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
 using DeviceProcessor.Utils;
 using TS.Foundation.Data.Contact;
-using TS.Foundation.Data.Info;
-using TS.Service.Server;
-using TS.Foundation.Utility;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {

@@ -31,7 +31,6 @@ using DeviceProcessor.Enums.Interlayers;
 using DeviceProcessor.Extends;
 using DeviceProcessor.Utils;
 using TS.Foundation;
-using TS.Foundation.Message.iMessageRestore;
 using TS.Foundation.Message.iTunesDecrypt;
 using TS.ControlLibV2.Extends;
 using ICloudRecovery.Module.WebHelper;
@@ -92,7 +91,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                     var newacc = new ChatListVM(data, IMType.Instagram);
 
                     //消息中的账户名，手机号，md5sign
-                    string number = string.IsNullOrEmpty(data.wx_name) ? (string.IsNullOrEmpty(data.phone) ? string.Format(Components.LanSer.GetString("ICR_ListView_filter_Account"), countInstagram.ToString()) : data.phone) : data.wx_name;
+                    string number = string.IsNullOrEmpty(data.wx_name) ? (string.IsNullOrEmpty(data.phone) ? string.Format(AppService.Component.Components.LanSer.GetString("ICR_ListView_filter_Account"), countInstagram.ToString()) : data.phone) : data.wx_name;
                     // The md5 sign ties this chat list to its filter entry through SearchCode.
                     string md5 = data.user_md5;
                     newacc.UniqueIdentifyCode = md5;

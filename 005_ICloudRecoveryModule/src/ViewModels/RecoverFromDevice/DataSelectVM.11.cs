@@ -8,7 +8,6 @@ using DeviceProcessor.Utils;
 using AppService.VVM;
 using AppService.Component;
 using System.Windows;
-using iCloudRecover;
 using System.Windows.Interop;
 using System.Threading;
 using System.IO;
@@ -24,7 +23,6 @@ using UltDataLibs.iCloudWrapper;
 using ICloudRecovery.Module.ViewModels.Manager;
 using ICloudRecovery.Module.ViewModels.Manager.Attachments;
 using ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
-using UltDataLibs.DeviceData;
 using TS.Foundation.Message.iTunesDecrypt;
 using TS.ControlLibV2.Extends;
 

@@ -15,12 +15,10 @@ using System.Windows;
 using System.Windows.Controls;
 using TS.ControlLibV2.Extends;
 using TS.Foundation;
-using TS.Foundation.Data.Application;
 using TS.Foundation.Data.Backup;
 using TS.Foundation.Message.iTunesDecrypt;
 using TS.UI.Presentations;
 using TS.Foundation.Data.Device;
-using TS.Foundation.Message.AppMessage;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {

@@ -21,16 +21,11 @@ using TS.Foundation.Message.iTunesDecrypt;
 using DeviceProcessor;
 using System.Threading;
 using TS.Json;
-using AgentSupport;
 using Microsoft.Win32;
 using System.Net.Http;
 using CYSAREX.Preview;
-using LoggerModel;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using TS.Common;
-using static ICloudRecovery.Module.ViewModels.RecoverFromiCloud.iMessageRecorveredVM;
-using static ICloudRecovery.Module.Utility.AndroidFactory;
-using static ICloudRecovery.Module.Utility.AndroidFactory.DataScanService;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {

@@ -31,7 +31,6 @@ using System.Threading.Tasks;
 using TS.ControlLibV2.Extends;
 using TS.Foundation;
 using TS.Foundation.Data.Device;
-using TS.Foundation.Data.iTunesDecrypt;
 using TS.Foundation.Message.iTunesDecrypt;
 using UltDataLibs.DataAnalysis;
 

@@ -17,7 +17,6 @@ using ICloudRecovery.Module.Views;
 using ICloudRecovery.Module.ViewModels.RecoverFromiTunes;
 using ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
 using TS.Foundation.Data.Backup;
-using TS.Foundation.Message.DeviceManager;
 using TS.Foundation.Message.iTunesDecrypt;
 using System.Reflection;
 using System.Net.Http;
@@ -33,10 +32,8 @@ using DeviceProcessor.iCloud;
 using TS.MvvmLight;
 using System.Windows.Threading;
 using TS.Common;
-using TS.Foundation.Device;
 using CYSAREX.Preview;
 using System.Windows.Documents;
-using TS.Foundation.Data.AppInfo;
 using static AppService.Component.Components;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice

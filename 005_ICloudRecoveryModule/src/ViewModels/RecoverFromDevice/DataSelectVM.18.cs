@@ -1,4 +1,3 @@
-using APICommon.Global;
 using AppService.VVM;
 using DeviceProcessor;
 using ICloudRecovery.Module.Dialogs;
@@ -9,8 +8,6 @@ using ICloudRecovery.Themes.Controls;
 using TS.ControlLibV2.Extends;
 using TS.Foundation;
 using TS.Foundation.Message.iTunesDecrypt;
-using TS.Foundation.Message.Toolbox;
-using TS.Foundation.Utils;
 using UltDataLibs;
 using UltDataLibs.DataAnalysis;
 using System;
@@ -19,7 +16,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using TsLogger;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {

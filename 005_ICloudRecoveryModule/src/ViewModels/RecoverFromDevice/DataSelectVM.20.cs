@@ -5,7 +5,6 @@ using System.Windows;
 using UltDataLibs.DataAnalysis;
 using TS.Foundation;
 using TS.Foundation.Data.Backup;
-using TS.Foundation.Message;
 using TS.Foundation.Message.iTunesDecrypt;
 using ICloudRecovery.Module.Manager;
 using TS.UI.Presentations;

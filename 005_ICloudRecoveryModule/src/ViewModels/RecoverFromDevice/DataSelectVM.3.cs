@@ -12,7 +12,6 @@ using ICloudRecovery.Module.Views;
 using ICloudRecovery.Module.Views.Manager;
 using ICloudRecovery.Themes;
 using ICloudRecovery.Themes.Controls;
-using iTunesBackupDecrypt;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -22,13 +22,10 @@ using System.Windows.Threading;
 using TS.Foundation;
 using TS.Foundation.Message.iTunesDecrypt;
 using TS.MvvmLight.Command;
-using UADecryptLibs;
-using UIExcel;
-using UltData;
 using UltDataLibs;
 using UltDataLibs.DataAnalysis;
-using UltDataLibs.GUI;
 using static AppService.Component.Components;
+using Interlayers = DeviceProcessor.Enums.Interlayers;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {

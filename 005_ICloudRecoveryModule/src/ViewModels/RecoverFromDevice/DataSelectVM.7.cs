@@ -12,15 +12,9 @@ using ICloudRecovery.Module.ViewModels.Manager.Message;
 using ICloudRecovery.Service.Core;
 using TS.ControlLibV2.Extends;
 using TS.Foundation;
-using TS.Foundation.Command;
 using TS.Foundation.Data.Backup;
-using TS.Foundation.Data.Info;
-using TS.Foundation.Logging;
-using TS.Foundation.Message.DeviceData;
 using TS.Foundation.Message.iTunesDecrypt;
 using UltDataLibs.DataAnalysis;
-using UltDataLibs.GetDataFromSource.DataFile;
-using UltDataLibs.GetDataFromSource.UsbmuxDeviceData;
 using System.Data;
 using ICloudRecovery.Themes;
 using ICloudRecovery.Module.ViewModels.Manager;
@@ -30,8 +24,6 @@ using ICloudRecovery.Module.ViewModels.Manager.Calendar;
 using System.Windows;
 using System.Windows.Threading;
 using System.Windows.Controls;
-using TS.Foundation.Net;
-using TS.Foundation.Message.Binding;
 
 #endregion
 

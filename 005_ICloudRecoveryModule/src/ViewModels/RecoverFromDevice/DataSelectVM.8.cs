@@ -19,8 +19,8 @@ using TS.Common.Helper;
 using TS.Foundation;
 using TS.Foundation.Message.iTunesDecrypt;
 using CYSAREX.Preview.Enums;
-using UltDataLibs.Data;
 using UltDataLibs.DataAnalysis;
+using TS.Foundation.Data.Backup;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {
@@ -120,8 +120,8 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 		/// </summary>
 		private void DealWithPhotos(IEnumerable<StructPhotoData> photos)
 		{
-			DataModel dataModel = DataManageVM.Instance.DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == DataType.Photos);
-			DataModel dataModel2 = DataManageVM.Instance.DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == DataType.PhotoVideo);
+			DataModel dataModel = DataManageVM.Instance.DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Photos);
+			DataModel dataModel2 = DataManageVM.Instance.DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.PhotoVideo);
 			// This query is deferred and runs twice, once per AddRange, so each list gets its own
 			// PhotoModel instances built from the same record.
 			IEnumerable<PhotoModel> enumerable = from x in photos

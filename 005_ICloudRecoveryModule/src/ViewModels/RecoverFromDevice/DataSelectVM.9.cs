@@ -11,6 +11,7 @@ using TS.Foundation;
 using TS.Foundation.Message.iTunesDecrypt;
 using DeviceProcessor.Utils;
 using UltDataLibs;
+using DataAnalysis = UltDataLibs.DataAnalysis;
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 {

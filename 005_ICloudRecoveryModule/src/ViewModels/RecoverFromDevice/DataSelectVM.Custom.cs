@@ -17,11 +17,8 @@ using log4net;
 using TS.ControlLibV2.Extends;
 using TS.Foundation;
 using TS.Foundation.Data.Backup;
-using TS.Foundation.Data.Details;
 using TS.Foundation.Message.Device;
-using TS.Foundation.Message.iCloud;
 using TS.Foundation.Message.iTunesDecrypt;
-using TS.Foundation.Utility;
 using TS.UI;
 using UltDataLibs.DataAnalysis;
 

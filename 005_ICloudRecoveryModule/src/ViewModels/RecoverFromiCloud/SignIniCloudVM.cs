@@ -23,9 +23,9 @@ using System.Windows;
 using TS.ControlLibV2.Commands;
 using TS.UI.Presentations;
 using RelayCommand = TS.UI.Presentations.RelayCommand;
-using UltData.Logger;
 using ICloudRecovery.Module.Manager;
 using TSCommon;
+using static AppService.Component.Components;
 
 
 namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud

@@ -24,7 +24,6 @@ using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.Model;
-using ICloudRecovery.Module.Properties;
 using ICloudRecovery.Module.ViewModels.Manager.Calendar;
 using ICloudRecovery.Module.ViewModels.Manager.Contacts;
 using ICloudRecovery.Module.ViewModels.Manager.Note;

@@ -1,6 +1,6 @@
 namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
 {
-    using static AppService.Component.Components;
+    using AppService.Component;
     using AppService.Core;
     using ICloudRecovery.Module.Enum;
     using ICloudRecovery.Module.Helper;

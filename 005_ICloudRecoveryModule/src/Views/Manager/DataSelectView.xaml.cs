@@ -6,7 +6,6 @@ using TS.Foundation;
 using TS.Foundation.Data.Device;
 using AppService;
 using AppService.Core;
-using ICloudRecovery.Resource.Resx;
 
 namespace ICloudRecovery.Module.Views.Manager
 {

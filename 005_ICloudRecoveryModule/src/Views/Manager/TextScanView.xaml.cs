@@ -1,5 +1,4 @@
 using ICloudRecovery.Module.ViewModels.Manager.WeChat;
-using ICloudRecovery.Resource.Resx;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;

@@ -1,5 +1,4 @@
 using ICloudRecovery.Module.ViewModels.RecoverFromiCloud;
-using ICloudRecovery.Resource.Resx;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -14,7 +14,6 @@ using ICloudRecovery.Module.Views.Content;
 using ICloudRecovery.Module.Views.Manager.Attachments;
 using ICloudRecovery.Module.Views.Manager.iClouds;
 using ICloudRecovery.Themes.Controls;
-using iTransor.ComponentUtils.RegisterUtils;
 using System;
 using System.Linq;
 using System.Collections.Generic;

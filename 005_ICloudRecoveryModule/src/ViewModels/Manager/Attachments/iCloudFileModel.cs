@@ -1,13 +1,11 @@
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
-using ICloudRecovery.Module.Properties;
 using ICloudRecovery.Themes.Controls;
 using log4net;
 using System;
 using TS.ControlLibV2.Bases;
 using UltDataLibs.iCloudWrapper;
 using TS.ControlLibV2.Interfaces;
-using TS.Foundation.Synchronizing;
 using UltDataLibs;
 using TS.ControlLibV2.Enums;
 using AppService.Component;

@@ -13,10 +13,8 @@ using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Views.Manager.Call;
 using ICloudRecovery.Module.ViewModels.Manager.Photos;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
-using ICloudRecovery.Module.Dialog;
 using System.Windows;
 using AppService.Component;
-using TS.DeviceProcessor.Session;
 using System.ComponentModel.Composition;
 
 namespace ICloudRecovery.Module.ViewModels.Manager.Call

@@ -13,7 +13,6 @@ using ICloudRecovery.Module.Enum;
 using AppService.Component;
 using AppService.Core;
 using AppService.VVM;
-using Ultils;
 
 namespace ICloudRecovery.Module.ViewModels.Manager.Contacts
 {

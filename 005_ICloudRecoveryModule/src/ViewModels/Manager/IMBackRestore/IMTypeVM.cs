@@ -22,7 +22,6 @@ using System.Threading.Tasks;
 using System.Timers;
 using TS.Common.Helper;
 using TS.Foundation;
-using TS.Foundation.Data.App;
 using TS.Foundation.Data.Backup;
 using TS.Foundation.Data.Device;
 using TS.Foundation.Data.iCloud;

@@ -19,7 +19,6 @@ using ICloudRecovery.Module.Views.Manager.Photo;
 using log4net;
 using TS.UI.Presentations;
 using UltDataLibs.DataAnalysis;
-using UltDataLibs.DataBase;
 
 namespace ICloudRecovery.Module.ViewModels.Manager.Message
 {

@@ -711,7 +711,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.PhotoVideo
             SelectedFilterItem = FiltersItems.First();
             // The language service is resolved here so the handler below can react to later
             // language switches.
-            LanService = Core.IoC.Get<ILanguageService>();
+            LanService = AppService.Core.IoC.Get<ILanguageService>();
             // Removing the handler before adding it keeps exactly one subscription if
             // InitFilterList is ever called again.
             LanService.LanguageChangedEvent -= LanService_LanguageChangedEvent;

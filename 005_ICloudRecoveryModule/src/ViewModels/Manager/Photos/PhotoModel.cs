@@ -9,7 +9,6 @@ using System.IO;
 using CYSAREX.Preview.Enums;
 using CYSAREX.Preview.Interfaces;
 using UltDataLibs.DataAnalysis;
-using UltDataLibs.IosRecovery;
 
 
 namespace ICloudRecovery.Module.ViewModels.Manager.Photos

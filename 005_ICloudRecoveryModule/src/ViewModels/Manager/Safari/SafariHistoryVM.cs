@@ -1,9 +1,6 @@
-using AgentSupportCLR;
 using AppService;
 using AppService.Component;
 using AppService.VVM;
-using DataAgentService.CommLib;
-using DataAgentService.IPhoneLib;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.ViewModels.Manager.Photos;
@@ -18,7 +15,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using TS.UI.Presentations;
-using UltData.iOS;
 using UltDataLibs.DataAnalysis;
 
 

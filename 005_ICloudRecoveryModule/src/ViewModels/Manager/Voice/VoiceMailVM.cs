@@ -20,7 +20,6 @@ using System.Windows;
 using System.Collections.ObjectModel;
 using ICloudRecovery.Service.Core;
 using ICloudRecovery.Module.ViewModels.Manager.Photos;
-using TSCommon.WinAPI;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using static AppService.Component.Components;

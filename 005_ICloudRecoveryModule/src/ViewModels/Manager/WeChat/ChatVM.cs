@@ -33,6 +33,25 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
             }
         }
 
+        /// <summary>
+        /// One chat of an app: its messages are stored in the message database under ChatId, the
+        /// chat list shows the name and the last message.
+        /// </summary>
+        public ChatVM(StructWechatSession data, IMType type)
+        {
+            _collectionLock = new object();
+            ImType = type;
+            Data = data;
+            ChatId = data.id;
+            dicId2Name = data.members?
+                .Where(m => !string.IsNullOrEmpty(m.strId) && !string.IsNullOrEmpty(m.strName))
+                .GroupBy(m => m.strId)
+                .ToDictionary(g => g.Key, g => g.First().strName);
+            Messages = new ObservableCollection<MsgModel>();
+            System.Windows.Data.BindingOperations.EnableCollectionSynchronization(Messages, _collectionLock);
+            AnalyzeDataToModel(data);
+        }
+
         public IMType ImType
         {
             get;

@@ -17,8 +17,6 @@ using TS.UI.Presentations;
 using System.Collections.ObjectModel;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
 using UltDataLibs.DataAnalysis;
-using UltDataLibs.Models;
-using UltDataLibs.Services.WeblogicSqlPart;
 
 namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
 {

@@ -14,7 +14,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using TS.UI.Presentations;
 using UltDataLibs.DataAnalysis;
-using static ICloudRecovery.Module.ViewModels.Manager.Message.ViberVM;
 
 namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
 {

@@ -4,7 +4,6 @@ using ICloudRecovery.Module.Model;
 using ICloudRecovery.Module.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
-using UltData.Libs;
 using static System.Windows.Forms.AxHost;
 
 namespace ICloudRecovery.Module.Views.Manager.iClouds

@@ -1,7 +1,6 @@
 using ICloudRecovery.Module.Controls;
 using System.Windows;
 using System.Windows.Controls;
-using UltData.Libs;
 using static System.Windows.Forms.AxHost;
 
 namespace ICloudRecovery.Module.Views.Manager.iClouds
