@@ -118,6 +118,20 @@ namespace TS.Foundation.Data.Backup
         MediaTvVideos = 99,
     }
 
+    /// <summary>Kinds of iCloud data, one bit each, as the module ORs them into one value.</summary>
+    [Flags]
+    public enum iCloudDataType
+    {
+        None = 0,
+        Photos = 1,
+        PhotosThumb = 2,
+        Notes = 4,
+        Reminders = 8,
+        Calendars = 16,
+        Contacts = 32,
+        Disk = 64,
+    }
+
     public class BackupFileInfo
     {
         public string Name { get; set; }
@@ -175,45 +189,6 @@ namespace TS.Foundation.Message.iTunesDecrypt
     public class iTunesBackupDecryptErrorMessage
     {
         public int ErrorCode { get; set; }
-    }
-
-    /// <summary>
-    /// Works out what a device backup scans for the chosen data types, in the given device mode.
-    /// </summary>
-    public class NASHelper
-    {
-        private NASHelper(TS.Foundation.Data.Device.DeviceMode mode)
-        {
-            Mode = mode;
-        }
-
-        public TS.Foundation.Data.Device.DeviceMode Mode { get; }
-
-        public static NASHelper Create(TS.Foundation.Data.Device.DeviceMode mode)
-        {
-            return new NASHelper(mode);
-        }
-
-        /// <summary>The data type mask, with the voice memo and photo bits added when asked for.</summary>
-        public uint GetScanNASType(uint dataType, bool voiceMemo, bool photos)
-        {
-            uint scanType = dataType;
-            if (voiceMemo)
-            {
-                scanType |= (uint)TS.Foundation.Data.Backup.BackupOptionType.VoiceMemo;
-            }
-            if (photos)
-            {
-                scanType |= (uint)(TS.Foundation.Data.Backup.BackupOptionType.CameraPhoto | TS.Foundation.Data.Backup.BackupOptionType.PhotoAlbum);
-            }
-            return scanType;
-        }
-
-        /// <summary>Share of the whole backup that the scan covers, in percent: a backup is scanned whole.</summary>
-        public int GetScanRatios()
-        {
-            return 100;
-        }
     }
 
     /// <summary>Result code of a device operation; converts from the int codes the managers return.</summary>

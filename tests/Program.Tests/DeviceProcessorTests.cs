@@ -140,5 +140,14 @@ namespace Program.Tests
         {
             Assert.Equal(expected, code.ToChatContentType());
         }
+
+        [Theory]
+        [InlineData(ChatContentType.Url, "\"Url\"")]
+        [InlineData(ChatContentType.Image, "\"Image\"")]
+        [InlineData(ChatContentType.None, "\"None\"")]
+        public void ChatContentType_IsWrittenUnderItsOwnName(ChatContentType type, string json)
+        {
+            Assert.Equal(json, Newtonsoft.Json.JsonConvert.SerializeObject(type));
+        }
     }
 }

@@ -12,17 +12,6 @@ namespace CYSAREX.Preview.Enums
         /// <summary>文档</summary>
         Document,
         OTHER,
-        Evernote,
-        IMAGE = Image,
-        Photo = Image,
-        JPG = Image,
-        VIDEO = Video,
-        AUDIO = Audio,
-        Music = Audio,
-        AudioFile = Audio,
-        Media = Audio,
-        Doc = Document,
-        PDF = Document,
-        File = Document
+        Evernote
     }
 }

@@ -13,8 +13,6 @@ namespace CYSAREX.Preview.Enums
         Timeout,
         /// <summary>资源格式不支持</summary>
         UnsupportedFormats,
-        Unknown,
-        OverSize = MaxSize,
-        Unsupported = UnsupportedFormats
+        Unknown
     }
 }

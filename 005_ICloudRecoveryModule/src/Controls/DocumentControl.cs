@@ -86,7 +86,7 @@ namespace ICloudRecovery.Module.Controls
                         Encoding encoding = Encoding.UTF8;
                         try
                         {
-                            var info = CharsetDetector.DetectFromBytes(bytes);
+                            var info = UtfUnknown.CharsetDetector.DetectFromBytes(bytes);
                             if (info?.Detected != null)
                             {
                                 encoding = info.Detected.Encoding;
@@ -101,10 +101,10 @@ namespace ICloudRecovery.Module.Controls
                    
                     this.Dispatcher.Invoke(() =>
                     {
-                        var tb = new TextBlock();
+                        var tb = new System.Windows.Controls.TextBlock();
                         tb.Text = content;
                         tb.TextWrapping = TextWrapping.Wrap;
-                        var sv = new ScrollViewer();
+                        var sv = new System.Windows.Controls.ScrollViewer();
                         sv.Style = (Style)App.Current.FindResource("ICR_SV_CommonStyle");
                         sv.VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto;
                         sv.HorizontalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Disabled;

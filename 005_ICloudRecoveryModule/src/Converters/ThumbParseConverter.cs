@@ -32,7 +32,7 @@ namespace ICloudRecovery.Module.Converters
             {FolderType.BPhoto, Application.Current.Resources["ICR_ImageFailDrawingImage"] as DrawingImage},
             {FolderType.CVideo, Application.Current.Resources["ICR_VideoFailDrawingImage"] as DrawingImage},
             {FolderType.DDocument, Application.Current.Resources["ICR_DocumentFailDrawingImage"] as DrawingImage},
-            {FolderType.FAudio, Application.Current.Resources["ICR_AudioFailDrawingImage"] as DrawingImage},
+            {FolderType.EAudio, Application.Current.Resources["ICR_AudioFailDrawingImage"] as DrawingImage},
             {FolderType.GNote, Application.Current.Resources["ICR_DocumentFailDrawingImage"] as DrawingImage},
             {FolderType.JAll, Application.Current.Resources["ICR_DocumentFailDrawingImage"] as DrawingImage},
         };

@@ -360,11 +360,11 @@ namespace ICloudRecovery.Module.Dialogs
             }
             else
             {
-                // When idle on the data view with no scan result yet, closing means cancelling the
+                // When idle on the data view while the scan is still running, closing means cancelling the
                 // scan, so the user is asked first.
                 if (ViewModels.MainViewModel.Instance.MainView is DataManageView)
                 {
-                    if (DataManageVM.Instance.ScanResult == ScanResult.Undefined)
+                    if (DataManageVM.Instance.ScanResult == ScanResultType.Scanning)
                     {
                         string cancelscan = Components.LanSer.GetString("ICR_RecoverDevice_Analysis_UserCancelTips");
 

@@ -248,7 +248,7 @@ namespace ICloudRecovery.Module.Dialogs
                     string reason = string.Empty;
                     int ret = 0;
 
-                    if (_singleConvertType == ConvertFunctionType.HEIC_JPG)
+                    if (_singleConvertType == ConvertFunctionType.HeicToJpg)
                     {
                         format = ".jpg";
                         // Invalid file name characters become underscores, e.g. "a:b.heic" becomes
@@ -294,7 +294,7 @@ namespace ICloudRecovery.Module.Dialogs
                     bool success = ret == 0;
 
                     double useTime = (DateTime.Now - sttt).TotalSeconds;
-                    CoreFunc cf = _singleConvertType == ConvertFunctionType.HEIC_JPG ? CoreFunc.HEIC_JPG : CoreFunc.Epub_Pdf;
+                    CoreFunc cf = _singleConvertType == ConvertFunctionType.HeicToJpg ? CoreFunc.Tools_Convert_Heic : CoreFunc.Tools_Convert_Epub;
                     SendGAManager.GetInstance().SendMultiCoreFuncLabelGAReportAsyn(cf, null, 0, GACategory.FormatConversion_Right, GAction.Result_Conversion, new Dictionary<string, string>()
                     {
                         { "Label1", useTime.ToString("0") },

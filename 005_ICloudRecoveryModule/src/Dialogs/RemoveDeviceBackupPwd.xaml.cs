@@ -189,8 +189,8 @@ namespace ICloudRecovery.Module.Dialogs
             if (this.ForceClose)
                 return;
             // Confirmation is asked only when the data manage view is showing and the scan status
-            // is Ready; answering anything other than Yes cancels the close.
-            if (MainViewModel.Instance.MainView is DataManageView && DataManageVM.Instance.ScanResult == RecoveryManager.ScanStatus.Ready)
+            // is Scanning; answering anything other than Yes cancels the close.
+            if (MainViewModel.Instance.MainView is DataManageView && DataManageVM.Instance.ScanResult == ScanResultType.Scanning)
             {
                 string tip = Components.LanSer.GetString("ICR_RecoverDevice_Analysis_UserCancelTips");
                 string sure = Components.LanSer.GetString("ICR_btn_yes");

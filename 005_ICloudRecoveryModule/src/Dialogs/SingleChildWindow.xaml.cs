@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using ICloudRecovery.Module.Enum;
 using System;
 using System.Windows.Controls.Primitives;
-using ICloudRecovery.Module.Base.Styles;
 
 namespace ICloudRecovery.Module.Dialogs
 {

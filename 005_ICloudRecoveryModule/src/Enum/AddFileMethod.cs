@@ -16,8 +16,6 @@ namespace ICloudRecovery.Module.Enum
         /// <summary>
         /// 通过ListView点击添加
         /// </summary>
-        AddFromListView,
-        AddFromButton = AddFromAddView,
-        AddFromButtonAdd = AddFromListView
+        AddFromListView
     }
 }

@@ -12,8 +12,6 @@ namespace ICloudRecovery.Module.Enum
         /// <summary>
         /// epub 电子书转换成 PDF文档
         /// </summary>
-        EpubToPdf,
-        HEIC2JPG = HeicToJpg,
-        HEIC_JPG = HeicToJpg
+        EpubToPdf
     }
 }

@@ -11,7 +11,5 @@ namespace ICloudRecovery.Module.Enum
         PartSelect = 0,
         AllSelect = 1,
         UnSelect = 2,
-        NONE = UnSelect,
-        None = UnSelect
     }
 }

@@ -26,8 +26,6 @@ namespace ICloudRecovery.Module.Enum
         /// <summary>
         /// 草稿
         /// </summary>
-        Draft = 4,
-        Send = Sended,
-        Receive = Recved
+        Draft = 4
     }
 }

@@ -42,10 +42,6 @@ namespace ICloudRecovery.Module.Enum
         /// <summary>
         /// 点击退出恢复模式
         /// </summary>
-        ClickExitRecovery,
-        StopScan = Auto_ScanStopped,
-        ScanEnd = Auto_ScanCompleted,
-        ScanCompleted = Auto_ScanCompleted,
-        StopScanCompleted = Auto_ScanStopped
+        ClickExitRecovery
     }
 }

@@ -541,7 +541,7 @@ namespace ICloudRecovery.Module.Helper
             }
             if (CommonVar.Docs.Contains(ext))
             {
-                return FolderType.Document;
+                return FolderType.DDocument;
             }
             if (CommonVar.Files.Contains(ext))
             {
@@ -560,7 +560,7 @@ namespace ICloudRecovery.Module.Helper
                     return FolderType.VideoFolder;
                 case FolderType.EAudio:
                     return FolderType.AudioFolder;
-                case FolderType.Document:
+                case FolderType.DDocument:
                     return FolderType.CallFolder;
                 case FolderType.FArchive:
                     return FolderType.ArchiveFolder;

@@ -226,28 +226,28 @@ namespace ICloudRecovery.Module.Helper
         public List<ICloudCategoryType> GetCategoryTypes()
         {
             var categories = new List<ICloudCategoryType>();
-            if (ScanTypes.ContainsKey(ICloudTypeNumber.PhotoNumber))
+            if (ScanTypes.ContainsKey(ICloudTypeNumber.NUMBER_PHOTO))
             {
                 categories.Add(ICloudCategoryType.App);
             }
 
-            if (ScanTypes.ContainsKey(ICloudTypeNumber.CalendarNumber))
+            if (ScanTypes.ContainsKey(ICloudTypeNumber.NUMBER_CALENDAR))
             {
                 categories.Add(ICloudCategoryType.Calendar);
                 categories.Add(ICloudCategoryType.Reminder);
             }
 
-            if (ScanTypes.ContainsKey(ICloudTypeNumber.DiskNumber))
+            if (ScanTypes.ContainsKey(ICloudTypeNumber.NUMBER_DISK))
             {
                 categories.Add(ICloudCategoryType.Document);
             }
 
-            if (ScanTypes.ContainsKey(ICloudTypeNumber.NoteNumber))
+            if (ScanTypes.ContainsKey(ICloudTypeNumber.NUMBER_NOTE))
             {
                 categories.Add(ICloudCategoryType.Safari);
                 categories.Add(ICloudCategoryType.Notes);
             }
-            if (ScanTypes.ContainsKey(ICloudTypeNumber.ContactNumber))
+            if (ScanTypes.ContainsKey(ICloudTypeNumber.NUMBER_CONTACT))
             {
                 categories.Add(ICloudCategoryType.Contacts);
             }

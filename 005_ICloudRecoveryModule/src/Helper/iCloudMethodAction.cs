@@ -335,7 +335,7 @@ namespace ICloudRecovery.Module.Helper
            // The account label carries a trailing space; since NormalizeOptionalLabel trims,
            // values passed through ResolveFuncName lose it while direct callers of Getfunc_name
            // keep it.
-           return iCloudMethod.ICloudFunctionState.CurrentType==RecoverICloudType.FromBaskup? "iCloud_Bakup" : "iCloud_Acc ";
+           return iCloudMethod.ICloudFunctionState.CurrentType==iCloudMethod.ICloudFunctionType.Backup? "iCloud_Bakup" : "iCloud_Acc ";
         }
 
 

@@ -89,11 +89,7 @@ namespace ICloudRecovery.Module.Manager
         /// 其他模块类型
         /// </summary>
         Others,
-        BackupHistoryRecover,
-        Convert_Heic = Tools_Convert_Heic,
-        Convert_Epub = Tools_Convert_Epub,
-        HEIC_JPG = Tools_Convert_Heic,
-        Epub_Pdf = Tools_Convert_Epub
+        BackupHistoryRecover
     }
 
     /// <summary>

@@ -526,7 +526,7 @@ namespace ICloudRecovery.Module.ViewModels
             // earlier file.
             var to = DiskHelper.GenerateLoadFileName(Path.Combine(path, ICR_FilePathHelper.ReplaceInvalidChars(file.FileName, @"_")));
 
-            if (Equals(FileType.Photo, file.Type))
+            if (Equals(FileType.Image, file.Type))
             {
                 // 获取是否是iCloud 的照片[PhotoModel-层层相继]模型 or [AttachVideoModel]模型
                 if (file is PhotoModel photoModel)

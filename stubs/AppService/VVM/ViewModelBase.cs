@@ -21,6 +21,9 @@ namespace AppService.VVM
         /// <summary>The shell's logger.</summary>
         protected ILog Logger => Components.Logger;
 
+        /// <summary>The view the shell attached to this view model; this stand-in attaches none.</summary>
+        public ViewBase View { get; set; }
+
         public void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

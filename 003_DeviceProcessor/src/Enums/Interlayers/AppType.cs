@@ -148,8 +148,6 @@ namespace DeviceProcessor.Enums.Interlayers
         /// Calculator
         /// </summary>
         Calculator,
-        Unknown,
-        Album = Photo,
-        IMessage = Sms
+        Unknown
     }
 }

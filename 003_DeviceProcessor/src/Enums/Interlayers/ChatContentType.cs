@@ -362,30 +362,7 @@ namespace DeviceProcessor.Enums.Interlayers
         /// 多人语音,语音房
         /// </summary>
         SpeechRoom = 89,
-        EmojiText = Emoji,
-        Photo = Image,
-        ContactSingle = ContactCard,
-        BuiltInUrl = Url,
-        Unknown = None,
         WhatsAppGroupEvent = 90,
-        ShareLike = 91,
-        WhatsAppGroupEvent21 = 21,
-        WhatsAppGroupEvent23 = 23,
-        WhatsAppGroupEvent24 = 24,
-        WhatsAppGroupEvent25 = 25,
-        WhatsAppGroupEvent28 = 28,
-        WhatsAppGroupEvent29 = 29,
-        WhatsAppGroupEvent32 = 32,
-        WhatsAppGroupEvent70 = 70,
-        WhatsAppGroupEvent74 = 74,
-        WhatsAppGroupEvent75 = 75,
-        WhatsAppGroupEvent76 = 76,
-        WhatsAppGroupEvent77 = 77,
-        WhatsAppGroupEvent78 = 78,
-        WhatsAppGroupEvent79 = 79,
-        WhatsAppGroupEvent80 = 80,
-        WhatsAppGroupEvent81 = 81,
-        WhatsAppGroupEvent82 = 82,
-        WhatsAppGroupEvent83 = 83
+        ShareLike = 91
     }
 }

@@ -13,15 +13,6 @@ namespace DeviceProcessor.Enums.Interlayers
         Image,
         Audio,
         Video,
-        Document,
-        StructVideo = Video,
-        DataInPhoto = Image,
-        StructDocument = Document,
-        StructMedia = Audio,
-        Photo = Image,
-        INSIMAGE = Image,
-        INSAUDIO = Audio,
-        INSVIDEO = Video,
-        INSDOCUMENT = Document
+        Document
     }
 }

@@ -17,6 +17,5 @@ namespace DeviceProcessor.Enums.Interlayers
         /// 已完成
         /// </summary>
         Finished = 1,
-        Completed = Finished
     }
 }

@@ -20,10 +20,6 @@ namespace DeviceProcessor.Enums.Interlayers
         /// <summary>
         /// 已删除
         /// </summary>
-        Delete,
-        Recalled = Delete,
-        Successed = Success,
-        Error = Fail,
-        Sent = Success
+        Delete
     }
 }

@@ -20,9 +20,6 @@ namespace DeviceProcessor.Enums.Interlayers
         /// <summary>
         /// 群发
         /// </summary>
-        Broadcast,
-        GroupChat = Group,
-        Personal = Normal,
-        PrivateChat = Normal
+        Broadcast
     }
 }

@@ -1,4 +1,3 @@
-using ICloudRecovery.Module.Base.Styles;
 using ICloudRecovery.Module.Helper;
 using System;
 using System.Windows.Media.Imaging;

@@ -448,10 +448,10 @@ namespace ICloudRecovery.Module.Model.iCloud
             switch (FolderType)
             {
                 case FolderType.BPhoto:
-                    type = CYSAREX.Preview.Enums.FileType.IMAGE;
+                    type = CYSAREX.Preview.Enums.FileType.Image;
                     break;
                 case FolderType.CVideo:
-                    type = CYSAREX.Preview.Enums.FileType.VIDEO;
+                    type = CYSAREX.Preview.Enums.FileType.Video;
                     {
                         // Videos may need a converted playable copy, so Path is replaced here
                         // after the reset above.
@@ -464,7 +464,7 @@ namespace ICloudRecovery.Module.Model.iCloud
                     }
                     break;
                 case FolderType.EAudio:
-                    type = CYSAREX.Preview.Enums.FileType.AUDIO;
+                    type = CYSAREX.Preview.Enums.FileType.Audio;
                     break;
             }
             // A null Size becomes 0; the cast turns values above long.MaxValue negative.

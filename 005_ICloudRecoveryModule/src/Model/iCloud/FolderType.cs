@@ -3,7 +3,6 @@ namespace ICloudRecovery.Module.Model.iCloud
     /// <summary>
     /// Kind of an iCloud file (lettered in display order: photos, videos, documents, audio,
     /// archives, notes, others, all) and kind of the file-kind folders of iCloud Drive.
-    /// Document and FAudio are other names of DDocument and EAudio.
     /// </summary>
     public enum FolderType
     {
@@ -21,8 +20,6 @@ namespace ICloudRecovery.Module.Model.iCloud
         AudioFolder,
         CallFolder,
         ArchiveFolder,
-        FileFolder,
-        Document = DDocument,
-        FAudio = EAudio
+        FileFolder
     }
 }

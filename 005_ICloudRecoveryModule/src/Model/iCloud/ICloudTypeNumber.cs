@@ -1,8 +1,7 @@
 namespace ICloudRecovery.Module.Model.iCloud
 {
     /// <summary>
-    /// iCloud data category whose item count is reported by the scan; the *Number names are the
-    /// same categories as the NUMBER_* names.
+    /// iCloud data category whose item count is reported by the scan.
     /// </summary>
     public enum ICloudTypeNumber
     {
@@ -12,11 +11,6 @@ namespace ICloudRecovery.Module.Model.iCloud
         NUMBER_NOTE,
         NUMBER_REMINDER,
         NUMBER_CALENDAR,
-        BackupPack,
-        DiskNumber = NUMBER_DISK,
-        PhotoNumber = NUMBER_PHOTO,
-        ContactNumber = NUMBER_CONTACT,
-        NoteNumber = NUMBER_NOTE,
-        CalendarNumber = NUMBER_CALENDAR
+        BackupPack
     }
 }

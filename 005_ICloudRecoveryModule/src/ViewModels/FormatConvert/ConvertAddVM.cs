@@ -48,7 +48,7 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
         }
 
         /// <summary>
-        /// Chooses the file filter, title and error text; any value other than HEIC2JPG is treated
+        /// Chooses the file filter, title and error text; any value other than HeicToJpg is treated
         /// as EPUB.
         /// </summary>
         public ConvertFunctionType functionType { get; set; }
@@ -65,7 +65,7 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
 
         public void LanguageChangedEventHandler(Object sender, LanguageChangedEventArgs args)
         {
-            TitleShow = Components.LanSer.GetString(functionType == ConvertFunctionType.HEIC2JPG ? "ICR_text1030_heic2jpg" : "ICR_text1030_epub2pdf");
+            TitleShow = Components.LanSer.GetString(functionType == ConvertFunctionType.HeicToJpg ? "ICR_text1030_heic2jpg" : "ICR_text1030_epub2pdf");
         }
 
         private string _titleShow = string.Empty;
@@ -90,7 +90,7 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
 
         void LoadPage(object para)
         {
-            TitleShow = Components.LanSer.GetString(functionType == ConvertFunctionType.HEIC2JPG ? "ICR_text1030_heic2jpg" : "ICR_text1030_epub2pdf");
+            TitleShow = Components.LanSer.GetString(functionType == ConvertFunctionType.HeicToJpg ? "ICR_text1030_heic2jpg" : "ICR_text1030_epub2pdf");
         }
 
         private RelayCommand _addFileCommand;
@@ -111,7 +111,7 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
             // Only the button parameter "ListAddFileButton" (case-insensitive) marks adding from
             // the list screen; null or any other value means the first add.
             bool addAppend = para == null ? false : (para as string)?.Equals("ListAddFileButton", StringComparison.CurrentCultureIgnoreCase) == true;
-            string fileFilter = functionType == ConvertFunctionType.HEIC2JPG ? "*.heic" : "*.epub";
+            string fileFilter = functionType == ConvertFunctionType.HeicToJpg ? "*.heic" : "*.epub";
             using (OpenFileDialog dialog = new OpenFileDialog())
             {
                 // Builds a filter such as "(*.heic)|*.heic", so the dialog lists a single
@@ -130,7 +130,7 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
                     // that file's failure alone.
                     foreach (var item in dialog.FileNames)
                     {
-                        errorFlag = RecognizeAdd(item, addAppend ? AddFileMethod.AddFromButtonAdd : AddFileMethod.AddFromButton);
+                        errorFlag = RecognizeAdd(item, addAppend ? AddFileMethod.AddFromListView : AddFileMethod.AddFromAddView);
                     }
 
                     // An unchanged count means nothing was added from this selection, so an error
@@ -140,7 +140,7 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
                         string errorMsg = string.Empty;
                         if (errorFlag == (int)DropErrorType.NotCorrect)
                         {
-                            errorMsg = Components.LanSer.GetString(functionType == ConvertFunctionType.HEIC2JPG ? "ICR_text1030_notheicfile" : "ICR_text1030_notepubfile");
+                            errorMsg = Components.LanSer.GetString(functionType == ConvertFunctionType.HeicToJpg ? "ICR_text1030_notheicfile" : "ICR_text1030_notepubfile");
                         }
                         else if (errorFlag == (int)DropErrorType.SizeZero)
                         {
@@ -187,7 +187,7 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
                 string errorMsg = string.Empty;
                 if (errorFlag == (int)DropErrorType.NotCorrect)
                 {
-                    errorMsg = Components.LanSer.GetString(functionType == ConvertFunctionType.HEIC2JPG ? "ICR_text1030_notheicfile" : "ICR_text1030_notepubfile");
+                    errorMsg = Components.LanSer.GetString(functionType == ConvertFunctionType.HeicToJpg ? "ICR_text1030_notheicfile" : "ICR_text1030_notepubfile");
                 }
                 else if (errorFlag == (int)DropErrorType.SizeZero)
                 {

@@ -698,7 +698,7 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
                     FileSize = 0,
                     Path = "",
                     PreviewImage = "",
-                    Type = isHeic2Jpg ? FileType.JPG : FileType.PDF,
+                    Type = isHeic2Jpg ? FileType.Image : FileType.Document,
                 });
                 // The running total feeds the Label2 size in the convert GA reports. Nothing in
                 // this class ever reduces it.

@@ -612,7 +612,7 @@ public partial class DataManageVM: ViewModelBase
 
         // Computed before the pay check but used only in the conversion report for paying users.
         CoreFunc convertGaCoreType = cft == ConvertFunctionType.HeicToJpg 
-            ? CoreFunc.Convert_Heic : CoreFunc.Convert_Epub;
+            ? CoreFunc.Tools_Convert_Heic : CoreFunc.Tools_Convert_Epub;
         if (!iCloudMethodAction.IsPayUser)
         {
             ICR_GAHelper.Click_Buy_Label1 = "Upgrade";

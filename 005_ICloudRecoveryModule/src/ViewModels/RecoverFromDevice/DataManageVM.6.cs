@@ -252,7 +252,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         bool isHisDevice = Common.IsHistoryBackup();
                         ICR_GAHelper.Click_Buy_Label1 = "Upgrade";
                         ICR_GAHelper.Click_Buy_Label2 = isHisDevice ? "Upgrade_Restore_Historical" : "Upgrade_Restore_Current";
-                        SendGAManager.GetInstance().SendMultiCoreFuncLabelGAReportAsyn(ICR_GAHelper.GetAllCoreFuncSource(), default(List<string>), 0, GACategory.AllPurchase, GAction.Show_Buy, new Dictionary<string, string>()
+                        SendGAManager.GetInstance().SendMultiCoreFuncLabelGAReportAsyn(ICR_GAHelper.GetAllCoreFuncSource(), null, 0, GACategory.AllPurchase, GAction.Show_Buy, new Dictionary<string, string>()
                         {
                             ["Label1"] = "Upgrade",
                             ["Label2"] = isHisDevice ? "Upgrade_Restore_Historical" : "Upgrade_Restore_Current"
@@ -268,7 +268,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         ICR_GAHelper.Click_Buy_Label1 = "Upgrade";
                         ICR_GAHelper.Click_Buy_Label2 = "Upgrade_Recover_Scan";
 
-                        SendGAManager.GetInstance().SendMultiCoreFuncLabelGAReportAsyn(ICR_GAHelper.GetAllCoreFuncSource(), default(List<string>), 0, GACategory.AllPurchase, GAction.Show_Buy, new Dictionary<string, string>()
+                        SendGAManager.GetInstance().SendMultiCoreFuncLabelGAReportAsyn(ICR_GAHelper.GetAllCoreFuncSource(), null, 0, GACategory.AllPurchase, GAction.Show_Buy, new Dictionary<string, string>()
                         {
                             ["Label1"] = "Upgrade",
                             ["Label2"] = "Upgrade_Recover_Scan"
@@ -290,7 +290,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         ["Label1"] = "Upgrade",
                         ["Label2"] = "Upgrade_Recover_Right"
                     });
-                    SendGAManager.GetInstance().SendMultiCoreFuncLabelGAReportAsyn(ICR_GAHelper.GetAllCoreFuncSource(), default(List<string>), 0, GACategory.AllPurchase, GAction.Show_Buy, new Dictionary<string, string>()
+                    SendGAManager.GetInstance().SendMultiCoreFuncLabelGAReportAsyn(ICR_GAHelper.GetAllCoreFuncSource(), null, 0, GACategory.AllPurchase, GAction.Show_Buy, new Dictionary<string, string>()
                     {
                         ["Label1"] = "Upgrade",
                         ["Label2"] = "Upgrade_Recover_Right"

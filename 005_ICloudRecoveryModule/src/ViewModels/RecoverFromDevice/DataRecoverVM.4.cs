@@ -42,7 +42,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                 AnalysisChatSessionInfo session = new AnalysisChatSessionInfo();
                 session.Id = item.ChatId;
                 session.Title = item.DisplayName;
-                session.SessionType = item.IsGroup ? SessionType.GroupChat : SessionType.PrivateChat;
+                session.SessionType = item.IsGroup ? SessionType.Group : SessionType.Normal;
                 // The group or person placeholder image is passed as the fallback for when the
                 // head image has no downloaded file.
                 session.HeadImg = SqliteHelperBase<InsFileRecordSqliteHelper>.Instance.GetPath(item.HeadImage, item.IsGroup ? "images\\GroupHeadshot.png" : "images\\PersonHeadshot.png");
@@ -174,7 +174,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                             MediaBackup = record.Path,
                             SendTime = m.SendTime,
                             IsMe = m.IsMine,
-                            SendState = m.IsDelete ? SendState.Recalled : SendState.Successed
+                            SendState = m.IsDelete ? SendState.Delete : SendState.Success
                         };
                     }
                     else
@@ -189,7 +189,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                             MediaBackup = File.Exists(m.Data.media_backup) ? m.Data.media_backup : m.Data.thumb_backup,
                             SendTime = m.SendTime,
                             IsMe = m.IsMine,
-                            SendState = m.IsDelete ? SendState.Recalled : SendState.Successed
+                            SendState = m.IsDelete ? SendState.Delete : SendState.Success
                         };
                         if (MsgType.BuiltImage == m.MessageType)
                         {
@@ -206,7 +206,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         // For media messages, the text becomes only the file name from
                         // RelativePath, or null when there is no relative path. Any caption or tag
                         // set above is dropped.
-                        if (ChatContentType.Photo == message.ContentType
+                        if (ChatContentType.Image == message.ContentType
                             || ChatContentType.Sticker == message.ContentType
                             || ChatContentType.BuiltImage == message.ContentType
                             || ChatContentType.Audio == message.ContentType
@@ -218,7 +218,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                     }
                     // Instagram built-in links carry the text and the URL together, separated by
                     // CRLF. This overrides the content set by either branch above.
-                    if (ChatContentType.BuiltInUrl == type
+                    if (ChatContentType.Url == type
                         && AppType.Instagram == appType)
                     {
                         //需要解析
@@ -231,7 +231,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         //插件中不存在的类型，使用占位符
                         if (null == record)
                         {
-                            if (ChatContentType.Photo == message.ContentType
+                            if (ChatContentType.Image == message.ContentType
                                 || ChatContentType.Sticker == message.ContentType
                                 || ChatContentType.BuiltImage == message.ContentType
                                 || ChatContentType.Audio == message.ContentType
@@ -355,21 +355,21 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
             get
             {
                 Dictionary<ChatContentType, Enum.ChatType> types = new Dictionary<ChatContentType, Enum.ChatType>();
-                types.Add(ChatContentType.EmojiText, Enum.ChatType.Message);
-                types.Add(ChatContentType.Photo, Enum.ChatType.Image);
+                types.Add(ChatContentType.Emoji, Enum.ChatType.Message);
+                types.Add(ChatContentType.Image, Enum.ChatType.Image);
                 types.Add(ChatContentType.Sticker, Enum.ChatType.Image);
                 types.Add(ChatContentType.BuiltImage, Enum.ChatType.Image);
                 types.Add(ChatContentType.Video, Enum.ChatType.Video);
                 types.Add(ChatContentType.Location, Enum.ChatType.Location);
                 types.Add(ChatContentType.Audio, Enum.ChatType.Audio);
                 types.Add(ChatContentType.File, Enum.ChatType.File);
-                types.Add(ChatContentType.ContactSingle, Enum.ChatType.ContactSingle);
-                types.Add(ChatContentType.BuiltInUrl, Enum.ChatType.Url);
+                types.Add(ChatContentType.ContactCard, Enum.ChatType.ContactSingle);
+                types.Add(ChatContentType.Url, Enum.ChatType.Url);
                 //语音通话
                 types.Add(ChatContentType.AudioCall, Enum.ChatType.AudioCall);
                 //视频通话
                 types.Add(ChatContentType.VideoCall, Enum.ChatType.VideoCall);
-                types.Add(ChatContentType.Unknown, Enum.ChatType.None);
+                types.Add(ChatContentType.None, Enum.ChatType.None);
                 return types;
             }
         }
@@ -380,24 +380,24 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                 List<ChatContentType> types = new List<ChatContentType>();
                 //WhatsApp群事件
                 types.Add(ChatContentType.WhatsAppGroupEvent);
-                types.Add(ChatContentType.WhatsAppGroupEvent21);
-                types.Add(ChatContentType.WhatsAppGroupEvent23);
-                types.Add(ChatContentType.WhatsAppGroupEvent24);
-                types.Add(ChatContentType.WhatsAppGroupEvent25);
-                types.Add(ChatContentType.WhatsAppGroupEvent28);
-                types.Add(ChatContentType.WhatsAppGroupEvent29);
-                types.Add(ChatContentType.WhatsAppGroupEvent32);
-                types.Add(ChatContentType.WhatsAppGroupEvent70);
-                types.Add(ChatContentType.WhatsAppGroupEvent74);
-                types.Add(ChatContentType.WhatsAppGroupEvent75);
-                types.Add(ChatContentType.WhatsAppGroupEvent76);
-                types.Add(ChatContentType.WhatsAppGroupEvent77);
-                types.Add(ChatContentType.WhatsAppGroupEvent78);
-                types.Add(ChatContentType.WhatsAppGroupEvent79);
-                types.Add(ChatContentType.WhatsAppGroupEvent80);
-                types.Add(ChatContentType.WhatsAppGroupEvent81);
-                types.Add(ChatContentType.WhatsAppGroupEvent82);
-                types.Add(ChatContentType.WhatsAppGroupEvent83);
+                types.Add(ChatContentType.GroupAdd);
+                types.Add(ChatContentType.GroupLeft);
+                types.Add(ChatContentType.GroupCreateGroupNotice);
+                types.Add(ChatContentType.GroupCreateGroup);
+                types.Add(ChatContentType.GroupChangeDescription);
+                types.Add(ChatContentType.GroupChangeProfile);
+                types.Add(ChatContentType.GroupRemoveMember);
+                types.Add(ChatContentType.AlreadyJoin);
+                types.Add(ChatContentType.AddGroup);
+                types.Add(ChatContentType.BecomeCommunityAdmin);
+                types.Add(ChatContentType.DeactivatedCommunity);
+                types.Add(ChatContentType.AddGroupAndAddCommunity);
+                types.Add(ChatContentType.GroupParticiPantsChanged);
+                types.Add(ChatContentType.GroupByMessagingGroupAdmins);
+                types.Add(ChatContentType.GroupParticipantsJoinCommunity);
+                types.Add(ChatContentType.RemoveGroupFromCommunity);
+                types.Add(ChatContentType.RemoveGroup);
+                types.Add(ChatContentType.NyoneCanJoinGroup);
                 //Instagram 点赞
                 types.Add(ChatContentType.ShareLike);
                 return types;
@@ -406,13 +406,13 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
         //转换类型
         public Enum.ChatType GetChatType(ChatContentType type)
         {
-            // EmojiText and BuiltInUrl are checked first. BuiltInUrl therefore returns Message
+            // Emoji and Url are checked first. Url therefore returns Message
             // even though the table maps it to Url.
-            if (ChatContentType.EmojiText == type)
+            if (ChatContentType.Emoji == type)
             {
                 return Enum.ChatType.Message;
             }
-            if (ChatContentType.BuiltInUrl == type)
+            if (ChatContentType.Url == type)
             {
                 return Enum.ChatType.Message;
             }

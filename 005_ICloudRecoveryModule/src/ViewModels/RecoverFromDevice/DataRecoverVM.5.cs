@@ -1608,7 +1608,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                 {
                                     var session = new AnalysisChatSessionInfo();
                                     session.Title = chatItem.DisplayName;
-                                    session.SessionType = SessionType.Personal;
+                                    session.SessionType = SessionType.Normal;
                                     session.Id = Guid.NewGuid().ToString();
                                     session.HeadImg = chatItem.Data.members.FirstOrDefault()?.thumb_path;
                                     session.LastTime = chatItem.LastMsgTime;
@@ -1617,7 +1617,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                     {
                                         if (msgItem.IsSelected)
                                         {
-                                            AnalysisChatMessageInfo message = new AnalysisChatMessageInfo(AppType.IMessage, chatItem.DisplayName);
+                                            AnalysisChatMessageInfo message = new AnalysisChatMessageInfo(AppType.Sms, chatItem.DisplayName);
                                             message.IsMe = msgItem.IsMine;
                                             switch (msgItem.MsgType)
                                             {
@@ -1642,7 +1642,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                             // SendTime must parse as a date. A FormatException
                                             // reaches the outer catch and ends the whole export.
                                             message.SendTime = Convert.ToDateTime(msgItem.SendTime);
-                                            message.SendState = msgItem.IsDeleted ? SendState.Error : SendState.Sent;
+                                            message.SendState = msgItem.IsDeleted ? SendState.Fail : SendState.Success;
                                             session.Messages.Add(message);
 
                                             // A fully selected chat keeps its real last message.

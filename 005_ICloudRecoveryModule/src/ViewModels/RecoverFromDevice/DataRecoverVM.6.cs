@@ -744,7 +744,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
             this.SelectedTypes.Add(type);
         }
 
-        public void AddFileCount(int count, long size)
+        public void AddFileCount(int count, long size = 0)
         {
             // Total and _exportTotal grow together; ResetTypes clears both before a new run.
             Total += count;

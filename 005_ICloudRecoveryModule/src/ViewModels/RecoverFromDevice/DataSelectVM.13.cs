@@ -249,7 +249,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 			}
 		}
 
-		private void DoBackup(uint uiDataType, bool bGetVoiceMemo, bool bGetPhotos, bool bChangeView, int iBackupType, bool EncryptMode, uint uiSecondDataType)
+		private void DoBackup(uint uiDataType, bool bGetVoiceMemo, bool bGetPhotos, bool bChangeView, int iBackupType, bool EncryptMode, uint uiSecondDataType = 0)
 		{
 			// Extra files are deleted first in a separate task so the backup, started in the
 			// continuation, runs off the UI thread and after the cleanup.
@@ -261,18 +261,9 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 			// task faults.
 			task.ContinueWith(delegate
 			{
-				TS.Foundation.Data.Device.DeviceMode curDeviceMode = DeviceManager.GetInstance().GetCurDeviceMode();
-				NASHelper nasHelper = NASHelper.Create(curDeviceMode);
-				uint scanNASType = nasHelper.GetScanNASType(uiDataType, bGetVoiceMemo, bGetPhotos);
-				DeviceBackupHelper backupHelper = new DeviceBackupHelper(nasHelper, curDeviceMode, uiDataType, uiSecondDataType, scanNASType, iBackupType, EncryptMode, bChangeView);
-				// The ratio stays at 100 unless BackupSolution is 4. In that case it is the NAS
-				// scan ratio divided by 100, so a ratio of 50 gives 0.5.
-				double ratio = 100.0;
-				if (BackupSolution == 4)
-				{
-					ratio = (double)nasHelper.GetScanRatios() / 100.0;
-				}
-				this.StartBackup(EncryptMode, curDeviceMode, ratio, backupHelper);
+				// The export, the progress ratios, the backup helper and StartBackup are in
+				// ActionExportAndAnalyze (DataSelectVM.19).
+				ActionExportAndAnalyze(EncryptMode, uiDataType, uiSecondDataType, bGetVoiceMemo, bGetPhotos, iBackupType, null);
 			});
 			task.Start();
 		}

@@ -470,7 +470,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                             Owner = App.Current.MainWindow,
                             StartupLocation = System.Windows.WindowStartupLocation.CenterOwner,
                             DataCount = total,
-                            GetShowUpgradeSource = DataManageVM.Instance.IsStopping ? ShowUpgradeSource.StopScanCompleted : ShowUpgradeSource.ScanCompleted
+                            GetShowUpgradeSource = DataManageVM.Instance.IsStopping ? ShowUpgradeSource.Auto_ScanStopped : ShowUpgradeSource.Auto_ScanCompleted
                         };
                         switch (MainViewModel.Instance.DataRecoveryMode)
                         {

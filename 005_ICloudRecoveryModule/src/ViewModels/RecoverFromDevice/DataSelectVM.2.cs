@@ -50,7 +50,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
         /// scan state, records usage statistics, and then dispatches to the device, iTunes or
         /// iCloud scan.
         /// </summary>
-        private void ScanData(object para)
+        private void ScanData(object para = null)
         {
             // save ICloud backup data selected
             if (this.IsICloudBackupFlow)

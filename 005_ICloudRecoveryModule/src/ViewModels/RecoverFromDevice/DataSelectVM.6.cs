@@ -595,7 +595,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                 case 0:
                                     // The record must be inserted before the FirstOrDefault lookup
                                     // below, which reads it back by the same path.
-                                    InsFileRecordSqliteHelper.Instance.Insert(data.backup_path, Interlayers.MediaType.INSIMAGE);
+                                    InsFileRecordSqliteHelper.Instance.Insert(data.backup_path, Interlayers.MediaType.Image);
                                     _insImageNum++;
                                     AttachmentsModelVM p = null;
                                     AttachPhotoModel i = new AttachPhotoModel(data);
@@ -628,7 +628,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                 case 1:
                                     // Audio items are recorded but carry no Info lookup, unlike
                                     // photos.
-                                    InsFileRecordSqliteHelper.Instance.Insert(data.backup_path, Interlayers.MediaType.INSAUDIO);
+                                    InsFileRecordSqliteHelper.Instance.Insert(data.backup_path, Interlayers.MediaType.Audio);
                                     _insAudioNum++;
                                     AttachmentsModelVM a = null;
                                     AttachAudioModel au = new AttachAudioModel(data);
@@ -649,7 +649,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                     UpdateFolderCheckStatus(a);
                                     break;
                                 case 2:
-                                    InsFileRecordSqliteHelper.Instance.Insert(data.backup_path, Interlayers.MediaType.INSVIDEO);
+                                    InsFileRecordSqliteHelper.Instance.Insert(data.backup_path, Interlayers.MediaType.Video);
                                     _insVideoNum++;
                                     AttachmentsModelVM v = null;
                                     AttachVideoModel vi = new AttachVideoModel(data);
@@ -670,10 +670,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                     UpdateFolderCheckStatus(v);
                                     break;
                                 case 3:
-                                    // Documents are recorded under INSDOCUMENT and have no
+                                    // Documents are recorded under Document and have no
                                     // per-kind counter. Only image, audio and video counters
                                     // exist.
-                                    InsFileRecordSqliteHelper.Instance.Insert(data.backup_path, Interlayers.MediaType.INSDOCUMENT);
+                                    InsFileRecordSqliteHelper.Instance.Insert(data.backup_path, Interlayers.MediaType.Document);
                                     AttachmentsModelVM d = null;
                                     AttachDocumentModel doc = new AttachDocumentModel(data);
                                     if (AttachmentsVM.Instance.InstagramAttachItems.Any(x => x.AttType == AttachmentsType.Documents))
@@ -693,9 +693,9 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                     UpdateFolderCheckStatus(d);
                                     break;
                                 default:
-                                    // Unrecognised kinds are also recorded as INSDOCUMENT, yet
+                                    // Unrecognised kinds are also recorded as Document, yet
                                     // they are shown in the Others bucket.
-                                    InsFileRecordSqliteHelper.Instance.Insert(data.backup_path, Interlayers.MediaType.INSDOCUMENT);
+                                    InsFileRecordSqliteHelper.Instance.Insert(data.backup_path, Interlayers.MediaType.Document);
                                     AttachmentsModelVM o = null;
                                     AttachOtherDocModel odoc = new AttachOtherDocModel(data);
                                     if (AttachmentsVM.Instance.InstagramAttachItems.Any(x => x.AttType == AttachmentsType.Others))

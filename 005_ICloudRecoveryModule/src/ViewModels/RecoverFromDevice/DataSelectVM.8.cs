@@ -32,7 +32,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 		/// read a local copy. The running counters carry totals across batches, so each batch must
 		/// be delivered exactly once.
 		/// </summary>
-		public void Wrap_eventAnalysisPhoto(object sender, List<StructPhotoData> data, bool isLast)
+		public void Wrap_eventAnalysisPhoto(object sender, List<StructPhotoData> data, bool isLast = false)
 		{
 			try
 			{
@@ -241,7 +241,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 						Path = structPhotoData.origin_file_path,
 						FileName = structPhotoData.name + structPhotoData.origin_file_id,
 						FileSize = structPhotoData.filesize,
-						Type = FileType.Music,
+						Type = FileType.Audio,
 						Duration = structPhotoData.duration,
 						Album = structPhotoData.Album,
 						Artist = structPhotoData.Artist,

@@ -303,7 +303,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                         utf_List = rt?.Details?.List ?? "",
                         utf_Address = rt?.Details?.Address ?? "",
                         unique_identifier = rt.Id ?? "",
-                        status = rt?.Details?.Status == DeviceProcessor.Enums.Interlayers.ReminderStatus.Completed ? 0 : 1,
+                        status = rt?.Details?.Status == DeviceProcessor.Enums.Interlayers.ReminderStatus.Finished ? 0 : 1,
                         start_date = rt.ReminderTime.ToString("yyyy-MM-dd HH:mm:ss"),
                         priority = ConvertDeviceProcessorPriority(rt.Details.Priority),
                         flagged = 0,
@@ -628,7 +628,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                             };
 
                             StructNoteMedia media = new StructNoteMedia();
-                            if (sm.ContentType == ChatContentType.Photo)
+                            if (sm.ContentType == ChatContentType.Image)
                             {
                                 media.backup_add_media_jpg = sm.MediaBackup;
                                 // The name shown is only the file name of the backup path. For
@@ -664,7 +664,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
         /// </summary>
         private string ConvertDeviceProcessorChatContentType(DeviceProcessor.Enums.Interlayers.ChatContentType cct)
         {
-            if (cct == DeviceProcessor.Enums.Interlayers.ChatContentType.Photo)
+            if (cct == DeviceProcessor.Enums.Interlayers.ChatContentType.Image)
             {
                 return "2";
             }
@@ -696,7 +696,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                 if (media == null || string.IsNullOrEmpty(media.BackupPath))
                     continue;
 
-                if (media.AppType == AppType.Album)
+                if (media.AppType == AppType.Photo)
                 {
                     // Album audio and document items fall through without being recorded.
                     if (media.MediaType == MediaType.Image || media.MediaType == MediaType.Video)
@@ -815,7 +815,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
             {
                 ret = 0;//Image,
             }
-            else if (mt == DeviceProcessor.Enums.Interlayers.MediaType.Photo)
+            else if (mt == DeviceProcessor.Enums.Interlayers.MediaType.Image)
             {
                 ret = 1;// Photo,
             }

@@ -866,7 +866,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                 case FolderType.BPhoto:
                     text = Components.LanSer.GetString("ListView_Document_Photos");
                     break;
-                case FolderType.Document:
+                case FolderType.DDocument:
                     text = Components.LanSer.GetString("ListView_Document_Phone");
                     break;
                 case FolderType.CVideo:

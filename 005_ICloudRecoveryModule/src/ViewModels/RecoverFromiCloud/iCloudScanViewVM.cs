@@ -448,7 +448,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                     Owner = App.Current.MainWindow,
                     LimitValue = "ScanDataFromiCloud",
                     IsClickRecover = true,
-                    GetShowUpgradeSource = ScanStatus == ScanStatus.Stop ? ShowUpgradeSource.StopScan : ShowUpgradeSource.ScanEnd
+                    GetShowUpgradeSource = ScanStatus == ScanStatus.Stop ? ShowUpgradeSource.Auto_ScanStopped : ShowUpgradeSource.Auto_ScanCompleted
                 });
             }
         }

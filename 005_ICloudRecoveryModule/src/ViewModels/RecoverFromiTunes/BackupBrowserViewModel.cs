@@ -12,6 +12,7 @@ using AppService.VVM;
 using ICloudRecovery.Module.Dialogs;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
+using ICloudRecovery.Module.ViewModel;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.Model;
 using ICloudRecovery.Service;

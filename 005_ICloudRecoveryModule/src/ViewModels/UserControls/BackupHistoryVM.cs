@@ -3,6 +3,7 @@ using AppService.VVM;
 using ICloudRecovery.Module.Base;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
+using ICloudRecovery.Module.ViewModel;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.Model;
 using ICloudRecovery.Module.ViewModels.RecoverFromDevice;

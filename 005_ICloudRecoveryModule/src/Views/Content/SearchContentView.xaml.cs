@@ -382,7 +382,7 @@ namespace ICloudRecovery.Module.Views.Content
                                 if (mmmm.IsSelected)
                                 {
                                     var oneMessage = new PrintOneMessage();
-                                    oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Send : Enum.MessageState.Receive;
+                                    oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Sended : Enum.MessageState.Recved;
                                     // Only images and videos get a placeholder text. Every other
                                     // message type prints its raw Content.
                                     switch (mmmm.MsgType)
@@ -440,7 +440,7 @@ namespace ICloudRecovery.Module.Views.Content
                                     if (mmmm.IsSelected)
                                     {
                                         var oneMessage = new PrintOneMessage();
-                                        oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Send : Enum.MessageState.Receive;
+                                        oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Sended : Enum.MessageState.Recved;
                                         oneMessage.msg_content = GetPrintText(mmmm);
                                         oneMessage.msg_time = TimeHelper.ToStr(mmmm.SendTime, "yyyy-MM-dd HH-mm-ss");
                                         session.session_messages.Add(oneMessage);
@@ -471,7 +471,7 @@ namespace ICloudRecovery.Module.Views.Content
                                     if (mmmm.IsSelected)
                                     {
                                         var oneMessage = new PrintOneMessage();
-                                        oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Send : Enum.MessageState.Receive;
+                                        oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Sended : Enum.MessageState.Recved;
                                         oneMessage.msg_content = GetPrintText(mmmm);
                                         oneMessage.msg_time = TimeHelper.ToStr(mmmm.SendTime, "yyyy-MM-dd HH-mm-ss");
                                         session.session_messages.Add(oneMessage);
@@ -502,7 +502,7 @@ namespace ICloudRecovery.Module.Views.Content
                                 if (mmmm.IsSelected)
                                 {
                                     var oneMessage = new PrintOneMessage();
-                                    oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Send : Enum.MessageState.Receive;
+                                    oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Sended : Enum.MessageState.Recved;
                                     oneMessage.msg_content = GetPrintText(mmmm);
                                     oneMessage.msg_time = TimeHelper.ToStr(mmmm.SendTime, "yyyy-MM-dd HH-mm-ss");
                                     session.session_messages.Add(oneMessage);
@@ -531,7 +531,7 @@ namespace ICloudRecovery.Module.Views.Content
                                 if (mmmm.IsSelected)
                                 {
                                     var oneMessage = new PrintOneMessage();
-                                    oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Send : Enum.MessageState.Receive;
+                                    oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Sended : Enum.MessageState.Recved;
                                     oneMessage.msg_content = GetPrintText(mmmm);
                                     oneMessage.msg_time = TimeHelper.ToStr(mmmm.SendTime, "yyyy-MM-dd HH-mm-ss");
                                     session.session_messages.Add(oneMessage);
@@ -560,7 +560,7 @@ namespace ICloudRecovery.Module.Views.Content
                                 if (mmmm.IsSelected)
                                 {
                                     var oneMessage = new PrintOneMessage();
-                                    oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Send : Enum.MessageState.Receive;
+                                    oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Sended : Enum.MessageState.Recved;
                                     oneMessage.msg_content = GetPrintText(mmmm);
                                     oneMessage.msg_time = TimeHelper.ToStr(mmmm.SendTime, "yyyy-MM-dd HH-mm-ss");
                                     session.session_messages.Add(oneMessage);
@@ -589,7 +589,7 @@ namespace ICloudRecovery.Module.Views.Content
                                 if (mmmm.IsSelected)
                                 {
                                     var oneMessage = new PrintOneMessage();
-                                    oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Send : Enum.MessageState.Receive;
+                                    oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Sended : Enum.MessageState.Recved;
                                     oneMessage.msg_content = GetPrintText(mmmm);
                                     oneMessage.msg_time = TimeHelper.ToStr(mmmm.SendTime, "yyyy-MM-dd HH-mm-ss");
                                     session.session_messages.Add(oneMessage);
@@ -619,7 +619,7 @@ namespace ICloudRecovery.Module.Views.Content
                                     if (mmmm.IsSelected)
                                     {
                                         var oneMessage = new PrintOneMessage();
-                                        oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Send : Enum.MessageState.Receive;
+                                        oneMessage.msg_state = mmmm.IsMine ? Enum.MessageState.Sended : Enum.MessageState.Recved;
                                         oneMessage.msg_content = GetPrintText(mmmm);
                                         oneMessage.msg_time = TimeHelper.ToStr(mmmm.SendTime, "yyyy-MM-dd HH-mm-ss");
                                         session.session_messages.Add(oneMessage);

@@ -353,7 +353,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
                 AppDataVM appData = paraObj["context1"] as AppDataVM;
                 if (appData!=null)
                 {
-                    ImageScanWindow.ShowScan(appData.Items.Cast<object>().ToList(), photoModel);
+                    Views.Manager.Photo.PreviewWindow.Show(appData.Items.Cast<IPreview>().ToList(), photoModel);
                 }                
             }
             else

@@ -20,7 +20,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
     /// </summary>
     public class AttachAudioModel : ViewModelBase, CYSAREX.Preview.Interfaces.IPreview
     {
-        public FileType Type { get; set; } = FileType.Media;
+        public FileType Type { get; set; } = FileType.Audio;
         public AttachAudioModel(StructMediaData data)
         {
             Data = data;
@@ -51,7 +51,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
             _info = SqliteHelperBase<InsFileRecordSqliteHelper>.Instance.FirstOrDefault(data.backup_path);
             if (_info == null)
             {
-                _info = new InsFileInfo(MediaType.StructMedia)
+                _info = new InsFileInfo(MediaType.Audio)
                 {
                     Url = data.backup_path,
                     Path = data.backup_path,
@@ -162,7 +162,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
             _info = SqliteHelperBase<InsFileRecordSqliteHelper>.Instance.FirstOrDefault(data.backup_path);
             if (_info == null)
             {
-                _info = new InsFileInfo(MediaType.StructDocument)
+                _info = new InsFileInfo(MediaType.Document)
                 {
                     Url = data.backup_path,
                     Path = data.backup_path,
@@ -272,7 +272,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
             _info = SqliteHelperBase<InsFileRecordSqliteHelper>.Instance.FirstOrDefault(data.backup_path);
             if (_info == null)
             {
-                _info = new InsFileInfo(MediaType.StructDocument)
+                _info = new InsFileInfo(MediaType.Document)
                 {
                     Url = data.backup_path,
                     Path = data.backup_path,

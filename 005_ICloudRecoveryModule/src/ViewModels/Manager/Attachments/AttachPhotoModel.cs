@@ -60,7 +60,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
                 // An empty string means no preview image; the info below then points at that empty
                 // path too.
                 ImgSource = File.Exists(imgPath) ? imgPath : string.Empty;
-                _info = new InsFileInfo(MediaType.DataInPhoto)
+                _info = new InsFileInfo(MediaType.Image)
                 {
                     Url = ImgSource,
                     Path = ImgSource,

@@ -67,7 +67,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
             _info = SqliteHelperBase<InsFileRecordSqliteHelper>.Instance.FirstOrDefault(data.backup_path);
             if (_info == null)
             {
-                _info = new InsFileInfo(MediaType.StructVideo)
+                _info = new InsFileInfo(MediaType.Video)
                 {
                     Url = data.backup_path,
                     Path = data.backup_path,

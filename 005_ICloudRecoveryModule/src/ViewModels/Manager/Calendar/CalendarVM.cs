@@ -256,7 +256,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Calendar
                     }
                 }
             }
-            else if (vm.SelectedType == DataSelectedType.None || vm.SelectedType == DataSelectedType.UnSelect)
+            else if (vm.SelectedType == DataSelectedType.UnSelect)
             {
                 vm.SelectedType = DataSelectedType.AllSelect;
                 foreach (var item in vm.Items)

@@ -13,6 +13,7 @@ using AppService.Core;
 using AppService.VVM;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
+using ICloudRecovery.Module.ViewModel;
 using ICloudRecovery.Module.Manager;
 using ICloudRecovery.Module.Model;
 using ICloudRecovery.Module.Views.Manager.IMBackRestore;

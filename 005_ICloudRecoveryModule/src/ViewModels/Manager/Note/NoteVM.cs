@@ -213,7 +213,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Note
                         it.IsSelected = false;
                 }
             }
-            else if (vm.SelectedType == DataSelectedType.None || vm.SelectedType == DataSelectedType.UnSelect)
+            else if (vm.SelectedType == DataSelectedType.UnSelect)
             {
                 vm.SelectedType = DataSelectedType.AllSelect;
                 foreach (var it in vm.Items)

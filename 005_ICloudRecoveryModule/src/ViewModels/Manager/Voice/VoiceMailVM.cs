@@ -237,7 +237,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Voice
 
 
             }
-            else if ((avm.SelectedType == DataSelectedType.NONE || avm.SelectedType == DataSelectedType.UnSelect))
+            else if ((avm.SelectedType == DataSelectedType.UnSelect))
             {
                 avm.SelectedType = DataSelectedType.AllSelect;
                 foreach (VoiceMailModel fm in avm.VoiceMailFilterList)

@@ -75,7 +75,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Voice
 
         public string PreviewImage { get; set; }
 
-        public CYSAREX.Preview.Enums.FileType Type { get; set; } = CYSAREX.Preview.Enums.FileType.AudioFile;
+        public CYSAREX.Preview.Enums.FileType Type { get; set; } = CYSAREX.Preview.Enums.FileType.Audio;
 
         public VoiceMemoModel(StructVoiceMemoData data)
 		{

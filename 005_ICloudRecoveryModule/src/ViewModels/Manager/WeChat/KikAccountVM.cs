@@ -373,28 +373,28 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
 						{
 							if (!x.DisplayName.ToLower().Contains(searchKey.ToLower()))
 							{
-								StructWechatMessage[] messages = x.Data.messages;
+								List<StructWechatMessage> messages = x.Data.messages;
 								if (!messages.Any((StructWechatMessage y) => y.data_time.Contains(searchKey.ToLower())))
 								{
-									StructWechatMessage[] messages2 = x.Data.messages;
+									List<StructWechatMessage> messages2 = x.Data.messages;
 									if (!messages2.Any((StructWechatMessage y) => y.contact_name.ToLower().Contains(searchKey.ToLower())))
 									{
-										StructWechatMessage[] messages3 = x.Data.messages;
+										List<StructWechatMessage> messages3 = x.Data.messages;
 										if (!messages3.Any((StructWechatMessage y) => y.data_time.ToLower().Contains(searchKey.ToLower())))
 										{
-											StructWechatMessage[] messages4 = x.Data.messages;
+											List<StructWechatMessage> messages4 = x.Data.messages;
 											if (!messages4.Any((StructWechatMessage y) => y.media_backup.ToLower().Contains(searchKey.ToLower())))
 											{
-												StructWechatMessage[] messages5 = x.Data.messages;
+												List<StructWechatMessage> messages5 = x.Data.messages;
 												if (!messages5.Any((StructWechatMessage y) => y.sub_title.ToLower().Contains(searchKey.ToLower())))
 												{
-													StructWechatMessage[] messages6 = x.Data.messages;
+													List<StructWechatMessage> messages6 = x.Data.messages;
 													if (!messages6.Any((StructWechatMessage y) => y.text.ToLower().Contains(searchKey.ToLower())))
 													{
-														StructWechatMessage[] messages7 = x.Data.messages;
+														List<StructWechatMessage> messages7 = x.Data.messages;
 														if (!messages7.Any((StructWechatMessage y) => y.title.ToLower().Contains(searchKey.ToLower())))
 														{
-															StructWechatMessage[] messages8 = x.Data.messages;
+															List<StructWechatMessage> messages8 = x.Data.messages;
 															if (!messages8.Any((StructWechatMessage y) => Convert.ToDateTime(y.data_time, System.Globalization.DateTimeFormatInfo.InvariantInfo).ToStr().Contains(searchKey)))
 															{
 																return false;

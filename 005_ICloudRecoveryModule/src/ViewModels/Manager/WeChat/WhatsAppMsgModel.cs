@@ -240,12 +240,12 @@ public class MsgModel : ViewModelBaseOld, IPreview
                 case MsgType.Location:
                     return FileType.Image;
                 case MsgType.Audio:
-                    return FileType.Music;
+                    return FileType.Audio;
                 case MsgType.Video:
                 case MsgType.Instant_Video:
                     return FileType.Video;
                 default:
-                    return FileType.File;
+                    return FileType.Document;
             }
         }
         set { }

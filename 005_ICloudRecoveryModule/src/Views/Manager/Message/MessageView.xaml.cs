@@ -96,7 +96,7 @@ namespace ICloudRecovery.Module.Views.Manager.Message
                             imgPreview.Type = FileType.Video;
                             break;
                         default:
-                            imgPreview.Type = FileType.Doc;
+                            imgPreview.Type = FileType.Document;
                             break;
                     }
                     previews.Add(imgPreview);

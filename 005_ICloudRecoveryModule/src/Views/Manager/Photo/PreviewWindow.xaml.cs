@@ -53,8 +53,8 @@ namespace ICloudRecovery.Module.Views.Manager.Photo
         private Dictionary<PreviewErrorType, string> _errorValeGa = new Dictionary<PreviewErrorType, string>()
         {
             { PreviewErrorType.Unknown, "Unknown"},
-            { PreviewErrorType.OverSize, "OverSize" },
-            { PreviewErrorType.Unsupported, "Unsupported" },
+            { PreviewErrorType.MaxSize, "OverSize" },
+            { PreviewErrorType.UnsupportedFormats, "Unsupported" },
             { PreviewErrorType.Timeout, "Timeout" },
         };
 
@@ -84,7 +84,7 @@ namespace ICloudRecovery.Module.Views.Manager.Photo
                 // A ConvertListDataStruct selection marks the converted-photo flow. Unregistered
                 // users previewing a photo in that flow get the remove-watermark-and-save text.
                 bool isMyIphone = selectedItem is ICloudRecovery.Module.ViewModels.FormatConvert.ConvertListDataStruct;
-                var isPhoto = selectedItem.Type == CYSAREX.Preview.Enums.FileType.Photo;
+                var isPhoto = selectedItem.Type == CYSAREX.Preview.Enums.FileType.Image;
                 var isSavePhoto = isMyIphone && !isReg && isPhoto;
                 this.btn_previewRecover.Content =
                     AppService.Component.Components.LanSer.GetString(
@@ -243,7 +243,7 @@ namespace ICloudRecovery.Module.Views.Manager.Photo
                 {
                     iscrack = (!vm.IsRegistered && object.Equals(e.State, FileLoadedState.Success)) && isMyIphone
                               && e.Item.Type ==
-                              FileType.Photo;
+                              FileType.Image;
                 }
                 // The watermark only shows when the result is a successful photo load of a
                 // ConvertListDataStruct item and the view model reports the user as unregistered.
@@ -293,7 +293,7 @@ namespace ICloudRecovery.Module.Views.Manager.Photo
                         { "Label1", e.Item?.FileName},
                         { "Label2", e.Item?.Type.ToString()},
                         { "Label3", Path.GetExtension(e.Item?.FileName).TrimStart('.')}
-                    }, onFinish: null);
+                    }, null);
                 }
 
                 if (vm != null)
@@ -328,7 +328,7 @@ namespace ICloudRecovery.Module.Views.Manager.Photo
                     { "Label4", e.State.ToString()},
                     { "Label5", e.State == FileLoadedState.Success ? "" : this._errorValeGa.TryGetValue(e.Error, out var str) ? str: ""},
                     { "Label6", $"{Math.Round(e.Take / 1000.0, 2).ToString()}"}
-                }, onFinish: null);
+                }, null);
 
                 // iCloud: Preview result GA (unified tracking)
                 if (vm != null)
