@@ -83,6 +83,17 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AnalysisFactory_CreatesTheAnalysisOfTheDeviceTypeWithItsInitInfo()
+        {
+            var info = new AnalysisInitInfo { AnalysisPath = _dir };
+            var analysis = AnalysisFactory.Create(DeviceType.iCloud, info);
+
+            Assert.Equal(DeviceType.iCloud, analysis.DeviceType);
+            Assert.Same(info, analysis.InitInfo);
+            Assert.NotSame(analysis, AnalysisFactory.Create(DeviceType.iCloud, info));
+        }
+
+        [Fact]
         public void BackupFactory_ReturnsNullForADeviceNotConnected()
         {
             Assert.Null(BackupFactory.Create(new BackupInitInfo { DeviceId = "not-connected" }));

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using AppService.Component;
+using ICloudRecovery.Module.Helper;
+using ICloudRecovery.Module.Hosting;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// The module's plain (non-WPF) rules that its start and its jobs rest on: language keys, the
+    /// config-file lookup, size strings and the HTML export.
+    /// </summary>
+    public class ModuleTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "ModuleTests_" + Guid.NewGuid().ToString("N"));
+
+        public ModuleTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            iCloudPurchaseInitHelper.SetPrivateRuntimeDirectory(null);
+            Directory.Delete(_dir, true);
+        }
+
+        [Theory]
+        [InlineData("iCloud", "ICR_iCloud")]
+        [InlineData("ICR_iCloud", "ICR_iCloud")]
+        [InlineData("DisplayName", "DisplayName")]
+        [InlineData("CultureName", "CultureName")]
+        [InlineData(" ", " ")]
+        [InlineData(null, null)]
+        public void LanguageKey_Normalize_PrefixesPlainKeysOnly(string key, string expected)
+        {
+            Assert.Equal(expected, ICloudLanguageKeyHelper.Normalize(key));
+        }
+
+        [Theory]
+        [InlineData("iCloud", "iCloud (prefixed entry)")]
+        [InlineData("RecoverDevice_DataSelect_Photo", "Photos (plain entry)")]
+        [InlineData("NoSuchKey", "NoSuchKey")]
+        public void LanguageKey_GetString_TriesPrefixedKeyThenPlainKey(string key, string expected)
+        {
+            var service = new DictionaryLanguageService(new Dictionary<string, string>
+            {
+                ["ICR_iCloud"] = "iCloud (prefixed entry)",
+                ["RecoverDevice_DataSelect_Photo"] = "Photos (plain entry)"
+            });
+
+            Assert.Equal(expected, ICloudLanguageKeyHelper.GetString(service, key));
+            Assert.Equal(key, ICloudLanguageKeyHelper.GetString(null, key));
+        }
+
+        [Theory]
+        [InlineData(new[] { "iCloudCommonConfig", "config", "Config" }, "iCloudCommonConfig")]
+        [InlineData(new[] { "config", "Config" }, "config")]
+        [InlineData(new[] { "Config" }, "Config")]
+        [InlineData(new string[0], null)]
+        public void RuntimeResolver_ResolveConfigFile_PrefersICloudCommonConfigFolder(string[] folders, string expectedFolder)
+        {
+            string fileName = "W4_" + Guid.NewGuid().ToString("N") + ".dat";
+            foreach (string folder in folders)
+            {
+                Directory.CreateDirectory(Path.Combine(_dir, folder));
+                File.WriteAllText(Path.Combine(_dir, folder, fileName), folder);
+            }
+            iCloudPurchaseInitHelper.SetPrivateRuntimeDirectory(_dir);
+
+            string expected = expectedFolder == null ? null : Path.Combine(_dir, expectedFolder, fileName);
+            Assert.Equal(expected, ICloudRecoveryRuntimeResolver.ResolveConfigFile(fileName));
+            Assert.Null(ICloudRecoveryRuntimeResolver.ResolveConfigFile(" "));
+        }
+
+        [Theory]
+        [InlineData(1536L, SizeUnit.Auto, true, "1.50 KB")]
+        [InlineData(1073741824L, SizeUnit.Auto, true, "1.00 GB")]
+        [InlineData(3145728L, SizeUnit.Auto, false, "3.00")]
+        [InlineData(536870912UL, SizeUnit.GB, true, "0.50 GB")]
+        [InlineData(512, SizeUnit.Auto, true, "512 Byte")]
+        [InlineData("not a number", SizeUnit.Auto, true, "")]
+        [InlineData(null, SizeUnit.Auto, true, "")]
+        public void SizeString_ByteToString_ScalesToUnit(object value, SizeUnit unit, bool showUnit, string expected)
+        {
+            Assert.Equal(expected, value.ByteToString(2, unit, showUnit));
+        }
+
+        [Theory]
+        [InlineData(1234.5, "1234.50")]
+        [InlineData(double.NaN, "0")]
+        [InlineData(double.PositiveInfinity, "0")]
+        public void SizeString_ToString_FixedDecimalsWithoutGrouping(double value, string expected)
+        {
+            Assert.Equal(expected, SizeStringHelper.ToString(value));
+            Assert.Equal("1.50", SizeStringHelper.SecondsToHour(5400));
+            Assert.Equal("1.50", SizeStringHelper.MillsecondsToSeconds(1500));
+        }
+
+        [Fact]
+        public void Html_Save_WritesEncodedTableOfRecords()
+        {
+            string path = Path.Combine(_dir, "Calendar.html");
+            var titles = new List<string> { "Title", "Start" };
+            var records = new List<List<string>>
+            {
+                new List<string> { "Dentist <3pm>", "2024-05-02 15:00" },
+                new List<string> { "Tom & Jerry", "2024-05-03 09:30" }
+            };
+
+            Assert.Equal(0, HtmlHelper.Save(path, "Calendar", "sub", titles, records));
+
+            string html = File.ReadAllText(path);
+            Assert.StartsWith("<!DOCTYPE html>", html);
+            Assert.Contains("<title>Calendar</title>", html);
+            Assert.Contains(@"style=""padding:10px;"">Start</th>", html);
+            Assert.Contains("<td>Dentist &lt;3pm&gt;</td>", html);
+            Assert.Contains("<td>Tom &amp; Jerry</td>", html);
+            Assert.EndsWith("</body>" + Environment.NewLine + "</html>", html);
+
+            // A file that cannot be written gives -1.
+            Assert.Equal(-1, HtmlHelper.Save(Path.Combine(_dir, "missing", "x.html"), "Calendar", "", titles, records));
+        }
+
+        /// <summary>Language service over a dictionary that, like the host's, returns the key itself on a miss.</summary>
+        private sealed class DictionaryLanguageService : ILanguageService
+        {
+            private readonly Dictionary<string, string> _entries;
+
+            public DictionaryLanguageService(Dictionary<string, string> entries)
+            {
+                _entries = entries;
+            }
+
+            public event EventHandler<LanguageChangedEventArgs> LanguageChangedEvent;
+
+            public LanguageItemInfo CurrentInfo => null;
+
+            public void Init(List<Uri> languageResources)
+            {
+            }
+
+            public void ChangeLanguage(string name)
+            {
+            }
+
+            public string GetString(string key)
+            {
+                return _entries.TryGetValue(key, out string value) ? value : key;
+            }
+        }
+    }
+}
