@@ -17,18 +17,7 @@ namespace ServiceStack.OrmLite
         public static List<T> Select<T>(this IDbConnection dbConn, SqlExpression<T> expression) where T : new()
         {
             var model = ModelDefinition.Get(typeof(T));
-            var list = new List<T>();
-            using (var cmd = dbConn.CreateCommand())
-            {
-                cmd.CommandText = expression.ToSelectStatement();
-                expression.AddParams(cmd);
-                using (var reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                        list.Add(model.Read<T>(reader));
-                }
-            }
-            return list;
+            return Read(dbConn, expression, reader => model.Read<T>(reader));
         }
 
         public static long Count<T>(this IDbConnection dbConn, SqlExpression<T> expression)
@@ -43,6 +32,11 @@ namespace ServiceStack.OrmLite
 
         public static List<T> SqlList<T>(this IDbConnection dbConn, ISqlExpression expression)
         {
+            return Read(dbConn, expression, reader => (T)ModelDefinition.Dialect.FromDbValue(typeof(T), reader.GetValue(0)));
+        }
+
+        private static List<T> Read<T>(IDbConnection dbConn, ISqlExpression expression, Func<IDataReader, T> read)
+        {
             var list = new List<T>();
             using (var cmd = dbConn.CreateCommand())
             {
@@ -51,7 +45,7 @@ namespace ServiceStack.OrmLite
                 using (var reader = cmd.ExecuteReader())
                 {
                     while (reader.Read())
-                        list.Add((T)ModelDefinition.Dialect.FromDbValue(typeof(T), reader.GetValue(0)));
+                        list.Add(read(reader));
                 }
             }
             return list;

@@ -35,8 +35,6 @@ namespace ServiceStack.OrmLite
 
     public interface IOrmLiteDialectProvider
     {
-        void RegisterConverter<T>(IOrmLiteConverter converter);
-        IDbConnection CreateConnection(string connectionString, Dictionary<string, string> options);
         string GetColumnDefinition(PropertyInfo property);
         object ToDbValue(Type fieldType, object value);
         object FromDbValue(Type fieldType, object value);

@@ -57,9 +57,6 @@ namespace TS.Foundation.Data.Photo
     public static class UniformTypes
     {
         public const uint JPG = 0x01;
-        public const uint PNG = 0x02;
-        public const uint GIF = 0x04;
-        public const uint MP4 = 0x08;
         public const uint MOV = 0x10;
         public const uint HEIC = 0x20;
     }

@@ -37,12 +37,7 @@ namespace TS.Foundation.Message.Contact
     {
         public ContactImage(string id, string path)
         {
-            ID = id;
-            Path = path;
         }
-
-        public string ID { get; set; }
-        public string Path { get; set; }
     }
 
     public class MessageData
@@ -60,10 +55,7 @@ namespace TS.Foundation.Message.Contact
     {
         public MExporter(string driveDir)
         {
-            DriveDir = driveDir;
         }
-
-        public string DriveDir { get; }
     }
 
     public class ContactAndGroupQueryMessage

@@ -1,6 +1,6 @@
 // Stand-in for lib_TSiCloudBackup, the managed wrapper of the native iCloud backup engine (Apple sign-in,
-// backup list and backup download). No sign-in service or server is rebuilt: the engine keeps the callbacks
-// it is given, refuses every server call as "no network" through them and through its error codes, and never
+// backup list and backup download). No sign-in service or server is rebuilt: the engine keeps the status callback
+// it is given, refuses every server call as "no network" through it and through its error codes, and never
 // has an account, a phone or a backup to report.
 using System.Collections.Generic;
 
@@ -57,7 +57,6 @@ namespace libTSiCloudBackup
         private static readonly TSiCloudBackup _instance = new TSiCloudBackup();
 
         private iCloudBackupStatusCallBack _statusCallback;
-        private iCloudBackupProgressCallBack _progressCallback;
         private bool _initialized;
 
         public static TSiCloudBackup Instance()
@@ -83,7 +82,6 @@ namespace libTSiCloudBackup
         public int Init(string logPath, string dataPath, ICloudBackupServerRegion region, iCloudBackupStatusCallBack statusCallback, iCloudBackupProgressCallBack progressCallback)
         {
             _statusCallback = statusCallback;
-            _progressCallback = progressCallback;
             _initialized = true;
             return Ok;
         }
@@ -91,7 +89,6 @@ namespace libTSiCloudBackup
         public void UnInit()
         {
             _statusCallback = null;
-            _progressCallback = null;
             _initialized = false;
         }
 

@@ -93,7 +93,6 @@ namespace iosslc.falcon.@interface
 {
     public static class SystemCodePageInfo
     {
-        public const uint CP_ACP = 0;
         public const uint CP_UTF8 = 65001;
     }
 

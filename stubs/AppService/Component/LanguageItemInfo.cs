@@ -20,13 +20,10 @@ namespace AppService.Component
 
     public class LanguageChangedEventArgs : EventArgs
     {
-        public LanguageChangedEventArgs(LanguageItemInfo oldValue, LanguageItemInfo newValue)
+        public LanguageChangedEventArgs(LanguageItemInfo newValue)
         {
-            OldValue = oldValue;
             NewValue = newValue;
         }
-
-        public LanguageItemInfo OldValue { get; }
 
         public LanguageItemInfo NewValue { get; }
     }

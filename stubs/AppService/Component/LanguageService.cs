@@ -59,9 +59,8 @@ namespace AppService.Component
                 dictionaries.Remove(CurrentInfo.Resource);
             }
             dictionaries.Add(item.Resource);
-            var old = CurrentInfo;
             CurrentInfo = item;
-            LanguageChangedEvent?.Invoke(this, new LanguageChangedEventArgs(old, item));
+            LanguageChangedEvent?.Invoke(this, new LanguageChangedEventArgs(item));
         }
 
         /// <summary>Returns the text of the current language, then any application resource, else the key.</summary>

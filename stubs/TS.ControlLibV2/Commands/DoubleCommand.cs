@@ -1,26 +1,12 @@
-// Stand-in for the control library's typed command (TS.ControlLibV2.Commands.DoubleCommand<T>).
+// Stand-in for the control library's typed command (TS.ControlLibV2.Commands.DoubleCommand<T>): a RelayCommand<T>.
 using System;
-using System.Windows.Input;
 
 namespace TS.ControlLibV2.Commands
 {
-    public class DoubleCommand<T> : ICommand
+    public class DoubleCommand<T> : RelayCommand<T>
     {
-        private readonly Action<T> _execute;
-
-        public DoubleCommand(Action<T> execute)
+        public DoubleCommand(Action<T> execute) : base(execute)
         {
-            _execute = execute;
         }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter) => true;
-
-        public void Execute(object parameter) => _execute((T)parameter);
     }
 }

@@ -4,24 +4,11 @@ using System.Windows.Input;
 
 namespace TS.ControlLibV2.Commands
 {
-    public class RelayCommand : ICommand
+    public class RelayCommand : RelayCommand<object>
     {
-        private readonly Action _execute;
-
-        public RelayCommand(Action execute)
+        public RelayCommand(Action execute) : base(_ => execute())
         {
-            _execute = execute;
         }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter) => true;
-
-        public void Execute(object parameter) => _execute();
     }
 
     public class RelayCommand<T> : ICommand
