@@ -1,7 +1,9 @@
 // Stand-in for the native device engine libraries wrapped by the CYSAREX assembly (libts.client,
-// libts.service.ios, libts.service.ios.framework, libts.service.itunes, libts.common, the std string
-// vectors, iosslc string helpers and the iTunes environment checker TunesEnvFit). The engine is not
-// rebuilt: its objects are opaque structs that are never created, so every wrapper sees "not loaded".
+// libts.service.ios, libts.service.ios.framework, libts.service.itunes with the iTunes backup
+// decrypter, libts.common with the video and HEIC converters, the std string vectors, iosslc string
+// helpers and the iTunes environment checker TunesEnvFit). The engine is not rebuilt: it behaves as an
+// engine with no device and no libraries installed. Its objects are opaque structs that are never
+// created, so the create calls return null handles and the work calls return error codes.
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -11,6 +13,31 @@ namespace libts.client
     public struct TSSystemFactory { }
     public struct TSSystemContext { }
     public struct TSCrashCallback { }
+
+    public static class Module1
+    {
+        /// <summary>Creates the native system factory; null, the engine is not installed.</summary>
+        public static unsafe TSSystemFactory* create_system_factory()
+        {
+            return null;
+        }
+
+        /// <summary>Creates the system context that posts engine messages through the dispatch callback.</summary>
+        public static unsafe TSSystemContext* create_system_context(TSSystemFactory* pFactory, IntPtr pfnDispatchMessageCallback)
+        {
+            return null;
+        }
+
+        public static unsafe void release_system_context(TSSystemFactory* pFactory, TSSystemContext* pSystemContext)
+        {
+        }
+
+        /// <summary>The photo manager of the system context; null while no device is connected.</summary>
+        public static unsafe libts.service.ios.TSPhotoManager* get_photo_manager(TSSystemContext* pSystemContext)
+        {
+            return null;
+        }
+    }
 }
 
 namespace libts.service.ios
@@ -38,6 +65,12 @@ namespace libts.service.ios
                 Marshal.FreeHGlobal((IntPtr)pObject);
             }
         }
+
+        /// <summary>Copies device photos to local paths; 0 means success. No device is connected.</summary>
+        public static unsafe int export_photos(TSPhotoManager* pManager, string deviceId, string[] localPaths, string[] devicePaths, int count)
+        {
+            return -1;
+        }
     }
 }
 
@@ -54,11 +87,40 @@ namespace libts.service.itunes
     public struct TSPackageDownloadCallback { }
     public struct TSPackageInstallCallback { }
     public struct TSPackageUninstallCallback { }
+
+    /// <summary>The iTunes backup decryption library. It is not installed: it does not load.</summary>
+    public static class Module1
+    {
+        public static unsafe void* load_decrypter()
+        {
+            return null;
+        }
+
+        /// <summary>Creates a decrypter that posts its messages through the dispatch callback.</summary>
+        public static unsafe void* create_decrypter(void* hDll, IntPtr pfnDispatchMessageCallback)
+        {
+            return null;
+        }
+
+        /// <summary>Starts decrypting a backup; 0 means started.</summary>
+        public static unsafe int start_decrypt(void* pHnd, string backupPath, string savePath, string password)
+        {
+            return -1;
+        }
+
+        public static unsafe void stop_decrypt(void* pHnd)
+        {
+        }
+
+        public static unsafe void release_decrypter(void* hDll, void* pHnd)
+        {
+        }
+    }
 }
 
 namespace libts.common
 {
-    /// <summary>The video converter engine. It is not part of this build: it does not load and converts nothing.</summary>
+    /// <summary>The video and HEIC converter engine. It is not installed: it does not load and converts nothing.</summary>
     public static class Module1
     {
         public static int initconver(string converterPath)
@@ -79,6 +141,12 @@ namespace libts.common
         public static int getcurprocess()
         {
             return 0;
+        }
+
+        /// <summary>Converts a HEIC image to JPEG; 0 means success.</summary>
+        public static int heic2jpg(string heicPath, string jpgPath, int quality)
+        {
+            return -1;
         }
     }
 }

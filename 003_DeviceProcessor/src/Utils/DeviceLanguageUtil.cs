@@ -6,7 +6,7 @@ namespace DeviceProcessor.Utils
     public static class DeviceLanguageUtil
     {
         /// <summary>
-        /// No text table is shipped in this tree, so the key itself is the text.
+        /// The text shown for a language key.
         /// </summary>
         public static string ToLanguage(string key)
         {

@@ -1,7 +1,6 @@
 namespace TSFoundationWrapper
 {
-    // Native callback objects the engine calls back through; their layout belongs to the native engine,
-    // which is not part of this build.
+    // Native callback objects the engine calls back through; their layout belongs to the native engine.
     internal struct CAppInstallCallbackImpl { }
     internal struct CBookmarkCallbackImpl { }
     internal struct CBookmarkImportCallbackImpl { }

@@ -1,7 +1,7 @@
 namespace DeviceProcessor.Models.Converts
 {
     /// <summary>
-    /// 通话记录解析结果 (no member of it is read in this tree)
+    /// 通话记录解析结果
     /// </summary>
     public class AnalysisCallHistoryInfo
     {

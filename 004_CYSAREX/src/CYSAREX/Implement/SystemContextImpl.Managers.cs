@@ -18,9 +18,9 @@ namespace CYSAREX.Implement
         private IntPtr m_pfnDispatchMessageCallback;
 
         /// <summary>
-        /// Wires the message dispatch and starts the native system. The native device engine is not
-        /// part of this build, so no system context is created and the device-bound managers stay null.
-        /// Returns 0 when the native system runs, -1 otherwise.
+        /// Wires the message dispatch and starts the native system: the factory creates the system
+        /// context, which posts its messages through the dispatch callback. Returns 0 when the native
+        /// system runs, -1 otherwise.
         /// </summary>
         public virtual unsafe int SimplestToolInitializer()
         {
@@ -29,6 +29,17 @@ namespace CYSAREX.Implement
                 m_pDispatchMessageDelegate = new DispatchMessageDelegate(DispatchMessage);
                 m_hDispatchMessageDelegateHandle = GCHandle.Alloc(m_pDispatchMessageDelegate);
                 m_pfnDispatchMessageCallback = Marshal.GetFunctionPointerForDelegate(m_pDispatchMessageDelegate);
+            }
+            if (m_pSystemContext == null)
+            {
+                if (m_pFactory == null)
+                {
+                    m_pFactory = libts.client.Module1.create_system_factory();
+                }
+                if (m_pFactory != null)
+                {
+                    m_pSystemContext = libts.client.Module1.create_system_context(m_pFactory, m_pfnDispatchMessageCallback);
+                }
             }
             return m_pSystemContext == null ? -1 : 0;
         }
@@ -69,7 +80,11 @@ namespace CYSAREX.Implement
             return m_pDeviceMediaManager;
         }
 
-        public virtual IPhotoManager GetPhotoManager()
+        /// <summary>
+        /// The photo manager wraps the native one of the system context; before the native system
+        /// runs it has none.
+        /// </summary>
+        public virtual unsafe IPhotoManager GetPhotoManager()
         {
             if (null == m_pPhotoManager)
             {
@@ -78,7 +93,7 @@ namespace CYSAREX.Implement
                 {
                     if (null == m_pPhotoManager)
                     {
-                        m_pPhotoManager = new PhotoManagerImpl(DispatchMessage);
+                        m_pPhotoManager = new PhotoManagerImpl(DispatchMessage, m_pSystemContext == null ? null : libts.client.Module1.get_photo_manager(m_pSystemContext));
                     }
                 }
                 finally
@@ -132,7 +147,7 @@ namespace CYSAREX.Implement
         /// <summary>
         /// Stops the message dispatch and releases the pinned dispatch delegate.
         /// </summary>
-        private void Free()
+        private unsafe void Free()
         {
             m_pDisposeLock.WaitOne();
             try
@@ -146,6 +161,11 @@ namespace CYSAREX.Implement
             if (m_hDispatchMessageDelegateHandle.IsAllocated)
             {
                 m_hDispatchMessageDelegateHandle.Free();
+            }
+            if (m_pSystemContext != null)
+            {
+                libts.client.Module1.release_system_context(m_pFactory, m_pSystemContext);
+                m_pSystemContext = null;
             }
             m_pfnDispatchMessageCallback = IntPtr.Zero;
         }

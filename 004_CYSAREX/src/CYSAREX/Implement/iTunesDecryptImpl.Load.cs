@@ -18,11 +18,20 @@ namespace CYSAREX.Implement
         }
 
         /// <summary>
-        /// The native decryption library is not part of this build, so nothing is loaded.
+        /// Loads the native decryption library and creates its decryption object, which posts its
+        /// messages through the dispatch callback.
         /// </summary>
         public override unsafe bool Load()
         {
-            return m_hDll != null;
+            if (m_hDll == null)
+            {
+                m_hDll = libts.service.itunes.Module1.load_decrypter();
+            }
+            if (m_hDll != null && m_pHnd == null)
+            {
+                m_pHnd = libts.service.itunes.Module1.create_decrypter(m_hDll, m_pfnDispatchMessageCallback);
+            }
+            return m_pHnd != null;
         }
 
         /// <summary>
@@ -30,15 +39,23 @@ namespace CYSAREX.Implement
         /// </summary>
         public override unsafe bool Start(string backupPath, string savePath, string password)
         {
-            return m_pHnd != null;
+            return m_pHnd != null && libts.service.itunes.Module1.start_decrypt(m_pHnd, backupPath, savePath, password) == 0;
         }
 
-        public override void Stop()
+        public override unsafe void Stop()
         {
+            if (m_pHnd != null)
+            {
+                libts.service.itunes.Module1.stop_decrypt(m_pHnd);
+            }
         }
 
         private unsafe void Free()
         {
+            if (m_hDll != null)
+            {
+                libts.service.itunes.Module1.release_decrypter(m_hDll, m_pHnd);
+            }
             m_OnStarted = null;
             m_OnEnded = null;
             m_OnProcess = null;

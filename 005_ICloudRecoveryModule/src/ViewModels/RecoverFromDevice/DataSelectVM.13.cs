@@ -261,8 +261,8 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 			// task faults.
 			task.ContinueWith(delegate
 			{
-				// The export, the progress ratios, the backup helper and StartBackup are in
-				// ActionExportAndAnalyze (DataSelectVM.19).
+				// ActionExportAndAnalyze exports the voice memos and photos, picks the progress
+				// ratios, builds the backup helper and calls StartBackup.
 				ActionExportAndAnalyze(EncryptMode, uiDataType, uiSecondDataType, bGetVoiceMemo, bGetPhotos, iBackupType, null);
 			});
 			task.Start();

@@ -805,8 +805,8 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
         }
 
         /// <summary>
-        /// Image maps to 0, Photo to 1, Video to 2, and Audio to 3. Any other value, including
-        /// unknown types, maps to 4.
+        /// Image maps to 0, Video to 2, and Audio to 3. Any other value, including unknown types,
+        /// maps to 4.
         /// </summary>
         private int ConvertDeviceProcessorMediaType(DeviceProcessor.Enums.Interlayers.MediaType mt)
         {
@@ -814,10 +814,6 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
             if (mt == DeviceProcessor.Enums.Interlayers.MediaType.Image)
             {
                 ret = 0;//Image,
-            }
-            else if (mt == DeviceProcessor.Enums.Interlayers.MediaType.Image)
-            {
-                ret = 1;// Photo,
             }
             else if (mt == DeviceProcessor.Enums.Interlayers.MediaType.Video)
             {
