@@ -158,7 +158,7 @@ namespace ICloudRecovery.Module.Controls
             {
                 Thread.Sleep(1000);
                 var outFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString() + ".png");
-                CYSAREX.Preview.Utils.LogUtil.Info("Start SaveAsImage");
+                TS.ControlLibV2.Utils.LogUtil.Info("Start SaveAsImage");
                 if (!TS.Document.NamedPipeDoc.Instance.SaveAsImage(path, System.IO.Path.GetExtension(fileName), ref outFile, timeOut))
                 {
                     this.Dispatcher.Invoke(() =>
@@ -166,15 +166,15 @@ namespace ICloudRecovery.Module.Controls
                         this.SetValue(StatePropertyKey, FileLoadedState.Fail);
                         if (sw.ElapsedMilliseconds + 1000 > timeOut) // PDF打开超时
                         {
-                            CYSAREX.Preview.Utils.LogUtil.Info("Timeout");
+                            TS.ControlLibV2.Utils.LogUtil.Info("Timeout");
                             base.TimeoutCmd?.Execute(null);
                         };
                     });
 
-                    CYSAREX.Preview.Utils.LogUtil.Info($"Fail SaveAsImage");
+                    TS.ControlLibV2.Utils.LogUtil.Info($"Fail SaveAsImage");
                     return;
                 }
-                CYSAREX.Preview.Utils.LogUtil.Info($"Success SaveAsImage:{outFile}");
+                TS.ControlLibV2.Utils.LogUtil.Info($"Success SaveAsImage:{outFile}");
 
                 // TryAdd keeps the first PNG when the same path is rendered twice.
                 Helper.DocumentHelper.AllDocs.TryAdd(path, outFile);

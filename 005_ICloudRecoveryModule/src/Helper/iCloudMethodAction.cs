@@ -194,6 +194,14 @@ namespace ICloudRecovery.Module.Helper
             });
         }
 
+        /// <summary>
+        /// The same event, called with the version, action and label names of the data-recover screens.
+        /// </summary>
+        internal static void NotifyGa(string notifyVersion, string notifyAction, string notifyLabel, IDictionary<string, string> infosDic)
+        {
+            NotifyGa(notifyVersion, notifyAction, notifyLabel, infosDic == null ? null : new Dictionary<string, string>(infosDic));
+        }
+
 
         /// <summary>
         /// Returns null when func names are disabled, so the caller can leave the label out.

@@ -113,7 +113,7 @@ namespace ICloudRecovery.Module.Manager
 
     [HandleProcessCorruptedStateExceptions]
     [System.Security.SecurityCritical]
-    public void SendMultiCoreFuncLabelGAReportAsyn(CoreFunc coreFunc, string eventType, int stepNum, GACategory category, GAction action, Dictionary<string, string> dicLabels = null, string result_lable = "")
+    public void SendMultiCoreFuncLabelGAReportAsyn(CoreFunc coreFunc, string eventType, int stepNum, GACategory category, GAction action, Dictionary<string, string> dicLabels = null, string onFinish = "")
     {
     }
     

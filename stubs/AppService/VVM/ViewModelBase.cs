@@ -1,5 +1,7 @@
 // Stand-in for the host shell's view-model base (AppService.VVM.ViewModelBase / IView / BaseView).
+using System;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 using AppService.Component;
@@ -27,6 +29,12 @@ namespace AppService.VVM
         public void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>Raises PropertyChanged for the property the expression names, as in () => Name.</summary>
+        public void RaisePropertyChanged<T>(Expression<Func<T>> propertyExpression)
+        {
+            RaisePropertyChanged(((MemberExpression)propertyExpression.Body).Member.Name);
         }
 
         /// <summary>Called by the shell when the view model becomes the active one.</summary>

@@ -198,7 +198,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
             {
                 if (MainViewModel.Instance.DataRecoveryMode == DataRecoveryMode.FromiCloud)
                 {
-                    var result = YesNoMessageDialogCustom.ShowMessage(string.Format(LanSer.GetString("ICR_iCloud_AppleIdOverLimit"), Components.AppConfig.Name), "",
+                    var result = YesNoMessageDialogCustom.ShowMessage(string.Format(LanSer.GetString("ICR_iCloud_AppleIdOverLimit"), AppConfig.Name), "",
                        LanSer.GetString("ICR_menu_buy"), LanSer.GetString("ICR_btn_contact_us"), MessageBoxImage.Exclamation, Application.Current.MainWindow);
                     if (result == TS.UI.Controls.MessageBoxResult.Yes)
                     {

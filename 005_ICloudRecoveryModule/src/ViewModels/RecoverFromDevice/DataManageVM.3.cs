@@ -70,10 +70,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                     // When the map returns GAShowDataType.None, Label2 falls back to the raw
                     // DataManageType name. That way every selected type is still labelled.
                     var dt = ICR_DataTypeMapHelper.ThereMap(item.SwitchType);
-                    iCloudMethodAction.NotifyGa("iCloudV1_DataRecover",
-                    "Info_ClickRecover",
-                    iCloudMethodAction.ResolveFuncName(true),
-                    new Dictionary<string, string> { { "Label1", iCloudMethodAction.GetICloudRecoverSource() }, { "Label2", !Equals(GAShowDataType.None, dt) ? dt.ToString() : item.SwitchType.ToString() } }
+                    iCloudMethodAction.NotifyGa(notifyVersion: "iCloudV1_DataRecover",
+                    notifyAction: "Info_ClickRecover",
+                    notifyLabel: iCloudMethodAction.ResolveFuncName(true),
+                    infosDic: new Dictionary<string, string> { { "Label1", iCloudMethodAction.GetICloudRecoverSource() }, { "Label2", !Equals(GAShowDataType.None, dt) ? dt.ToString() : item.SwitchType.ToString() } }
                     );
                 }
 #endregion
@@ -306,10 +306,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                 if (!ICR_GAHelper.IsBackRestoreModule(ICR_GAHelper.GetAllCoreFuncSource()))
                 {
                     var dt = ICR_DataTypeMapHelper.ThereMap(item.SwitchType);
-                    iCloudMethodAction.NotifyGa("iCloudV1_DataRecover",
-                    "Info_ClickRecover",
-                    iCloudMethodAction.ResolveFuncName(true),
-                    new Dictionary<string, string> { { "Label1", iCloudMethodAction.GetICloudRecoverSource() }, { "Label2", !Equals(GAShowDataType.None, dt) ? dt.ToString() : item.SwitchType.ToString() } }
+                    iCloudMethodAction.NotifyGa(notifyVersion: "iCloudV1_DataRecover",
+                    notifyAction: "Info_ClickRecover",
+                    notifyLabel: iCloudMethodAction.ResolveFuncName(true),
+                    infosDic: new Dictionary<string, string> { { "Label1", iCloudMethodAction.GetICloudRecoverSource() }, { "Label2", !Equals(GAShowDataType.None, dt) ? dt.ToString() : item.SwitchType.ToString() } }
                     );
                 }
 #endregion

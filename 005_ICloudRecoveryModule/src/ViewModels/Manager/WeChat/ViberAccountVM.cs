@@ -95,7 +95,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
                 }
 
                 _isRegistered = value;
-                RaisePropertyChanged("IsRegistered");
+                RaisePropertyChanged(() => IsRegistered);
             }
         }
         public bool IsAnalysisCompleted { get; set; }
@@ -111,7 +111,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
             set
             {
                 _searchKey = value;
-                RaisePropertyChanged("SearchKey");
+                RaisePropertyChanged(() => SearchKey);
             }
         }
 
@@ -125,7 +125,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
             set
             {
                 _isShowBusyAnimation = value;
-                RaisePropertyChanged("IsShowBusyAnimation");
+                RaisePropertyChanged(() => IsShowBusyAnimation);
             }
         }
         #endregion

@@ -293,7 +293,7 @@ namespace ICloudRecovery.Module.Views.Manager.Photo
                         { "Label1", e.Item?.FileName},
                         { "Label2", e.Item?.Type.ToString()},
                         { "Label3", Path.GetExtension(e.Item?.FileName).TrimStart('.')}
-                    }, null);
+                    }, onFinish: null);
                 }
 
                 if (vm != null)
@@ -328,7 +328,7 @@ namespace ICloudRecovery.Module.Views.Manager.Photo
                     { "Label4", e.State.ToString()},
                     { "Label5", e.State == FileLoadedState.Success ? "" : this._errorValeGa.TryGetValue(e.Error, out var str) ? str: ""},
                     { "Label6", $"{Math.Round(e.Take / 1000.0, 2).ToString()}"}
-                }, null);
+                }, onFinish: null);
 
                 // iCloud: Preview result GA (unified tracking)
                 if (vm != null)
