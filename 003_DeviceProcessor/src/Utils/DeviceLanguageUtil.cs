@@ -6,11 +6,16 @@ namespace DeviceProcessor.Utils
     public static class DeviceLanguageUtil
     {
         /// <summary>
-        /// No text table is shipped in this tree, so the key itself is the text.
+        /// The host's lookup of a key in the current language (its language service).
+        /// </summary>
+        public static System.Func<string, string> GetString { get; set; }
+
+        /// <summary>
+        /// The text of the key in the current language; without a lookup from the host, the key.
         /// </summary>
         public static string ToLanguage(string key)
         {
-            return key;
+            return GetString?.Invoke(key) ?? key;
         }
     }
 }

@@ -252,6 +252,12 @@ namespace ICloudRecovery.Module.Hosting
             };
 
             ICloudRecovery.Module.Helper.iCloudPurchaseInitHelper.Initialize(hostWindow, hostWindow, runtimeDirectory, System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Logs"));
+            ICloudRecovery.Module.Helper.iCloudPurchaseInitHelper.SetNavigation(true);
+            ICloudRecovery.Module.Helper.iCloudMethodAction.NavigateHomeAction = ICloudRecovery.Module.Helper.iCloudPurchaseInitHelper.NavigateToEntryView;
+            ICloudRecovery.Module.Helper.iCloudMethodAction.ShowRegisterLimitDialog += ShowRegisterLimitDialog;
+            ICloudRecovery.Module.Helper.iCloudResourceResetHelper.SetProductInfo(new ICloudRecovery.Module.Helper.CommonProductInfo { Brand = "Peldabex", Product = "ICloudRecovery", ProductID = 0, ProductName = "iCloud Recovery" });
+            DeviceProcessor.Utils.ConfigUtil.SetFfmpegPath(ICloudRecovery.Module.Helper.FFmpegHelper.GetFFmpegPath() ?? System.IO.Path.Combine(runtimeDirectory, "resources", "ffmpegs", "ffmpeg.exe"));
+            DeviceProcessor.Utils.DeviceLanguageUtil.GetString = AppService.Component.Components.LanSer.GetString;
 
             ICloudRecovery.Module.Helper.iCloudResourceResetHelper.SetiCloudWebImg(null);
             ICloudRecovery.Module.Helper.iCloudResourceResetHelper.SetCloudBackupImg(null);
@@ -267,8 +273,28 @@ namespace ICloudRecovery.Module.Hosting
 
             ICloudRecoveryLogManager.Initialize();
             hostWindow.Content = ICloudRecoveryEntryViewFactory.CreateEntryView();
+            ICloudRecovery.Module.Model.CommonVar.MainView = ICloudRecovery.Module.ViewModels.MainViewModel.Instance.MainView;
             MainWindow = hostWindow;
             hostWindow.Show();
+        }
+
+        /// <summary>
+        /// The host's answer to a free limit: 001's register dialog with the request's text; buy and
+        /// register go where the module's own buy and register commands go.
+        /// </summary>
+        private static void ShowRegisterLimitDialog(ICloudRecovery.Module.Helper.RegisterLimitDialogRequest request)
+        {
+            var result = ICloudRecovery.Themes.Controls.RegisterMessageDialogCustom.ShowMessage(request.LimitValue, string.Empty,
+                AppService.Component.Components.LanSer.GetString("ICR_menu_buy"), AppService.Component.Components.LanSer.GetString("ICR_menu_register"),
+                System.Windows.MessageBoxImage.Exclamation, request.Owner);
+            if (result == TS.UI.Controls.MessageBoxResult.Yes)
+            {
+                ICloudRecovery.Module.ViewModels.Common.BuyProduct();
+            }
+            else if (result == TS.UI.Controls.MessageBoxResult.No)
+            {
+                ICloudRecovery.Module.MenuCommands.MenuRegisterCommand.Execute(null);
+            }
         }
 
         private void EnsureHostServicesInitialized()

@@ -17,7 +17,7 @@ namespace ICloudRecovery.Module.Helper
         private static readonly object obj_lock = new object();
         private static ReaderWriterLockSlim thumbnailWriteLock = new ReaderWriterLockSlim();
         
-        private static string GetFFmpegPath()
+        internal static string GetFFmpegPath()
         {
             return ICloudRecoveryRuntimeResolver.ResolveExistingFile("resources\\ffmpegs\\ffmpeg.exe");
         }
