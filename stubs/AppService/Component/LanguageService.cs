@@ -1,5 +1,5 @@
 // Stand-in for the host shell's language service: loads the language ResourceDictionaries the
-// module hands it and swaps them in Application.Current.Resources.
+// module hands it and swaps them in Application.Current.Resources; English lies beneath the others.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -52,6 +52,12 @@ namespace AppService.Component
             if (item.Resource == null)
             {
                 item.Resource = (ResourceDictionary)Application.LoadComponent(item.Source);
+                // English lies beneath a chosen language, so a text the language lacks shows in English.
+                var english = _items.FirstOrDefault(x => string.Equals(x.Name, "en", StringComparison.OrdinalIgnoreCase));
+                if (english != null && english != item)
+                {
+                    item.Resource.MergedDictionaries.Insert(0, (ResourceDictionary)Application.LoadComponent(english.Source));
+                }
             }
             var dictionaries = Application.Current.Resources.MergedDictionaries;
             if (CurrentInfo?.Resource != null)
