@@ -1,5 +1,6 @@
 // Stand-in for the outside TS.Foundation library: shared primitives (scan state, a locked collection).
 using System.Collections.ObjectModel;
+using System.Windows.Data;
 
 namespace TS.Foundation.Core.Common.Primitives
 {
@@ -11,7 +12,10 @@ namespace TS.Foundation.Core.Common.Primitives
         Complete,
     }
 
-    /// <summary>An observable collection whose changes are made under a lock.</summary>
+    /// <summary>
+    /// An observable collection whose changes are made under a lock. Callers create it on the UI
+    /// thread and add to it from other threads, so bound views read it under the same lock.
+    /// </summary>
     public class ConcurrentCollection<T>
     {
         private readonly object _lock = new object();
@@ -19,6 +23,7 @@ namespace TS.Foundation.Core.Common.Primitives
         public ConcurrentCollection(ObservableCollection<T> source)
         {
             Source = source;
+            BindingOperations.EnableCollectionSynchronization(source, _lock);
         }
 
         public ObservableCollection<T> Source { get; }
