@@ -389,7 +389,8 @@ namespace ICloudRecovery.Module.Helper
                 folder = categoryFolder.ChildFolderDic.GetOrAdd(kind.ToString(), key => NewFolder(GetKindName(kind), category, kind, categoryFolder));
             }
             file.ParentId = folder.Id;
-            file.ParentTypeId = (int)category;
+            // The scan screen finds the folder holding a file, to update its tick, by this key.
+            file.ParentTypeId = folder.Id;
             FileDic[file.Id] = file;
             if (file.ScanType == FileScanType.ICLOUD_NOTE_ATTACH_SCAN && !string.IsNullOrEmpty(file.Key))
             {
