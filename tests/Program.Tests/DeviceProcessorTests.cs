@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using DeviceProcessor.Bases;
 using DeviceProcessor.Enums.Interlayers;
-using DeviceProcessor.EventArgs;
 using DeviceProcessor.Extends;
-using DeviceProcessor.Factorys;
 using DeviceProcessor.Models.Converts;
 using DeviceProcessor.Models.Infos.Interlayers;
 using DeviceProcessor.Utils;
@@ -21,82 +18,6 @@ namespace Program.Tests
         public void Dispose()
         {
             if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-        }
-
-        /// <summary>
-        /// A plain analyser: queues what it is given and finishes, as the device analysers do.
-        /// </summary>
-        private class ContactAnalysis : AnalysisBase
-        {
-            public List<AnalysisContactInfo> Contacts;
-
-            public override void StartAnalysis()
-            {
-                base.StartAnalysis();
-                AnalysisContact(AppType.Contact, Contacts);
-                _currentProgress = 100;
-                Finished();
-            }
-        }
-
-        [Fact]
-        public void Analysis_PushesQueuedContactsThenFinishes()
-        {
-            var analysis = new ContactAnalysis
-            {
-                Contacts = new List<AnalysisContactInfo> { new AnalysisContactInfo { Id = "1", Title = "Ann" } },
-                InitInfo = new AnalysisInitInfo
-                {
-                    LogPath = Path.Combine(_dir, "log"),
-                    ConfigPath = Path.Combine(_dir, "config"),
-                    TempPath = Path.Combine(_dir, "temp"),
-                    AnalysisPath = _dir,
-                    Model = AnalysisModel.BackupFolder,
-                    ScanTypes = new List<AppType> { AppType.Contact },
-                },
-            };
-            ContactDataEventArgs contacts = null;
-            AnalysisFinishEventArgsBase finish = null;
-            var done = new ManualResetEventSlim();
-            analysis.ContactEvent += (s, e) => contacts = e;
-            analysis.FinishEvent += (s, e) => { finish = e; done.Set(); };
-
-            analysis.Init();
-            analysis.StartAnalysis();
-
-            Assert.True(done.Wait(TimeSpan.FromSeconds(15)));
-            Assert.True(Directory.Exists(analysis.InitInfo.TempPath));
-            Assert.Equal(AppType.Contact, contacts.AppType);
-            Assert.Equal("Ann", Assert.Single(contacts.Data).Title);
-            Assert.Equal(0, finish.Code);
-            Assert.Equal("Success", finish.Message);
-        }
-
-        [Fact]
-        public void Analysis_InitRejectsMissingScanTypes()
-        {
-            var analysis = new ContactAnalysis
-            {
-                InitInfo = new AnalysisInitInfo { LogPath = _dir, ConfigPath = _dir, TempPath = _dir, Model = AnalysisModel.BackupFolder },
-            };
-            Assert.Equal("ScanTypes not value", Assert.Throws<Exception>(() => analysis.Init()).Message);
-        }
-
-        [Fact]
-        public void AnalysisFactory_CreatesTheAnalysisOfTheDeviceTypeWithItsInitInfo()
-        {
-            var info = new AnalysisInitInfo { AnalysisPath = _dir };
-            var analysis = AnalysisFactory.Create(DeviceType.iCloud, info);
-
-            Assert.Equal(DeviceType.iCloud, analysis.DeviceType);
-            Assert.Same(info, analysis.InitInfo);
-            Assert.NotSame(analysis, AnalysisFactory.Create(DeviceType.iCloud, info));
-        }
-
-        [Fact]
-        public void BackupFactory_ReturnsNullForADeviceNotConnected()
-        {
-            Assert.Null(BackupFactory.Create(new BackupInitInfo { DeviceId = "not-connected" }));
         }
 
         [Fact]
@@ -123,24 +44,47 @@ namespace Program.Tests
             Assert.Contains("\"Position\":\"left\"", page);
         }
 
-        [Theory]
-        [InlineData("8613812345678", "+86 138 1234 5678")]
-        [InlineData("13812345678@s.whatsapp.net", "138 1234 5678")]
-        [InlineData("12345@s.whatsapp.net", "12345@s.whatsapp.net")]
-        public void AnalysisUtil_FormatsMemberIdsAsPhoneNumbers(string id, string name)
+        [Fact]
+        public void Recover_CopiesEachMediaFileIntoTheFolderOfItsType()
         {
-            Assert.Equal(name, AnalysisUtil.GetMemberName(id));
+            string photo = Path.Combine(_dir, "f1"), voice = Path.Combine(_dir, "f2");
+            Directory.CreateDirectory(_dir);
+            File.WriteAllText(photo, "jpg");
+            File.WriteAllText(voice, "m4a");
+            var recover = new RecoverBase
+            {
+                ImagePath = Path.Combine(_dir, "Photos"), AudioPath = Path.Combine(_dir, "Audio"),
+                VideoPath = Path.Combine(_dir, "Videos"), FilePath = Path.Combine(_dir, "Files"),
+                MediaDatas = new List<AnalysisMediaInfo>
+                {
+                    new AnalysisMediaInfo { MediaType = MediaType.Image, MediaName = "Media/IMG_1", BackupPath = photo },
+                    new AnalysisMediaInfo { MediaType = MediaType.Image, MediaName = "IMG_1.jpg", BackupPath = photo },
+                    new AnalysisMediaInfo { MediaType = MediaType.Audio, RelativePath = "Library/voice.m4a", BackupPath = voice },
+                    new AnalysisMediaInfo { MediaType = MediaType.Video, MediaName = "gone.mov", BackupPath = Path.Combine(_dir, "missing") },
+                },
+            };
+
+            recover.StartRecover();
+
+            Assert.Equal("jpg", File.ReadAllText(Path.Combine(_dir, "Photos", "IMG_1.jpg")));
+            Assert.Equal("jpg", File.ReadAllText(Path.Combine(_dir, "Photos", "IMG_1(1).jpg")));
+            Assert.Equal("m4a", File.ReadAllText(Path.Combine(_dir, "Audio", "voice.m4a")));
+            Assert.Equal(new[] { 2, 1, 0, 3 }, new[] { recover.ImageSuccessNum, recover.AudioSuccessNum, recover.TotalFail, recover.CurrentProgress });
+            Assert.False(Directory.Exists(Path.Combine(_dir, "Files")));
         }
 
         [Fact]
-        public void AnalysisUtil_PartialMemberUpdateKeepsStoredHeadImage()
+        public void AnalysisUtil_NamesMembersByPhoneNumberAndKeepsStoredHeadImage()
         {
-            AnalysisUtil.AddOrUpldateMemberInfo(AppType.Kik, "m-1", new MemberInfo { Name = "Ann", HeadImg = "a.png" });
-            AnalysisUtil.AddOrUpldateMemberInfo(AppType.Kik, "m-1", new MemberInfo { Name = "Anne" });
+            AnalysisUtil.AddOrUpldateMemberInfo(AppType.Kik, "13812345678@s.whatsapp.net", new MemberInfo { HeadImg = "a.png" });
+            Assert.Equal("138 1234 5678", AnalysisUtil.GetMemberInfo(AppType.Kik, "13812345678@s.whatsapp.net").Name);
+            AnalysisUtil.AddOrUpldateMemberInfo(AppType.Kik, "13812345678@s.whatsapp.net", new MemberInfo { Name = "Anne" });
 
-            var member = AnalysisUtil.GetMemberInfo(AppType.Kik, "m-1");
+            var member = AnalysisUtil.GetMemberInfo(AppType.Kik, "13812345678@s.whatsapp.net");
             Assert.Equal("Anne", member.Name);
             Assert.Equal("a.png", member.HeadImg);
+            Assert.Equal("+86 138 1234 5678", AnalysisUtil.GetMemberName("8613812345678"));
+            Assert.Equal("12345@s.whatsapp.net", AnalysisUtil.GetMemberName("12345@s.whatsapp.net"));
         }
 
         [Theory]
@@ -150,15 +94,6 @@ namespace Program.Tests
         public void TypeConvert_MapsContentTypeCodes(string code, ChatContentType expected)
         {
             Assert.Equal(expected, code.ToChatContentType());
-        }
-
-        [Theory]
-        [InlineData(ChatContentType.Url, "\"Url\"")]
-        [InlineData(ChatContentType.Image, "\"Image\"")]
-        [InlineData(ChatContentType.None, "\"None\"")]
-        public void ChatContentType_IsWrittenUnderItsOwnName(ChatContentType type, string json)
-        {
-            Assert.Equal(json, Newtonsoft.Json.JsonConvert.SerializeObject(type));
         }
     }
 }

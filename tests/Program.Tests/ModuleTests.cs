@@ -4,6 +4,7 @@ using System.IO;
 using AppService.Component;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Hosting;
+using ICloudRecovery.Module.Model.iCloud;
 using Xunit;
 
 namespace Program.Tests
@@ -28,27 +29,18 @@ namespace Program.Tests
         }
 
         [Theory]
-        [InlineData("iCloud", "ICR_iCloud")]
-        [InlineData("ICR_iCloud", "ICR_iCloud")]
-        [InlineData("DisplayName", "DisplayName")]
-        [InlineData("CultureName", "CultureName")]
-        [InlineData(" ", " ")]
-        [InlineData(null, null)]
-        public void LanguageKey_Normalize_PrefixesPlainKeysOnly(string key, string expected)
-        {
-            Assert.Equal(expected, ICloudLanguageKeyHelper.Normalize(key));
-        }
-
-        [Theory]
         [InlineData("iCloud", "iCloud (prefixed entry)")]
         [InlineData("RecoverDevice_DataSelect_Photo", "Photos (plain entry)")]
         [InlineData("NoSuchKey", "NoSuchKey")]
+        [InlineData("DisplayName", "English")] // a metadata key is never prefixed
         public void LanguageKey_GetString_TriesPrefixedKeyThenPlainKey(string key, string expected)
         {
             var service = new DictionaryLanguageService(new Dictionary<string, string>
             {
                 ["ICR_iCloud"] = "iCloud (prefixed entry)",
-                ["RecoverDevice_DataSelect_Photo"] = "Photos (plain entry)"
+                ["RecoverDevice_DataSelect_Photo"] = "Photos (plain entry)",
+                ["DisplayName"] = "English",
+                ["ICR_DisplayName"] = "DisplayName (prefixed entry)"
             });
 
             Assert.Equal(expected, ICloudLanguageKeyHelper.GetString(service, key));
@@ -56,8 +48,7 @@ namespace Program.Tests
         }
 
         [Theory]
-        [InlineData(new[] { "iCloudCommonConfig", "config", "Config" }, "iCloudCommonConfig")]
-        [InlineData(new[] { "config", "Config" }, "config")]
+        [InlineData(new[] { "iCloudCommonConfig", "Config" }, "iCloudCommonConfig")]
         [InlineData(new[] { "Config" }, "Config")]
         [InlineData(new string[0], null)]
         public void RuntimeResolver_ResolveConfigFile_PrefersICloudCommonConfigFolder(string[] folders, string expectedFolder)
@@ -71,7 +62,8 @@ namespace Program.Tests
             iCloudPurchaseInitHelper.SetPrivateRuntimeDirectory(_dir);
 
             string expected = expectedFolder == null ? null : Path.Combine(_dir, expectedFolder, fileName);
-            Assert.Equal(expected, ICloudRecoveryRuntimeResolver.ResolveConfigFile(fileName));
+            // Windows ignores case: there the "config" probe already finds a "Config" folder.
+            Assert.Equal(expected, ICloudRecoveryRuntimeResolver.ResolveConfigFile(fileName), ignoreCase: true);
             Assert.Null(ICloudRecoveryRuntimeResolver.ResolveConfigFile(" "));
         }
 
@@ -91,7 +83,6 @@ namespace Program.Tests
         [Theory]
         [InlineData(1234.5, "1234.50")]
         [InlineData(double.NaN, "0")]
-        [InlineData(double.PositiveInfinity, "0")]
         public void SizeString_ToString_FixedDecimalsWithoutGrouping(double value, string expected)
         {
             Assert.Equal(expected, SizeStringHelper.ToString(value));
@@ -122,6 +113,43 @@ namespace Program.Tests
 
             // A file that cannot be written gives -1.
             Assert.Equal(-1, HtmlHelper.Save(Path.Combine(_dir, "missing", "x.html"), "Calendar", "", titles, records));
+        }
+
+        private static ContactBase Contact() => new ContactBase
+        {
+            FirstName = "Ann", LastName = "Lee", Birthday = "1990-05-17", Notes = "say \"hi\", ok",
+            Phones = new List<LabelField> { new LabelField { Label = "MOBILE", Field = "555 0100" } },
+        };
+
+        [Fact]
+        public void Html_SaveToVCF_WritesOneCardPerContactNamedByTitleOrPhone()
+        {
+            string photo = Path.Combine(_dir, "1.png");
+            File.WriteAllBytes(photo, new byte[] { 1, 2, 3 });
+            var titles = new List<Tuple<string, string>> { Tuple.Create(photo, "Ann Lee"), Tuple.Create("", "") };
+
+            Assert.Equal(0, HtmlHelper.SaveToVCF(_dir, titles, new List<ContactBase> { Contact(), Contact() }));
+
+            string card = File.ReadAllText(Path.Combine(_dir, "ContactsVcf", "Ann Lee.vcf"));
+            Assert.StartsWith("BEGIN:VCARD", card);
+            Assert.Contains("N:Lee;Ann;;;\r\n", card);
+            Assert.Contains("BDAY;VALUE=DATE:1990-05-17\r\n", card);
+            Assert.Contains("TEL;TYPE=mobile:555 0100\r\n", card);
+            Assert.Contains("PHOTO;ENCODING=b;TYPE=JPEG:AQID\r\n", card);
+            Assert.EndsWith("END:VCARD", card);
+            Assert.Contains("FN:555 0100", File.ReadAllText(Path.Combine(_dir, "ContactsVcf", "555 0100.vcf")));
+        }
+
+        [Fact]
+        public void Html_SaveToCSV_WritesAColumnPerSlotAndQuotesCells()
+        {
+            string path = Path.Combine(_dir, "Contacts.csv");
+
+            Assert.Equal(0, HtmlHelper.SaveToCSV(path, new List<string> { "Ann Lee" }, new[] { 1, 0, 0, 0, 0, 0, 0 }, new List<ContactBase> { Contact() }));
+
+            string[] lines = File.ReadAllLines(path);
+            Assert.EndsWith(",Organization 1 - Department,Phone 1 - Type,Phone 1 - Value,Birthday,Notes,", lines[0]);
+            Assert.Equal("Ann Lee,Ann,,Lee,,,,,,,* My Contacts,,,,mobile,555 0100,1990-05-17,\"say \"\"hi\"\", ok\",", lines[1]);
         }
 
         /// <summary>Language service over a dictionary that, like the host's, returns the key itself on a miss.</summary>

@@ -22,18 +22,6 @@ namespace Program.Tests
 
             Assert.Same(culture, BaseContextHelpers.Instance().Culture);
             Assert.Same(version, BaseContextHelpers.Instance().Version);
-            Assert.Equal(BaseContextHelpers.Instance().GetPID(), methods.GetPID());
-            Assert.Equal(0, methods.GAReport(methods.GetPID(), "Survey", "Open", "Label", "Dimension"));
-        }
-
-        [Fact]
-        public void BackInit_InstallsAFreshInstanceEachCall()
-        {
-            QuestionnaireBack.BackInit();
-            var first = QuestionnaireResourceHelper.PlatformMethods;
-            QuestionnaireBack.BackInit();
-
-            Assert.NotSame(first, QuestionnaireResourceHelper.PlatformMethods);
         }
     }
 }

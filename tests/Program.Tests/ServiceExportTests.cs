@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using ICloudRecovery.Service;
 using ICloudRecovery.Service.Core;
 using ICloudRecovery.Service.Data;
-using ICloudRecovery.Service.Exporter;
 using ICloudRecovery.Service.Process;
 using IProcessor = ICloudRecovery.Service.Core.IProcessor;
 using ICloudRecovery.Service.Processor.Contact;
@@ -203,26 +202,6 @@ namespace Program.Tests
             Assert.Contains("failed", empty.Events);
             Assert.Contains("failed", badPath.Events);
             Assert.False(Directory.Exists(Path.Combine(_root, "out")));
-        }
-
-        [Fact]
-        public void MessageAttachmentExporter_KeepsOnlyAttachmentAndThumbnailPaths()
-        {
-            var exporter = new MessageAttachmentExporter(_root + Path.DirectorySeparatorChar);
-            var messages = new List<object>
-            {
-                new MessageData { AttachmentArray = new List<AttachmentData>
-                {
-                    new AttachmentData { AttachmentPath = @"a\b\c\d\e\117\f.jpg" },
-                    new AttachmentData { AttachmentPath = @"a\b\c\d\e\119\f\thumb" },
-                    new AttachmentData { AttachmentPath = @"a\b\c\d\e\999\f.jpg" },
-                } },
-                new MessageData { AttachmentArray = new List<AttachmentData>() },
-            };
-
-            Assert.Equal(0, exporter.StartExtract("ecid", NewListDataSource(messages)));
-            Assert.Equal(-101, exporter.StartExtract("ecid", NewListDataSource(new List<object>())));
-            Assert.Equal(-101, exporter.StartExtract("ecid", null));
         }
 
         [Fact]

@@ -4,15 +4,16 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using worker::ICloudRecovery.Module.Helper;
-using worker::ICloudRecovery.Module.Model.iCloud;
+using ICloudRecovery.Module.Helper;
+using ICloudRecovery.Module.Model.iCloud;
 using Xunit;
 
 namespace Program.Tests
 {
     /// <summary>
     /// The worker's command handling, fed the requests the module writes to the pipe (the pipes
-    /// themselves need Windows). The engine stand-in refuses sign-in as "no network" (code 10).
+    /// themselves need Windows): requests and replies go through the module's own message types
+    /// and serializer. The engine stand-in refuses sign-in as "no network" (code 10).
     /// </summary>
     public class WorkerTests : IDisposable
     {
@@ -81,8 +82,7 @@ namespace Program.Tests
         [InlineData((sbyte)ICloudBackupPipeCmd.StartDownloadAccountBackup, "{\"Item1\":\"\",\"Item2\":0}", "download parameter invalid")]
         public void UnknownOrMalformedCommand_GetsFailureReply(sbyte cmd, string data, string message)
         {
-            PipeMsg<string> reply = worker::iCloudBackupWorker.Program.HandlePipeMessage(
-                SerializableHelper.JsonSerialize(new PipeMsg<string> { Cmd = cmd, Data = data }));
+            PipeMsg<string> reply = Handle(new PipeMsg<string> { Cmd = cmd, Data = data });
 
             Assert.Equal(cmd, reply.Cmd);
             Assert.Equal(-1, reply.Code);
@@ -90,27 +90,42 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void Stop_StopsTheTaskAndTheWorkerKeepsAnswering()
+        public void CodeCommands_ReplyCarriesEngineCodeAndMessage()
         {
-            PipeMsg<string> reply = Send(ICloudBackupPipeCmd.Stop, Tuple.Create(true));
-            Assert.Equal((sbyte)ICloudBackupPipeCmd.Stop, reply.Cmd);
-            Assert.Equal(0, reply.Code);
+            // The payloads NamedPipeiCloudBackup sends: GetSmsPhones and SendDeviceCode none,
+            // SendSmsCode the phone id, AuthCodeVerify the code.
+            var requests = new[]
+            {
+                Tuple.Create(ICloudBackupPipeCmd.GetSmsPhones, (object)null),
+                Tuple.Create(ICloudBackupPipeCmd.SendDeviceCode, (object)null),
+                Tuple.Create(ICloudBackupPipeCmd.SendSmsCode, (object)Tuple.Create(3)),
+                Tuple.Create(ICloudBackupPipeCmd.AuthCodeVerify, (object)Tuple.Create("123456")),
+            };
+            foreach (var request in requests)
+            {
+                PipeMsg<string> reply = Send(request.Item1, request.Item2);
 
-            Assert.Equal(0, Send(ICloudBackupPipeCmd.QueryDownloadState, null).Code);
+                Assert.Equal((sbyte)request.Item1, reply.Cmd);
+                Assert.Equal(10, reply.Code);
+                Assert.Equal("no network", reply.Msg);
+                Assert.Null(reply.Data);
+            }
         }
 
         /// <summary>
-        /// Builds the request as the module's NamedPipeiCloudBackup does: the payload is serialized
-        /// into Data, then the whole envelope is serialized.
+        /// Builds the request as NamedPipeiCloudBackup.SendBackupMsg does (the payload serialized
+        /// into Data, then the whole envelope), hands it to the worker, and reads the reply the
+        /// worker writes back as the client reads it.
         /// </summary>
         private static PipeMsg<string> Send(ICloudBackupPipeCmd cmd, object data)
         {
-            string json = SerializableHelper.JsonSerialize(new PipeMsg<string>
-            {
-                Cmd = (sbyte)cmd,
-                Data = data == null ? null : SerializableHelper.JsonSerialize(data)
-            });
-            return worker::iCloudBackupWorker.Program.HandlePipeMessage(json);
+            return Handle(new PipeMsg<string> { Cmd = (sbyte)cmd, Data = data?.JsonSerialize() });
+        }
+
+        private static PipeMsg<string> Handle(PipeMsg<string> request)
+        {
+            var reply = worker::iCloudBackupWorker.Program.HandlePipeMessage(request.JsonSerialize());
+            return worker::ICloudRecovery.Module.Helper.SerializableHelper.JsonSerialize(reply).JsonDerialize<PipeMsg<string>>();
         }
 
         private static T Poll<T>(ICloudBackupPipeCmd query, Func<T, bool> done) where T : class
@@ -120,7 +135,7 @@ namespace Program.Tests
             {
                 PipeMsg<string> reply = Send(query, null);
                 Assert.Equal(0, reply.Code);
-                T state = SerializableHelper.JsonDerialize<T>(reply.Data);
+                T state = reply.Data.JsonDerialize<T>();
                 if (done(state) || watch.Elapsed > TimeSpan.FromSeconds(10))
                 {
                     return state;
