@@ -9,12 +9,12 @@ namespace DeviceProcessor.Models.Variables
     public static class AssemblyVariable
     {
         /// <summary>
-        /// Every DeviceProcessor.* type is built into this one assembly, so each device type's
-        /// handlers are looked up here.
+        /// The iCloud handlers are in the DeviceProcessor.iCloud assembly; every other device
+        /// type's handlers are looked up in this one.
         /// </summary>
         public static Assembly ToAssembly(DeviceType deviceType)
         {
-            return typeof(AssemblyVariable).Assembly;
+            return deviceType == DeviceType.iCloud ? Assembly.Load("DeviceProcessor.iCloud") : typeof(AssemblyVariable).Assembly;
         }
     }
 }

@@ -5,8 +5,8 @@ namespace ICloudRecovery.Module.Model.iCloud
     /// </summary>
     public enum CloudCodeType
     {
+        Device,
         SMS,
-        Phone,
-        Device
+        Phone
     }
 }
