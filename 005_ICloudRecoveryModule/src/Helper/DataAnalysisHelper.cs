@@ -108,9 +108,9 @@ namespace ICloudRecovery.Module.Helper
                     var bbb = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == BackupOptionType.MediaMusic);
                     var ccc = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == BackupOptionType.MediaRingtones);
                     // Photo routing depends on TV videos or music being selected, and voice memo
-                    // routing on ringtones. All three items are expected in DataTypeItems.
-                    var bMedia = aaa.IsSelected || bbb.IsSelected;
-                    var bMediaRingtones = ccc.IsSelected;
+                    // routing on ringtones. An item absent from DataTypeItems counts as not selected.
+                    var bMedia = aaa?.IsSelected == true || bbb?.IsSelected == true;
+                    var bMediaRingtones = ccc?.IsSelected == true;
 
                     // C30 and Mixed backups register export folders only in file mode. Other
                     // solutions, except NeteaseBackup, register them in any mode. NeteaseBackup
@@ -224,8 +224,8 @@ namespace ICloudRecovery.Module.Helper
                 var aaa = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == BackupOptionType.MediaTvVideos);
                 var bbb = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == BackupOptionType.MediaMusic);
                 var ccc = DataSelectVM.Instance.DataTypeItems.FirstOrDefault(x => x.DataType == BackupOptionType.MediaRingtones);
-                var bMedia = aaa.IsSelected || bbb.IsSelected;
-                var bMediaRingtones = ccc.IsSelected;
+                var bMedia = aaa?.IsSelected == true || bbb?.IsSelected == true;
+                var bMediaRingtones = ccc?.IsSelected == true;
                 if (bHavePhoto)
                 {
                     this.wrap.eventAnalysisPhoto -= vm.Wrap_eventAnalysisPhoto;
