@@ -31,22 +31,20 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 			// accumulate duplicates from an earlier selection.
 			ScanDataTypeIOS13.Clear();
 			ScanDataTypeOthers.Clear();
-			// No null check here, unlike the photo and video lookups: if this option is absent
-			// from DataTypeItems, the call throws a NullReferenceException.
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.ContactsLocation)).IsSelected)
+			// An option absent from the type lists counts as unselected.
+			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.ContactsLocation))?.IsSelected == true)
 			{
 				typeOthers |= 256u;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Location);
 			}
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.ContactsBlocked)).IsSelected)
+			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.ContactsBlocked))?.IsSelected == true)
 			{
 				typeOthers |= 1048576u;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Location);
 			}
-			// A missing photos or videos entry counts as unselected, so these two add a mask bit
-			// and a count but never add an entry to the scan list.
+			// Photos and videos add a mask bit and a count but never add an entry to the scan list.
 			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Photos))?.IsSelected == true)
 			{
 				typeOthers |= 1024u;
@@ -57,19 +55,19 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				typeOthers |= 512u;
 				nOthers++;
 			}
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Notes)).IsSelected)
+			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Notes))?.IsSelected == true)
 			{
 				typeOthers |= 2048u;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Notes);
 			}
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Bookmarks)).IsSelected)
+			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Bookmarks))?.IsSelected == true)
 			{
 				typeOthers |= 1u;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.SafariBookmark);
 			}
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.History)).IsSelected)
+			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.History))?.IsSelected == true)
 			{
 				typeOthers |= 2u;
 				nOthers++;
@@ -79,7 +77,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				// nOthers is 1.
 				typeOthers |= 1u;
 			}
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.ReadingList)).IsSelected)
+			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.ReadingList))?.IsSelected == true)
 			{
 				typeOthers |= 128u;
 				nOthers++;
@@ -88,7 +86,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				// raising the count.
 				typeOthers |= 1u;
 			}
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.WalletPasses)).IsSelected)
+			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.WalletPasses))?.IsSelected == true)
 			{
 				typeOthers |= 134217728u;
 				nOthers++;
@@ -105,7 +103,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				// The call recording and app branches only run when wallet passes is off, and at
 				// most one of them adds its type, with call recording checked first.
 				DataModel callRecordingModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.SwitchType == DataManageType.CallRecording));
-				if (callRecordingModel.IsSelected)
+				if (callRecordingModel?.IsSelected == true)
 				{
 					typeOthers |= (uint)callRecordingModel.DataType;
 					nOthers++;
@@ -114,7 +112,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				else
 				{
 					DataModel appModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.App));
-					if (appModel.IsSelected)
+					if (appModel?.IsSelected == true)
 					{
 						typeOthers |= (uint)appModel.DataType;
 						nOthers++;
@@ -123,21 +121,21 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				}
 			}
 			DataModel callHistoryModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.CallHistory));
-			if (callHistoryModel.IsSelected)
+			if (callHistoryModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)callHistoryModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Voicemail);
 			}
 			DataModel contactsModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Contacts));
-			if (contactsModel.IsSelected)
+			if (contactsModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)contactsModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.VoiceMemos);
 			}
 			DataModel messagesModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Messages));
-			if (messagesModel.IsSelected)
+			if (messagesModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)messagesModel.DataType;
 				nOthers++;
@@ -171,7 +169,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 			DataModel whatsAppModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.WhatsApp));
 			// One WhatsApp selection adds four mask values and four scan types and raises nOthers
 			// by 4, so the count is not the number of ticked boxes.
-			if (whatsAppModel.IsSelected)
+			if (whatsAppModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)whatsAppModel.DataType;
 				nOthers++;
@@ -187,21 +185,21 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				ScanDataTypeOthers.Add(EnumScanType.ThirdPartyAppDocument);
 			}
 			DataModel lineModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Line));
-			if (lineModel.IsSelected)
+			if (lineModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)lineModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Line);
 			}
 			DataModel whatsAppBusinessModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.WhatsAppBusiness));
-			if (whatsAppBusinessModel.IsSelected)
+			if (whatsAppBusinessModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)whatsAppBusinessModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.WhatsAppBusiness);
 			}
 			DataModel wechatModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Wechat));
-			if (wechatModel.IsSelected)
+			if (wechatModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)wechatModel.DataType;
 				nOthers++;
@@ -211,28 +209,28 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				typeOthers |= 256u;
 			}
 			DataModel kikModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Kik));
-			if (kikModel.IsSelected)
+			if (kikModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)kikModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Kik);
 			}
 			DataModel viberModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Viber));
-			if (viberModel.IsSelected)
+			if (viberModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)viberModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Viber);
 			}
 			DataModel tangoModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Tango));
-			if (tangoModel.IsSelected)
+			if (tangoModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)tangoModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Tango);
 			}
 			DataModel babyMonitorModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.BabyMonitor));
-			if (babyMonitorModel.IsSelected)
+			if (babyMonitorModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)babyMonitorModel.DataType;
 				nOthers++;
