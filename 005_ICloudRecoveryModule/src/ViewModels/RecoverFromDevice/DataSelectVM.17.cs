@@ -257,7 +257,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
             return false;
         }
 
-        public void PrepareDownloadedICloudBackupForScan(BackupFileInfoWrapper wrapper, string backupPath, string backupUuid, bool resetTypeSelection)
+        public void PrepareDownloadedICloudBackupForScan(BackupFileInfoWrapper wrapper, string backupPath, string backupUuid, bool resetTypeSelection = false)
         {
             // With no backup info or an empty path, nothing is changed, including the recovery
             // mode and the selected backup.

@@ -678,7 +678,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
             var dataSelectVm = DataSelectVM.Instance;
             // The scan is prepared, keeping the types chosen before the download, before it is
             // started; both calls go to the same DataSelectVM instance.
-            dataSelectVm.PrepareDownloadedICloudBackupForScan(backupWrapper, downloadPath, udid, false);
+            dataSelectVm.PrepareDownloadedICloudBackupForScan(backupWrapper, downloadPath, udid);
             dataSelectVm.StartDownloadedICloudBackupDirectScan();
             ICR_LogHelper.WriteLog("iCloudBackupDownloadViewVM.OnScanPreview dispatched iTunes scan chain.");
         }
