@@ -167,7 +167,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
             protected set { _accountItems = value; }
         }
 
-        public ChatListVM SelectedChatListVM { get; set; }
+        public ChatListVM SelectedChatListVM { get; set; } = new ChatListVM();
 
         public ChatVM SelectedChat { get; set; }
 
