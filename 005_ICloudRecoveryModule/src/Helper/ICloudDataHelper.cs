@@ -422,7 +422,7 @@ namespace ICloudRecovery.Module.Helper
                 Level = parent == null ? 0 : parent.Level + 1
             };
             folder.SetId(Interlocked.Increment(ref _lastId));
-            folder.ParentId = parent == null ? folder.Id : parent.Id;
+            folder.ParentId = parent == null ? 0 : parent.Id;
             TypeFolderDic[folder.Id] = folder;
             if (parent != null)
             {
