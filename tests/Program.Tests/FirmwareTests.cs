@@ -104,13 +104,18 @@ namespace Program.Tests
         [InlineData("iPhone10,3", "16.7", "iPhone10,3_16.7_20H19_Restore.ipsw")] // first source answers
         [InlineData("iPad7,5", "17.7", "iPad7,5_17.7_21H16_Restore.ipsw")]      // first source empty: the second is asked
         [InlineData("iPhone9,1", "16.6", "iPhone9,1_16.6_20G75_Restore.ipsw")]   // both fail: the official list, newest entry
-        [InlineData("iPod1,1", null, null)]                                       // known to no source
         public void GetFirmwareInfo_TakesTheFirstSourceThatAnswers(string device, string version, string fileName)
         {
             FirmwareInfo info = new FirmwareService().GetFirmwareInfo(device);
 
             Assert.Equal(version, info?.Version);
             Assert.Equal(fileName, info?.Filename);
+        }
+
+        [Fact]
+        public void GetFirmwareInfo_ModelKnownToNoSource_ReturnsNull()
+        {
+            Assert.Null(new FirmwareService().GetFirmwareInfo("iPod1,1"));
         }
     }
 }

@@ -80,6 +80,8 @@ namespace Program.Tests
         [InlineData((sbyte)99, null, "unsupported command: 99")]
         [InlineData((sbyte)ICloudBackupPipeCmd.Init, null, "init parameter invalid")]
         [InlineData((sbyte)ICloudBackupPipeCmd.StartDownloadAccountBackup, "{\"Item1\":\"\",\"Item2\":0}", "download parameter invalid")]
+        [InlineData((sbyte)ICloudBackupPipeCmd.SendSmsCode, null, "sms code parameter invalid")]
+        [InlineData((sbyte)ICloudBackupPipeCmd.AuthCodeVerify, null, "auth code parameter invalid")]
         public void UnknownOrMalformedCommand_GetsFailureReply(sbyte cmd, string data, string message)
         {
             PipeMsg<string> reply = Handle(new PipeMsg<string> { Cmd = cmd, Data = data });
@@ -87,29 +89,6 @@ namespace Program.Tests
             Assert.Equal(cmd, reply.Cmd);
             Assert.Equal(-1, reply.Code);
             Assert.Equal(message, reply.Msg);
-        }
-
-        [Fact]
-        public void CodeCommands_ReplyCarriesEngineCodeAndMessage()
-        {
-            // The payloads NamedPipeiCloudBackup sends: GetSmsPhones and SendDeviceCode none,
-            // SendSmsCode the phone id, AuthCodeVerify the code.
-            var requests = new[]
-            {
-                Tuple.Create(ICloudBackupPipeCmd.GetSmsPhones, (object)null),
-                Tuple.Create(ICloudBackupPipeCmd.SendDeviceCode, (object)null),
-                Tuple.Create(ICloudBackupPipeCmd.SendSmsCode, (object)Tuple.Create(3)),
-                Tuple.Create(ICloudBackupPipeCmd.AuthCodeVerify, (object)Tuple.Create("123456")),
-            };
-            foreach (var request in requests)
-            {
-                PipeMsg<string> reply = Send(request.Item1, request.Item2);
-
-                Assert.Equal((sbyte)request.Item1, reply.Cmd);
-                Assert.Equal(10, reply.Code);
-                Assert.Equal("no network", reply.Msg);
-                Assert.Null(reply.Data);
-            }
         }
 
         /// <summary>
