@@ -279,8 +279,8 @@ namespace ICloudRecovery.Module.Hosting
         }
 
         /// <summary>
-        /// The host's answer to a free limit: 001's register dialog with the request's text; buy and
-        /// register go where the module's own buy and register commands go.
+        /// The host's answer to a free limit: ICloudRecovery.Themes' register dialog with the
+        /// request's text; buy and register go where the module's own buy and register commands go.
         /// </summary>
         private static void ShowRegisterLimitDialog(ICloudRecovery.Module.Helper.RegisterLimitDialogRequest request)
         {

@@ -271,8 +271,7 @@ namespace ICloudRecovery.Module.Model.iCloud
     public class DiskFile : DiskBase, CYSAREX.Preview.Interfaces.IPreview
     {
         /// <summary>
-        /// 父节点类型标志位
-        /// 为ICloudType,用于判断下载时的保存目录
+        /// The id of the folder that holds the file: its key in ICloudDataHelper.TypeFolderDic.
         /// </summary>
         public int ParentTypeId { get; set; }
 
