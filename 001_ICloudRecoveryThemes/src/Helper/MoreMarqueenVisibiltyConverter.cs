@@ -12,7 +12,11 @@ namespace ICloudRecovery.Themes.Helper
             if (values != null)
             {
                 // Expects the width first and the state second; a non-double in slot 0, such as
-                // DependencyProperty.UnsetValue before the binding resolves, throws here.
+                // DependencyProperty.UnsetValue before the binding resolves, collapses the banner.
+                if (!(values[0] is double))
+                {
+                    return Visibility.Collapsed;
+                }
                 double viewActualWidth = (double) values[0];
                 // A null state is treated as "None", which does not suppress the banner.
                 string errorMessageState = values[1] != null ? values[1].ToString() : "None";
