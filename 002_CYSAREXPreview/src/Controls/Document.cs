@@ -148,8 +148,11 @@ namespace CYSAREX.Preview.Controls
             }
         }
 
+        private int _readVersion;
+
         protected virtual void ReadFile(string path)
         {
+            int version = ++_readVersion;
             try
             {
                 // Loading is set first, so a previous Success or Fail turns into a visible change
@@ -194,12 +197,31 @@ namespace CYSAREX.Preview.Controls
                 // The file is read off the UI thread so large text files do not freeze the window.
                 Task.Run(() =>
                 {
-                    string content = File.ReadAllText(path);
+                    string content;
+                    try
+                    {
+                        content = File.ReadAllText(path);
+                    }
+                    catch
+                    {
+                        this.Dispatcher.Invoke(() =>
+                        {
+                            if (version == _readVersion)
+                            {
+                                SetValue(StatePropertyKey,FileLoadedState.Fail);
+                            }
+                        });
+                        return;
+                    }
 
                     // Content and State belong to the UI thread, so both are set back through the
                     // Dispatcher.
                     this.Dispatcher.Invoke(() =>
                     {
+                        if (version != _readVersion)
+                        {
+                            return;
+                        }
                         this.Content = content;
                         SetValue(StatePropertyKey,FileLoadedState.Success);
                     });
