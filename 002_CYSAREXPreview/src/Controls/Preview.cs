@@ -90,6 +90,9 @@ namespace CYSAREX.Preview.Controls
         /// <summary>时间花费</summary>
         private Stopwatch _take = Stopwatch.StartNew();
 
+        /// <summary>切换序号</summary>
+        private int _switchId;
+
         /// <summary>支持的文件类型</summary>
         private ConcurrentDictionary<FileType, List<string>> _fileTypes = new ConcurrentDictionary<FileType, List<string>>()
         {
@@ -1021,6 +1024,7 @@ namespace CYSAREX.Preview.Controls
         {
             //每次切换状态重置
             var sleep = Sleep;
+            var id = Interlocked.Increment(ref _switchId);
             // Content is cleared and State reset to Unload before the delayed task runs, so the
             // previous item is never shown while the new selection waits or fails verification.
             // Both writes go through the dispatcher, so this method must not be called while the
@@ -1044,7 +1048,7 @@ namespace CYSAREX.Preview.Controls
                     // The 100 ms slack absorbs timer and scheduling jitter so an untouched task is
                     // not mistaken for a superseded one. When Sleep is 100 or less the threshold
                     // is zero or negative and this check never returns early.
-                    if (_take.ElapsedMilliseconds < sleep - 100)
+                    if (_take.ElapsedMilliseconds < sleep - 100 || id != Volatile.Read(ref _switchId))
                     {
                         //说明选中内容再次切换
                         return;
@@ -1069,7 +1073,7 @@ namespace CYSAREX.Preview.Controls
                     }
 
                     //可以正常显示选中项
-                    if (Equals(PreviewErrorType.None, Error))
+                    if (Equals(PreviewErrorType.None, Error) && id == Volatile.Read(ref _switchId))
                     {
                         // Runs on the thread pool; OnContentChanging raises a routed event from
                         // this thread, so handlers must not touch UI elements without marshaling.
@@ -1086,7 +1090,7 @@ namespace CYSAREX.Preview.Controls
             if (!IsSupport(preview.Type, preview.Path, preview.FileName))
             {
                 SetValueV2(ErrorPropertyKey, PreviewErrorType.UnsupportedFormats);
-                RaiseEvent(new PreviewResultEventArgs(PreviewResultEvent, preview, FileLoadedState.Error, PreviewErrorType.UnsupportedFormats, _take.ElapsedMilliseconds));
+                Dispatcher.Invoke(() => RaiseEvent(new PreviewResultEventArgs(PreviewResultEvent, preview, FileLoadedState.Error, PreviewErrorType.UnsupportedFormats, _take.ElapsedMilliseconds)));
                 return;
             }
 
@@ -1100,7 +1104,7 @@ namespace CYSAREX.Preview.Controls
                 if (fileSize > 0 && fileSize < preview.FileSize)
                 {
                     SetValueV2(ErrorPropertyKey, PreviewErrorType.MaxSize);
-                    RaiseEvent(new PreviewResultEventArgs(PreviewResultEvent, preview, FileLoadedState.Error, PreviewErrorType.MaxSize, _take.ElapsedMilliseconds));
+                    Dispatcher.Invoke(() => RaiseEvent(new PreviewResultEventArgs(PreviewResultEvent, preview, FileLoadedState.Error, PreviewErrorType.MaxSize, _take.ElapsedMilliseconds)));
                     return;
                 }
             }
