@@ -49,6 +49,8 @@ namespace CYSAREX.Preview.Controls
         private bool _isFinish;
         /// <summary>判断是否超时的线程</summary>
         private Task _task;
+        /// <summary>当前加载序号</summary>
+        private int _loadVersion;
 
         /// <summary>注册路由事件</summary>
         static Video()
@@ -320,7 +322,7 @@ namespace CYSAREX.Preview.Controls
             else
             {
                 // The slider follows playback only while it is playing and not being dragged.
-                if (!_media.IsPosDraging && FilterState.Play.Equals(_media.PlayState))
+                if (_sliderPosition != null && !_media.IsPosDraging && FilterState.Play.Equals(_media.PlayState))
                     _sliderPosition.Value = e.Position;
             }
         }
@@ -408,6 +410,7 @@ namespace CYSAREX.Preview.Controls
             // ends once a position report arrives, or after Timeout seconds, so this call can
             // block for up to that long.
             if (_task != null) _task.Wait();
+            var loadVersion = ++_loadVersion;
             if (_sliderPosition != null)
             {
                 // Every new load rewinds and re-enables the slider, even when the path is
@@ -458,11 +461,12 @@ namespace CYSAREX.Preview.Controls
                              if (_isFinish) break;
                          }
                          if (!_isFinish)
-                             Dispatcher.Invoke(() =>
+                             Dispatcher.BeginInvoke(new Action(() =>
                              {
+                                 if (loadVersion != _loadVersion) return;
                                  SetValue(StatePropertyKey, FileLoadedState.Failed);
                                  TimeoutCmd?.Execute(null);
-                             });
+                             }));
                      });
                 }
             }
