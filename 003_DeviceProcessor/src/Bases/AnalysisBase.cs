@@ -68,6 +68,8 @@ namespace DeviceProcessor.Bases
 
         private bool _isFinish = false;
 
+        private bool _isErrorFinish = false;
+
         private AnalysisProgressChangedEventArgs _progressChanged =
             new AnalysisProgressChangedEventArgs();
 
@@ -292,6 +294,7 @@ namespace DeviceProcessor.Bases
         /// </summary>
         protected void ResetAll()
         {
+            _isErrorFinish = false;
             _isFinish = false;
             _currentProgress = 0;
         }
@@ -308,6 +311,7 @@ namespace DeviceProcessor.Bases
                 return;
             }
 
+            _isErrorFinish = true;
             _isFinish = true;
             args.StartTime = StartTime;
             args.EndTime = EndTime;
@@ -589,13 +593,16 @@ namespace DeviceProcessor.Bases
                 EndTime = DateTime.Now;
                 LogUtil.Info("StartTime:" + StartTime.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n  EndTime:" + EndTime.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n  耗时：" + (EndTime - StartTime).ToString("mm\\:ss"));
                 // Completion is reported as Code 0 "Success" whether the loop ended by finishing
-                // or by stopping. If OnAnalysisError already raised FinishEvent, listeners receive
-                // a second FinishEvent from here.
-                FinishEvent?.Invoke(this, new AnalysisFinishEventArgsBase { Code = 0, Message = "Success", StartTime = StartTime, EndTime = EndTime });
+                // or by stopping, unless OnAnalysisError already raised FinishEvent.
+                if (!_isErrorFinish)
+                {
+                    FinishEvent?.Invoke(this, new AnalysisFinishEventArgsBase { Code = 0, Message = "Success", StartTime = StartTime, EndTime = EndTime });
+                }
             }).ContinueWith(t =>
             {
                 // Runs after the polling task ends, including when it faults, and re-arms the
                 // flags so that a later SessionTimer call starts from zero progress.
+                _isErrorFinish = false;
                 _isFinish = false;
                 _currentProgress = 0;
             });
