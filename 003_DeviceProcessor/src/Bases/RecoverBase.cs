@@ -502,6 +502,7 @@ namespace DeviceProcessor.Bases
                             }
                             if ("text".Equals(body.Type))
                             {
+                                body.Msg = System.Net.WebUtility.HtmlEncode(body.Msg);
                                 var sc = body.Msg?.Split('\n');
                                 if (sc?.Length > 1)
                                 {
