@@ -120,10 +120,10 @@ namespace DeviceProcessor.Extends
         /// </summary>
         public static Int64 ToTimestamp(this DateTime dateTime, TimestampEnum type = TimestampEnum.TotalMilliseconds)
         {
-            // The epoch is shifted into local time, so the result depends on the machine's time
-            // zone. A DateTime passed in must also be local time for the difference to be the Unix
-            // offset.
-            var startDate = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+            // The value is converted to UTC and measured from the UTC epoch. A DateTime of
+            // unspecified kind is treated as local time.
+            var startDate = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            dateTime = dateTime.ToUniversalTime();
             switch (type)
             {
                 case TimestampEnum.TotalMilliseconds:
@@ -165,22 +165,22 @@ namespace DeviceProcessor.Extends
         /// </summary>
         public static DateTime ToDateTime(this Int64 timeStamp, TimestampEnum type = TimestampEnum.TotalMilliseconds)
         {
-            // This uses the same local-time epoch as ToTimestamp, so a value written by
-            // ToTimestamp on the same machine converts back to the same local time.
-            var startDate = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+            // This uses the same UTC epoch as ToTimestamp, so a value written by ToTimestamp
+            // converts back to the same local time.
+            var startDate = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             switch (type)
             {
                 case TimestampEnum.TotalMilliseconds:
-                    return startDate.AddMilliseconds(timeStamp);
+                    return startDate.AddMilliseconds(timeStamp).ToLocalTime();
 
                 case TimestampEnum.TotalSeconds:
-                    return startDate.AddSeconds(timeStamp);
+                    return startDate.AddSeconds(timeStamp).ToLocalTime();
 
                 case TimestampEnum.TotalHours:
-                    return startDate.AddHours(timeStamp);
+                    return startDate.AddHours(timeStamp).ToLocalTime();
 
                 case TimestampEnum.TotalDays:
-                    return startDate.AddDays(timeStamp);
+                    return startDate.AddDays(timeStamp).ToLocalTime();
 
                 default:
                     throw new Exception("时间戳类型异常");
