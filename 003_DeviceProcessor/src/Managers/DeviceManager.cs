@@ -95,9 +95,9 @@ namespace DeviceProcessor.Managers
                     _deviceManagers.AddOrReplace(deviceType, deviceManager);
                 }
 
-                // The handler is detached before each add elsewhere only when stopping, so calling
-                // StartListening twice for a type still listening attaches it twice and each state
-                // change is raised twice.
+                // The handler is detached before it is added, so calling StartListening again for
+                // a type still listening does not attach it twice.
+                deviceManager.DeviceStateChanged -= Device_DeviceStateChanged;
                 deviceManager.DeviceStateChanged += Device_DeviceStateChanged;
             }
         }
