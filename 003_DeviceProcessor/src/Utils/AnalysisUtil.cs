@@ -39,6 +39,7 @@ namespace DeviceProcessor.Utils
                 member = new MemberInfo();
             }
 
+            var hasName = !string.IsNullOrEmpty(member.Name);
             if (string.IsNullOrEmpty(member.Name))
             {
                 // A missing name falls back to the ID formatted as a phone number, so a cached
@@ -52,7 +53,7 @@ namespace DeviceProcessor.Utils
                 // overwrite, so a partial update never clears stored values.
                 if (dics.TryGetValue(id, out var memberInfo))
                 {
-                    if (!string.IsNullOrEmpty(member.Name))
+                    if (hasName)
                     {
                         memberInfo.Name = member.Name;
                     }
