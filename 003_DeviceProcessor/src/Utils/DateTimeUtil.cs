@@ -45,9 +45,9 @@ namespace DeviceProcessor.Utils
                     milliseconds = maxTimeSpan.TotalMilliseconds;
                 }
                 var timeSpan = TimeSpan.FromMilliseconds(milliseconds);
-                // Only minutes and seconds are shown: hours and days are dropped, so 3725000 ms
-                // shows "02:05".
-                string format = @"mm\:ss";  //格式化（分钟:秒）
+                // Minutes and seconds are shown; hours, and days when present, are added for longer
+                // spans, so 3725000 ms shows "01:02:05".
+                string format = timeSpan.TotalHours >= 1 ? (timeSpan.Days > 0 ? @"d\.hh\:mm\:ss" : @"hh\:mm\:ss") : @"mm\:ss";  //格式化（分钟:秒）
                 return timeSpan.ToString(format);
             }
             catch
