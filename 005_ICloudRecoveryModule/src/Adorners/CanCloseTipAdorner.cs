@@ -255,11 +255,16 @@ namespace ICloudRecovery.Module.Adorners
               var layer=  AdornerLayer.GetAdornerLayer(element);
               if (layer == null)
               {
-                  element.Loaded += (s1, e1) =>
+                  RoutedEventHandler onLoaded = null;
+                  onLoaded = (s1, e1) =>
                   {
+                      element.Loaded -= onLoaded;
+                      if (!GetIsShow(element) || GetAdorner(element) != null)
+                          return;
                       var adorner = new CanCloseTipAdorner(element);
                       AdornerLayer.GetAdornerLayer(element).Add(adorner);
                   };
+                  element.Loaded += onLoaded;
                   return;
               }
               layer.Add(new CanCloseTipAdorner(element));
