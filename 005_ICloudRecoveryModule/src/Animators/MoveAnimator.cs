@@ -65,6 +65,19 @@ namespace ICloudRecovery.Module.Animators
             dp.SetValue(IsOpenProperty, value);
         }
 
+        private static readonly DependencyProperty ActiveStoryboardProperty =
+            DependencyProperty.RegisterAttached("ActiveStoryboard", typeof(Storyboard), typeof(MoveAnimator),
+                new PropertyMetadata(null));
+
+        private static void StopAnimator(FrameworkElement element)
+        {
+            if (element.GetValue(ActiveStoryboardProperty) is Storyboard sb)
+            {
+                sb.Stop(element);
+                element.ClearValue(ActiveStoryboardProperty);
+            }
+        }
+
 
         /// <summary>
         /// If IsOpen is set before the element has loaded, the animation starts on Loaded. Turning
@@ -79,18 +92,16 @@ namespace ICloudRecovery.Module.Animators
                 return;
             if ((bool)e.NewValue)
             {
+                element.Loaded += element_Loaded;
+                element.Unloaded += element_Unloaded;
                 if (element.IsLoaded)
                     StartAnimator(element);
-                else
-                {
-                    element.Loaded += element_Loaded;
-                    element.Unloaded += element_Unloaded;
-                }
             }
             else
             {
                 element.Loaded -= element_Loaded;
                 element.Unloaded -= element_Unloaded;
+                StopAnimator(element);
                 element.RenderTransform = null;
             }
         }
@@ -100,7 +111,10 @@ namespace ICloudRecovery.Module.Animators
         private static void element_Unloaded(object sender, RoutedEventArgs e)
         {
             if (sender is FrameworkElement element)
+            {
+                StopAnimator(element);
                 element.RenderTransform = null;
+            }
         }
 
         private static void element_Loaded(object sender, RoutedEventArgs e)
@@ -111,6 +125,7 @@ namespace ICloudRecovery.Module.Animators
 
         private static void StartAnimator(FrameworkElement element)
         {
+            StopAnimator(element);
             // A fresh TranslateTransform replaces any transform the element already had.
             element.RenderTransform = new TranslateTransform();
             Storyboard sb = new Storyboard();
@@ -129,7 +144,8 @@ namespace ICloudRecovery.Module.Animators
             // start on each cycle.
             translate.RepeatBehavior = RepeatBehavior.Forever;
             sb.Children.Add(translate);
-            sb.Begin();
+            element.SetValue(ActiveStoryboardProperty, sb);
+            sb.Begin(element, true);
         }
     }
 }
