@@ -101,6 +101,19 @@ namespace ICloudRecovery.Module.Animators
             dp.SetValue(IsOpenProperty, value);
         }
 
+        private static readonly DependencyProperty StoryboardProperty =
+            DependencyProperty.RegisterAttached("Storyboard", typeof(Storyboard), typeof(RevolveAnimator),
+                new PropertyMetadata(null));
+
+        private static void StopAnimator(FrameworkElement element)
+        {
+            if (element.GetValue(StoryboardProperty) is Storyboard sb)
+            {
+                sb.Stop();
+                element.ClearValue(StoryboardProperty);
+            }
+        }
+
         /// <summary>
         /// Turning IsOpen on before the element has loaded defers the start to Loaded. Turning it
         /// off removes the handlers and the transform.
@@ -124,6 +137,7 @@ namespace ICloudRecovery.Module.Animators
             {
                 element.Loaded -= element_Loaded;
                 element.Unloaded -= element_Unloaded;
+                StopAnimator(element);
                 element.RenderTransform = null;
             }
         }
@@ -137,7 +151,10 @@ namespace ICloudRecovery.Module.Animators
         private static void element_Unloaded(object sender, RoutedEventArgs e)
         {
             if (sender is FrameworkElement element)
+            {
+                StopAnimator(element);
                 element.RenderTransform = null;
+            }
         }
 
         private static void element_Loaded(object sender, RoutedEventArgs e)
@@ -149,6 +166,7 @@ namespace ICloudRecovery.Module.Animators
         private static void StartAnimator(FrameworkElement element)
         {
             // Any existing RenderTransform is replaced, and the origin is applied from X and Y.
+            StopAnimator(element);
             element.RenderTransform = new RotateTransform();
             element.RenderTransformOrigin = new Point(GetX(element), GetY(element));
 
@@ -167,6 +185,7 @@ namespace ICloudRecovery.Module.Animators
 
             animate.RepeatBehavior = RepeatBehavior.Forever;
             sb.Children.Add(animate);
+            element.SetValue(StoryboardProperty, sb);
             sb.Begin();
         }
     }
