@@ -1,4 +1,4 @@
-using System.Drawing;
+using System.Windows.Media;
 using System.Windows;
 
 namespace ICloudRecovery.Module.AttachAttributes
@@ -9,7 +9,7 @@ namespace ICloudRecovery.Module.AttachAttributes
     public class CommonAttachAttribute
     {
         /// <summary>
-        /// These are System.Drawing brushes, not WPF brushes, because of the using at the top of
+        /// These are WPF brushes, from the System.Windows.Media using at the top of
         /// this file.
         /// </summary>
         public static readonly DependencyProperty HoverBackgroundProperty =
