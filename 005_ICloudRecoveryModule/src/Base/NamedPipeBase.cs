@@ -284,6 +284,7 @@ namespace ICloudRecovery.Module.Base
                     }
                     timeOut -= 5000;
                 }
+                ret = ret || (client != null && client.IsConnected);
             }
             catch (Exception ex)
             {

@@ -324,6 +324,7 @@ namespace ICloudRecovery.Module.Helper
                     }
                     timeOut -= 5000;
                 }
+                res = res || (client != null && client.IsConnected);
             }
             catch (Exception)
             {
