@@ -189,7 +189,7 @@ namespace ICloudRecovery.Module.Behaviours
         }
 
         /// <summary>
-        /// Drops all handlers, including double-click, so a reused container has to opt in again.
+        /// Keeps all handlers, including double-click, so a reused container works again on load.
         /// The item stored in Tag, not the current DataContext, is marked hidden.
         /// </summary>
         private static void OnUnloaded(object sender, RoutedEventArgs e)
@@ -200,9 +200,6 @@ namespace ICloudRecovery.Module.Behaviours
                 {
                     return;
                 }
-                control.Loaded -= OnLoaded;
-                control.Unloaded -= OnUnloaded;
-                control.MouseDoubleClick -= OnMouseDoubleClick;
                 if ((GetTag(control) as DiskBaseWrapper) is DiskBaseWrapper model)
                 {
                     model.IsVisiable = false;
@@ -260,8 +257,13 @@ namespace ICloudRecovery.Module.Behaviours
         }
         private static void OnPreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (!(sender is ToggleButton control))
+            if (!(sender is ToggleButton control) || e.ChangedButton != MouseButton.Left)
             {
+                return;
+            }
+            if (e.ClickCount > 1)
+            {
+                e.Handled = true;
                 return;
             }
             // Flips the check state by hand because handling the press stops the button's own
