@@ -217,7 +217,7 @@ public class HighlightTextBlock : TextBlock
                             // Repeatedly drops characters from the front. Each step estimates from
                             // the average character width how many to cut, plus 2. Example: width
                             // 300, max 200, 30 chars means average 10, so cut (100/10)+2 = 12. The
-                            // shortened string is never written back to the run.
+                            // shortened string is then written back to the run after an ellipsis.
                             for (int i = 2; i < previousText.Length;)
                             {
 
@@ -227,6 +227,7 @@ public class HighlightTextBlock : TextBlock
                                     break;
                                 i = (int)((width - maxWidth) / (width / previousText.Length)) + 2;
                             }
+                            ((Run)inlines[0]).Text = html.StartMark + "..." + previousText;
                         }
                         else if (!string.IsNullOrEmpty(html.StartMark))
                             ((Run)inlines[0]).Text = html.StartMark + previousText;
@@ -438,9 +439,9 @@ public class HighlighttTextBlockEx : HighlightTextBlock
                 var tail = string.Empty;
                 if (textBlock.DisplayText.Contains("."))
                 {
-                    // Throws when the last '.' is in the first 3 characters, and the plain-tail
-                    // branch throws when the text is under 3 chars.
-                    tail = textBlock.DisplayText.Substring(textBlock.DisplayText.LastIndexOf('.') - 3);
+                    // The start is kept at 0 or later; the plain-tail branch throws when the text
+                    // is under 3 chars.
+                    tail = textBlock.DisplayText.Substring(Math.Max(0, textBlock.DisplayText.LastIndexOf('.') - 3));
                 }
                 else
                 {
@@ -449,7 +450,7 @@ public class HighlighttTextBlockEx : HighlightTextBlock
                 var ellipsis = "...";
                 // Head length is the remaining width divided by the width of "w", taken as a wide
                 // glyph, so the head tends to fit. Example: 150 left / 10 per "w" = 15 chars.
-                var head = textBlock.DisplayText.Substring(0, (int)Math.Floor((textBlock.MaxWidth - MeasureTextWidth(tail + ellipsis)) / MeasureTextWidth("w")));
+                var head = textBlock.DisplayText.Substring(0, Math.Max(0, Math.Min(textBlock.DisplayText.Length, (int)Math.Floor((textBlock.MaxWidth - MeasureTextWidth(tail + ellipsis)) / MeasureTextWidth("w")))));
                 textBlock.CreateHighLightText(textBlock, head + ellipsis + tail);
             }
             else
