@@ -109,6 +109,7 @@ namespace ICloudRecovery.Module.Controls
                             // concurrently.
                             _cache.TryAdd(image, tempSvgPath);
 
+                            _requestedSource = tempSvgPath;
                             base.OnLoaded(tempSvgPath, width, height);
                         }
                         finally
@@ -155,6 +156,7 @@ namespace ICloudRecovery.Module.Controls
                         _cache.TryAdd(image, preview.PreviewImage);
                     }
                     _isPreviewImage = true;
+                    _requestedSource = preview.PreviewImage;
                     base.OnLoaded(preview.PreviewImage, width, height);
                     return;
                 }
@@ -166,6 +168,8 @@ namespace ICloudRecovery.Module.Controls
             var tempPath = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid().ToString()}.png");
             File.WriteAllBytes(tempPath, buffer);
             _cache.TryAdd(image, tempPath);
+            // The substitute file becomes the awaited source, so its bitmap is not dropped as stale.
+            _requestedSource = tempPath;
             base.OnLoaded(tempPath, width, height);
         }
 

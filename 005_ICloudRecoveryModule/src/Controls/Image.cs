@@ -81,6 +81,7 @@ namespace ICloudRecovery.Module.Controls
         protected static ConcurrentDictionary<string, Size> _sizes = new ConcurrentDictionary<string, Size>();
         protected bool _isLoaded = false;
         private bool _isLoad = false;
+        protected string _requestedSource;
 
         /// <summary>
         /// 图片路径
@@ -250,6 +251,7 @@ namespace ICloudRecovery.Module.Controls
             _isLoad = isLoad;
 
             var sourceImage = GetSourceImage(SourceImage);
+            _requestedSource = sourceImage;
 
             // An empty path still takes the worker route, where OnLoaded(string) turns it into the
             // Error state.
@@ -265,7 +267,7 @@ namespace ICloudRecovery.Module.Controls
             var width = this.Width;
             var height = this.Height;
 
-            if (width <= 0 || height <= 0)
+            if (double.IsNaN(width) || double.IsNaN(height) || width <= 0 || height <= 0)
             {
                 width = this.Size.Width;
                 height = this.Size.Height;
@@ -548,6 +550,12 @@ namespace ICloudRecovery.Module.Controls
 
             this.Dispatcher.Invoke(delegate
             {
+                if (e is BitmapImage bmp && bmp.UriSource != null &&
+                    (!Uri.TryCreate(_requestedSource, UriKind.Absolute, out var current) || bmp.UriSource != current))
+                {
+                    return;
+                }
+
                 Source = e;
                 this.SetValue(ProgressPropertyKey, 100.0);
                 this.SetValue(StatePropertyKey, ImageState.Success);
