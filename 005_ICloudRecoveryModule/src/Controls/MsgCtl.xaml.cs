@@ -115,11 +115,11 @@ namespace ICloudRecovery.Module.Controls
         }
 
         /// <summary>
-        /// Registered as ICR_Title while the wrapper is named Title. The wrapper goes through
+        /// Registered as Title, the same name as the wrapper. The wrapper goes through
         /// TitleProperty, so both reach the same value.
         /// </summary>
         public static readonly DependencyProperty TitleProperty =
-          DependencyProperty.Register("ICR_Title", typeof(string), typeof(MsgCtl));
+          DependencyProperty.Register("Title", typeof(string), typeof(MsgCtl));
 
         /// <summary>
         /// This wrapper hides UserControl.Content. It keeps the message text in a separate
