@@ -137,18 +137,17 @@ public class iCloudImage : ICloudRecovery.Module.Controls.Image
                 }
                 try
                 {
-                    // A false result clears the URL, so the next attempt and later loads see an
-                    // empty link; the URL is not refetched inside this loop.
+                    // A false result clears the URL and requests a fresh one for the next attempt.
                     success = client.Download(VM.Node.URL, locPath, 1);
                 }
                 catch (Exception e)
                 {
                     LogUtil.Error($"Download Error:{VM.Node.URL}\r\n{e.Message}", e);
-                    // After an exception a fresh URL is stored and the method returns without
-                    // raising LoadError, so the state stays Loading.
+                    // After an exception a fresh URL is stored and the next attempt uses it; if all
+                    // attempts fail, LoadError is raised after the loop.
                     VM.Node.URL = null;
                     VM.Node.URL = SignIniCloudVM.Instance.iCloud.DownloadDiskFile(VM.Node.DownloadID, VM.Node.Name);
-                    return;
+                    continue;
                 }
 
                 if (success)
@@ -162,6 +161,7 @@ public class iCloudImage : ICloudRecovery.Module.Controls.Image
                 else
                 {
                     VM.Node.URL = null;
+                    VM.Node.URL = SignIniCloudVM.Instance.iCloud.DownloadDiskFile(VM.Node.DownloadID, VM.Node.Name);
                 }
             }
 
