@@ -65,10 +65,6 @@ namespace ICloudRecovery.Module.Converters
                                 {
                                     sb.AppendLine(si.Street);
                                 }
-                                if (!string.IsNullOrWhiteSpace(si.Country))
-                                {
-                                    sb.AppendLine(si.Country);
-                                }
                                 return sb.ToString();
                             }
                             break;
