@@ -74,12 +74,12 @@ namespace ICloudRecovery.Module.Converters
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // model, Data, tag and addresses are dereferenced without null checks, so this binding
-            // needs a ContactModel with those set.
+            // Data, tag and addresses are dereferenced without null checks, so a ContactModel in
+            // the second slot needs those set.
             ContactModel model = values[1] as ContactModel;
             // For deleted contacts the stored deleteStr of the first address replaces the composed
             // text.
-            if (model.Data.tag.Equals("deleted") && model.Data.addresses.Count >= 1 && !string.IsNullOrEmpty(model.Data.addresses[0].deleteStr))
+            if (model != null && model.Data.tag.Equals("deleted") && model.Data.addresses.Count >= 1 && !string.IsNullOrEmpty(model.Data.addresses[0].deleteStr))
             {
                 return model.Data.addresses[0].deleteStr;
             }

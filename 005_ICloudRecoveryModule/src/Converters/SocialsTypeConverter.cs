@@ -113,9 +113,9 @@ namespace ICloudRecovery.Module.Converters
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             ContactModel model = values[1] as ContactModel;
-            // Deleted contacts show the stored deleteStr. This branch has no null checks on the
-            // model or the address.
-            if (model.Data.tag.Equals("deleted"))
+            // Deleted contacts show the stored deleteStr. This branch has no null check on the
+            // address.
+            if (model != null && model.Data.tag.Equals("deleted"))
             {
                 StructContactAddress address = values[0] as StructContactAddress;
                 return address.deleteStr;
