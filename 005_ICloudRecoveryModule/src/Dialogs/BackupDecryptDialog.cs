@@ -293,10 +293,14 @@ namespace ICloudRecovery.Module.Dialogs
                     if (File.Exists(bridgeLogPath))
                         File.Delete(bridgeLogPath);
 
-                    // A false return leaves IsVerifying set and the button disabled, because
+                    // A false return clears IsVerifying and enables the button here, because
                     // IsWrong is false at this point and the finally block resets nothing.
                     if (!_iTunesBackupDecrypter.Start(_BackupInfo.Path, savePath, TextPassword))
+                    {
+                        IsVerifying = false;
+                        btn_Decrypt.IsEnabled = true;
                         return;
+                    }
 
                     IsWrong = false;
                 }
@@ -306,7 +310,7 @@ namespace ICloudRecovery.Module.Dialogs
                 }
                 finally
                 {
-                    // Only the IsWrong path resets state. An exception or an early return after
+                    // Only the IsWrong path resets state. An exception after
                     // IsVerifying is set leaves the dialog in its verifying state.
                     if (IsWrong)
                     {
@@ -398,16 +402,15 @@ namespace ICloudRecovery.Module.Dialogs
                 {
                     try
                     {
-                        // With TIMER_DELTA at 1000 against a 0..100 bar, the first step usually
-                        // overshoots _ValueMaxProcessed, so the bar moves only while the target is
-                        // more than 1000 ahead.
+                        // Each step is capped at _ValueMaxProcessed, so the bar reaches the
+                        // target without passing it.
                         if (IsDecrypting && !IsCancelling && !IsVerifying)
                         {
                             // When the bar lags below the previous target (_ValueMinProcessed),
                             // the step doubles and the loop repeats without sleeping, so the bar
                             // catches up fast. Otherwise the step drops back to TIMER_DELTA.
-                            int tempValue = DecryptValue + tempDelay;
-                            if (tempValue < _ValueMaxProcessed)
+                            int tempValue = Math.Min(DecryptValue + tempDelay, _ValueMaxProcessed);
+                            if (tempValue > DecryptValue)
                             {
                                 DecryptValue = tempValue;
 
