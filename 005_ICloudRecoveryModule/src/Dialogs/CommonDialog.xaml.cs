@@ -59,6 +59,7 @@ namespace ICloudRecovery.Module.Dialogs
             if (_showingWin == null)
             {
                 _showingWin = new CommonDialog();
+                _showingWin.Closed += (s, e) => { if (ReferenceEquals(_showingWin, s)) _showingWin = null; };
             }
             _showingWin.cp.Content = content;
             _showingWin.Width = width;
