@@ -316,7 +316,7 @@ namespace ICloudRecovery.Module.Dialogs
                     // Progress is updated before the stop check, so a stop still shows the next
                     // index.
                     UpdateProgress(index++, all);
-                    if(_userStop) { break; }
+                    if(_userStop) { all = index - 2; break; }
                     // Files that did not convert, or whose output is missing, are counted as
                     // failed without a copy attempt.
                     if(cldata.procedureType != ConvertProcedureType.ConvertSuccess)
