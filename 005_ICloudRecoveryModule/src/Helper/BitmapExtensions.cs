@@ -384,7 +384,7 @@ namespace ICloudRecovery.Module.Helper
             if (string.IsNullOrWhiteSpace(filePath) || !File.Exists(filePath))
                 return null;
             BitmapImage cachedBitmap = null;
-            using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 using (var br = new BinaryReader(stream))
                 {
