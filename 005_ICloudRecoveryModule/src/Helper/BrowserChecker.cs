@@ -36,7 +36,7 @@ namespace ICloudRecovery.Module.Helper
             string programFilesx86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);       // C:\Program Files (x86)
             string commonProgramFiles = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);  // C:\Program Files\Common Files
             string commonProgramFilesx86 = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFilesX86);  // C:\Program Files (x86)\Common Files
-            string programw6432 = Environment.GetEnvironmentVariable("ProgramW6432");                            // C:\Program Files
+            string programw6432 = Environment.GetEnvironmentVariable("ProgramW6432") ?? programFiles;            // C:\Program Files
             string userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);               // C:\Users\xxx
 
             // pathRoot already ends with a separator, so plain concatenation is enough here;
