@@ -54,8 +54,9 @@ namespace ICloudRecovery.Module.Helper
             process.StartInfo.RedirectStandardError = true;
             process.Start();
 
+            var errorTask = process.StandardError.ReadToEndAsync();
             strOutput = process.StandardOutput.ReadToEnd();
-            strError = process.StandardError.ReadToEnd();
+            strError = errorTask.Result;
 
             process.WaitForExit();
             return process.ExitCode;
