@@ -13,6 +13,7 @@ namespace ICloudRecovery.Module.Helper
         private Action _action;
         private bool _isEnd;
         private Action _endAction;
+        private readonly object _endLock = new object();
 
         /// <summary>
         /// 开始
@@ -49,11 +50,16 @@ namespace ICloudRecovery.Module.Helper
 
         private void Over(bool isAbort)
         {
-            if (_isEnd)
-                return;
+            Action endAction;
+            lock (_endLock)
+            {
+                if (_isEnd)
+                    return;
 
-            _isEnd = true;
-            _endAction?.Invoke();
+                _isEnd = true;
+                endAction = _endAction;
+            }
+            endAction?.Invoke();
         }
 
         /// <summary>
@@ -62,7 +68,14 @@ namespace ICloudRecovery.Module.Helper
         /// <param name="action"></param>
         public void End(Action action)
         {
-            _endAction = action;
+            bool ended;
+            lock (_endLock)
+            {
+                _endAction = action;
+                ended = _isEnd;
+            }
+            if (ended)
+                action?.Invoke();
         }
     }
 }
