@@ -90,8 +90,8 @@ namespace ICloudRecovery.Module.Helper
 
         public void AddDataTypeItems(List<DataModel> data)
         {
-            // Each call adds a new row, and GetDataTypeItems reads only the first row, so later
-            // saves are not seen unless the store was empty.
+            // Each call adds a new row, and GetDataTypeItems reads the last row, so the latest
+            // save is returned.
             _dataTypeItemsCache.Insert(new List<AttachmentCache>()
             {
                 new AttachmentCache()
@@ -116,7 +116,7 @@ namespace ICloudRecovery.Module.Helper
         {
             var data = new List<DataModel>();
             // An empty store or an empty JSON string gives an empty list, not null.
-            var json = _dataTypeItemsCache.ReadAll().FirstOrDefault()?.Json;
+            var json = _dataTypeItemsCache.ReadAll().LastOrDefault()?.Json;
             if (!string.IsNullOrEmpty(json))
             {
                 data = JsonUtil.ToObject<List<DataModel>>(json);
@@ -127,7 +127,7 @@ namespace ICloudRecovery.Module.Helper
         public List<DataModel> GetThreePartDataTypeItems()
         {
             var data = new List<DataModel>();
-            var json = _threePartDataTypeItems.ReadAll().FirstOrDefault()?.Json;
+            var json = _threePartDataTypeItems.ReadAll().LastOrDefault()?.Json;
             if (!string.IsNullOrEmpty(json))
             {
                 data = JsonUtil.ToObject<List<DataModel>>(json);
@@ -490,8 +490,8 @@ namespace ICloudRecovery.Module.Helper
         /// </summary>
         public void Close()
         {
-            _dataTypeItemsCache.Close();
-            _threePartDataTypeItems.Close();
+            _dataTypeItemsCache?.Close();
+            _threePartDataTypeItems?.Close();
             foreach (var item in _attachmentCache)
             {
                 item.Value.Close();
