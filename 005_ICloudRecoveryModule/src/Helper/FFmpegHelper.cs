@@ -121,10 +121,12 @@ namespace ICloudRecovery.Module.Helper
                 // thumbnailPath.
                 pForVideoImage.StartInfo.Arguments = " -i " + paramSource + " -q:v 2 -f image2 " + $"\"{thumbnailPath}\"";
 
+                int callbackFired = 0;
+
                 //异常处理函数
                 pForVideoImage.ErrorDataReceived += (sender, e) => 
                 {
-                    if (File.Exists(thumbnailPath))
+                    if (e.Data == null && File.Exists(thumbnailPath) && Interlocked.Exchange(ref callbackFired, 1) == 0)
                     {
                         callback?.Invoke();
                     }
@@ -133,7 +135,7 @@ namespace ICloudRecovery.Module.Helper
                 //消息处理函数 备用
                 pForVideoImage.OutputDataReceived += (sender, e) => 
                 {
-                    if (File.Exists(thumbnailPath))
+                    if (e.Data == null && File.Exists(thumbnailPath) && Interlocked.Exchange(ref callbackFired, 1) == 0)
                     {
                         callback?.Invoke();
                     }
