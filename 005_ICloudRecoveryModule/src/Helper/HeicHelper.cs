@@ -1,4 +1,6 @@
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using UltDataLibs.DataAnalysis;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
 using AppService.Core;
@@ -51,9 +53,9 @@ namespace ICloudRecovery.Module.Helper
             {
                 Directory.CreateDirectory(tempPath);
             }
-            // Output is named after the source file, so two sources with the same base name share
-            // one JPEG and the second is never converted.
-            string strAfterConvert = Path.Combine(tempPath, Path.GetFileNameWithoutExtension(originFile) + ".jpg");
+            // Output is named after the source file plus a key of its full path, so sources with the
+            // same base name in different folders get separate JPEGs.
+            string strAfterConvert = Path.Combine(tempPath, Path.GetFileNameWithoutExtension(originFile) + "_" + PathKey(originFile) + ".jpg");
             if (!File.Exists(strAfterConvert))
             {
                 // Conversion is queued on the UI dispatcher and not awaited, so the returned file
@@ -96,8 +98,9 @@ namespace ICloudRecovery.Module.Helper
             {
                 Directory.CreateDirectory(tempPath);
             }
-            // An existing JPEG with this name is reused without converting again.
-            string strAfterConvert = Path.Combine(tempPath, Path.GetFileNameWithoutExtension(originFile) + ".jpg");
+            // An existing JPEG for this source is reused without converting again; the name
+            // carries a key of the full path, as for messages.
+            string strAfterConvert = Path.Combine(tempPath, Path.GetFileNameWithoutExtension(originFile) + "_" + PathKey(originFile) + ".jpg");
             if (!File.Exists(strAfterConvert))
             {
                 App.Current.Dispatcher.BeginInvoke(new System.Action(() =>
@@ -106,6 +109,15 @@ namespace ICloudRecovery.Module.Helper
                 }));
             }
             return strAfterConvert;
+        }
+
+        private static string PathKey(string path)
+        {
+            using (MD5 md5 = MD5.Create())
+            {
+                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(path.ToLowerInvariant()));
+                return System.BitConverter.ToString(hash).Replace("-", "");
+            }
         }
     }
 }
