@@ -435,15 +435,14 @@ namespace ICloudRecovery.Module.Helper
                     if (info.Profiles != null)
                     {
                         // IM columns are sized from the IMPP count, so profiles are written into
-                        // the slot after the last IM. Because last is never advanced inside the
-                        // loop, every profile lands in that same slot and only the final profile
-                        // survives; with no IMs and one profile this is column "IM 1".
+                        // the slots after the last IM, one slot per profile; with no IMs and one
+                        // profile this is column "IM 1".
                         int last = info.IMs != null ? info.IMs.Count : 0;
                         for (int i = 0; i < info.Profiles.Count; i++)
                         {
-                            row[string.Format("IM {0} - Type", (last + 1))] =WriteCellToCSV(info.Profiles[i].Label?.ToLowerInvariant());
-                            row[string.Format("IM {0} - Lable", (last + 1))] = row[string.Format("IM {0} - Type", (last + 1))];
-                            row[string.Format("IM {0} - Value", (last + 1))] = WriteCellToCSV(info.Profiles[i].User);
+                            row[string.Format("IM {0} - Type", (last + i + 1))] =WriteCellToCSV(info.Profiles[i].Label?.ToLowerInvariant());
+                            row[string.Format("IM {0} - Lable", (last + i + 1))] = row[string.Format("IM {0} - Type", (last + i + 1))];
+                            row[string.Format("IM {0} - Value", (last + i + 1))] = WriteCellToCSV(info.Profiles[i].User);
                         }
                     }
                     row["Notes"] = WriteCellToCSV(info.Notes);
@@ -797,8 +796,12 @@ namespace ICloudRecovery.Module.Helper
                                     AddAddress(item);
                                 }
                             }
-                            // An address with no label gets only its itemN.ADR prefix on the line,
-                            // with no value.
+                            else
+                            {
+                                _htmlStr.Append(":;;");
+                                AddAddress(item);
+                            }
+                            // An address with no label gets its parts with no TYPE parameter.
                             _htmlStr.Append("\r\n");
                             _htmlStr.Append(string.Format("item{0}.X-ABADR:", count));
                             _htmlStr.Append(item?.CountryCode);
