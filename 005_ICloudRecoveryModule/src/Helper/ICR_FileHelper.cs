@@ -111,8 +111,8 @@ namespace ICloudRecovery.Module.Helper
                         continue;
                     }
 
-                    // The slot taken here is released in the End callback, or is never released on
-                    // an early return in DownloadFile.
+                    // The slot taken here is released in the End callback, or on an early return
+                    // in DownloadFile.
                     _semaphore.Wait();
                     DownloadFile();
                 }
@@ -130,7 +130,10 @@ namespace ICloudRecovery.Module.Helper
             if (!isBatch)
             {
                 if (!_singleInsFileInfos.TryPop(out item))
+                {
+                    _semaphore.Release();
                     return;
+                }
 
                 if (DownloadFileStatus.NotDownload.Equals(item.Status))
                 {
@@ -160,7 +163,10 @@ namespace ICloudRecovery.Module.Helper
             }
 
             if (item == null)
+            {
+                _semaphore.Release();
                 return;
+            }
 
             // Items already downloading, downloaded or expired still count as processed, so the
             // run can reach its total.
@@ -168,7 +174,8 @@ namespace ICloudRecovery.Module.Helper
                 DownloadFileStatus.DownloadSuccess.Equals(item.Status) ||
                 DownloadFileStatus.FileExpired.Equals(item.Status))
             {
-                _args._currentProgress++;
+                Interlocked.Increment(ref _args._currentProgress);
+                _semaphore.Release();
                 return;
             }
 
@@ -178,17 +185,18 @@ namespace ICloudRecovery.Module.Helper
 
             }).End(() =>
             {
-                _args._currentProgress++;
+                Interlocked.Increment(ref _args._currentProgress);
 
                 // Any end state other than success counts as a failure, including expired and
                 // network errors.
                 if (item.Status != DownloadFileStatus.DownloadSuccess)
                 {
-                    _args._failProgress++;
-                }
-                else if (DownloadFileStatus.Downloading.Equals(item.Status))
-                {
-                    item.Status = DownloadFileStatus.DownloadFailed;
+                    Interlocked.Increment(ref _args._failProgress);
+
+                    if (DownloadFileStatus.Downloading.Equals(item.Status))
+                    {
+                        item.Status = DownloadFileStatus.DownloadFailed;
+                    }
                 }
 
 
@@ -196,7 +204,7 @@ namespace ICloudRecovery.Module.Helper
 
                 if (isBatch)
                 {
-                    _batchNum--;
+                    Interlocked.Decrement(ref _batchNum);
 
                     if (DownloadFileStatus.DownloadSuccess.Equals(item.Status))
                     {
@@ -357,6 +365,8 @@ namespace ICloudRecovery.Module.Helper
             {
                 _semaphore.Release();
             }
+
+            Init();
 
 
             _isStop = false;
