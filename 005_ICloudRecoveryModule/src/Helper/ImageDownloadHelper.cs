@@ -100,7 +100,7 @@ namespace ICloudRecovery.Module.Helper
                 // Stops the 32-second timer, so ErrorCallBack does not also fire for a download
                 // that finished.
                 cts.Cancel();
-                if (((WebClient)s).ResponseHeaders.GetValue("Content-Type") != "application/octet-stream")
+                if (((WebClient)s).ResponseHeaders?.GetValue("Content-Type") != "application/octet-stream")
                 {
                     ErrorCallBack?.Invoke();
                     return;
