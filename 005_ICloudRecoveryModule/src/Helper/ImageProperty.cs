@@ -33,10 +33,9 @@ namespace ICloudRecovery.Module.Helper
                 if (img.OpacityMask == null)
                 {
                     Border border = new Border();
-                    // Throws if the image has no Border ancestor, because GetParentObject then
-                    // returns null; the mask only works once the image sits in the visual tree
-                    // under a Border.
-                    border.Background = GetParentObject<Border>(img).Background;//取得背景
+                    // Uses the background of the nearest Border ancestor; an opaque fill is used
+                    // when there is no such ancestor yet or its background is unset.
+                    border.Background = GetParentObject<Border>(img)?.Background ?? Brushes.Black;//取得背景
                     img.OpacityMask = new VisualBrush() { Visual = border };
                     // Keeps the mask Border the same size as the image so the rounded corners
                     // follow resizes.
