@@ -142,10 +142,26 @@ namespace ICloudRecovery.Module.Helper
                     _writePipe.WaitForPipeDrain();
                     //读反馈信息
                     messageBytes = new byte[ReveiveBufferSize];
-                    // A single Read of at most ReveiveBufferSize bytes (1024 by default); a longer
-                    // reply is cut off and its rest stays in the pipe for the next call.
-                    int length = _readPipe.Read(messageBytes, 0, messageBytes.Length);
-                    var resp = Encoding.UTF8.GetString(messageBytes, 0, length);
+                    // Reads in chunks of ReveiveBufferSize bytes (1024 by default) until the whole
+                    // message is in when the pipe is message-type; a byte-type pipe gets one Read.
+                    var received = new MemoryStream();
+                    bool messageMode;
+                    try
+                    {
+                        _readPipe.ReadMode = PipeTransmissionMode.Message;
+                        messageMode = true;
+                    }
+                    catch (IOException)
+                    {
+                        messageMode = false;
+                    }
+                    int length;
+                    do
+                    {
+                        length = _readPipe.Read(messageBytes, 0, messageBytes.Length);
+                        received.Write(messageBytes, 0, length);
+                    } while (messageMode && length > 0 && !_readPipe.IsMessageComplete);
+                    var resp = Encoding.UTF8.GetString(received.ToArray());
                     // The reply is parsed as plain JSON, not Base64, so the two directions use
                     // different encodings.
                     return resp == null ? null : SerializableHelper.JsonDerialize<T>(resp);
