@@ -64,8 +64,8 @@ namespace ICloudRecovery.Module.Helper
         public override string Arguments => $"{ICR_Win32Helper.CurrentProcessPid}";
 
         /// <summary>
-        /// One read takes at most 1 MiB (1048576 bytes), so a longer reply would be cut off and
-        /// fail to parse.
+        /// One read takes at most 1 MiB (1048576 bytes); a longer reply is gathered over several
+        /// reads.
         /// </summary>
         public override uint ReveiveBufferSize => 1048576;
 
@@ -444,10 +444,17 @@ namespace ICloudRecovery.Module.Helper
                     _writePipe.WaitForPipeDrain();
 
                     buffer = new byte[this.ReveiveBufferSize];
-                    // A single Read assumes the whole reply comes in one message; a reply split
-                    // across reads would be parsed from its first part only.
-                    int length = _readPipe.Read(buffer, 0, buffer.Length);// 读取后台return返回的信息
-                    string returnjson = System.Text.Encoding.UTF8.GetString(buffer, 0, length);
+                    // The worker sends each reply as one pipe message, so reads go on until the
+                    // message is complete and a reply split across reads is parsed in full.
+                    _readPipe.ReadMode = PipeTransmissionMode.Message;
+                    var received = new MemoryStream();
+                    int length;
+                    do
+                    {
+                        length = _readPipe.Read(buffer, 0, buffer.Length);// 读取后台return返回的信息
+                        received.Write(buffer, 0, length);
+                    } while (length > 0 && !_readPipe.IsMessageComplete);
+                    string returnjson = System.Text.Encoding.UTF8.GetString(received.ToArray());
                     var result = returnjson?.JsonDerialize<PipeMsg<T>>();
                     LogPipeResponse(cmd, result);
                     return result;
