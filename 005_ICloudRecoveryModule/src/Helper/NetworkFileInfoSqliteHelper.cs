@@ -51,14 +51,14 @@ class NetworkFileInfoSqliteHelper : SqliteHelperBase<NetworkFileInfoSqliteHelper
             dbModel.DownloadID = downloadID;
             dbModel.Path = path;
             dbModel.VideoImage = videoImage;
-            // The write is started without awaiting, so this returns before the row is stored.
-            this.Db.Insertable(dbModel).ExecuteCommandAsync();
+            // The write completes before this returns, so the row is stored.
+            this.Db.Insertable(dbModel).ExecuteCommand();
         }
         else if (dbModel.Path != path || dbModel.VideoImage != videoImage)
         {
             dbModel.Path = path;
             dbModel.VideoImage = videoImage;
-            this.Db.Updateable(dbModel).ExecuteCommandAsync();
+            this.Db.Updateable(dbModel).ExecuteCommand();
         }
     }
 
