@@ -164,7 +164,7 @@ namespace ICloudRecovery.Module.Helper
                         }
                         else
                         {
-                            Thread.Sleep(3000); // 等待3秒
+                            await Task.Delay(3000); // 等待3秒
                         }
                     }
                 }
