@@ -129,7 +129,7 @@ namespace ICloudRecovery.Module.Helper
 
              // The file is opened with FileMode.Open, so a missing or locked file throws to the
              // caller. This method has no catch.
-             using (var filestream = new FileStream(plistSnapshot, FileMode.Open))
+             using (var filestream = new FileStream(File.Exists(plistSnapshot) ? plistSnapshot : plistFull, FileMode.Open))
             {
                 var rootDic = PList.Load(filestream) as DictionaryNode;
                 string lockString = "Lockdown";
@@ -170,7 +170,7 @@ namespace ICloudRecovery.Module.Helper
 
                 bool bIsExitinBackup = false;
                 //先从PLIST文件中读App信息
-                using (var filestream = new FileStream(plistSnapshot, FileMode.Open))
+                using (var filestream = new FileStream(File.Exists(plistSnapshot) ? plistSnapshot : plistFull, FileMode.Open))
                 {
                     var rootDic = PList.Load(filestream) as DictionaryNode;
                     string strApplications = "Applications";
