@@ -99,11 +99,16 @@ namespace ICloudRecovery.Module.Helper
                 {
                     Directory.CreateDirectory(path);
                 }
-                // CreateFile writes a new empty database file at _file. The connection and the
-                // tables are then set up on that file.
+                // CreateFile writes a new empty database file at _file for a relative name, a
+                // scan's working database, or when none exists; a rooted path to an existing
+                // database is opened as it is. The connection and the tables are then set up on
+                // that file.
                 if (this._conn == null || !File.Exists(_file))
                 {
-                    SQLiteConnection.CreateFile(_file);
+                    if (!Path.IsPathRooted(dbFile) || !File.Exists(_file))
+                    {
+                        SQLiteConnection.CreateFile(_file);
+                    }
                     // The connection must be open before any CreateTable call, because each one
                     // runs on _conn.
                     InitConFactory();
