@@ -49,9 +49,9 @@ namespace ICloudRecovery.Module.Helper
         {
             inputPath = QuoteArgument(inputPath);
 
-            // The key is the quoted input. A repeat call returns true without running ffmpeg,
-            // whatever outputPath is given.
-            if (_videoImages.TryGetValue(inputPath, out _))
+            // The key is the quoted input. A repeat call returns true without running ffmpeg
+            // only when it asks for the same outputPath as the cached one.
+            if (_videoImages.TryGetValue(inputPath, out string cachedOutput) && cachedOutput == QuoteArgument(outputPath))
             {
                 return true;
             }
@@ -63,7 +63,7 @@ namespace ICloudRecovery.Module.Helper
             // Success is judged only by the output file existing.
             if (File.Exists(outputFile))
             {
-                _videoImages.TryAdd(inputPath, outputPath);
+                _videoImages[inputPath] = outputPath;
                 return true;
             }
             return false;
