@@ -251,7 +251,7 @@ namespace ICloudRecovery.Module.Helper
                 var objPosition = this.TranslatePoint(new Point(0, 0), _Presenter);
 
 
-                if (0 == objPosition.Y && 0 <= this.ActualHeight) goto finish;
+                if (0 == objPosition.Y && 0 >= this.ActualHeight) goto finish;
                 if (objPosition.Y >= _Viewer.ActualHeight) goto finish;
                 if (objPosition.Y < 0 && -objPosition.Y > dblHeight) goto finish;
 
