@@ -335,8 +335,7 @@ namespace ICloudRecovery.Module.Dialogs
                     {
                         string fileName = Path.GetFileName(cldata.targetPath);
                         string save = Path.Combine(_targetSavePath, fileName);
-                        // Overwrites a file with the same name in the target folder; two sources
-                        // sharing a name leave only the last copy.
+                        // Overwrites a file with the same name in the target folder.
                         File.Copy(cldata.targetPath, save, true);
                     }
                     catch (Exception ex)

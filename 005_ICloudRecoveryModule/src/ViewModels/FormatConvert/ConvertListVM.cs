@@ -656,7 +656,7 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
                 }
 
                 // Duplicates are matched on the source path, ignoring case. Two different files
-                // that share a base name still map to the same targetPath in _savePath.
+                // that share a base name get distinct targetPaths in _savePath.
                 if (AllFiles.Any(x => x.sourcePath.Equals(file, StringComparison.CurrentCultureIgnoreCase)))
                 {
                     errorCode = 8;
@@ -681,6 +681,12 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
 
                 bool isHeic2Jpg = ConvertAddVM.Instance.functionType == ConvertFunctionType.HeicToJpg;
                 string targetExtName = isHeic2Jpg ? ".jpg" : ".pdf";
+                string baseName = Path.GetFileNameWithoutExtension(file);
+                string uniqueTargetPath = Path.Combine(_savePath, baseName + targetExtName);
+                for (int n = 1; AllFiles.Any(x => string.Equals(x.targetPath, uniqueTargetPath, StringComparison.CurrentCultureIgnoreCase)); n++)
+                {
+                    uniqueTargetPath = Path.Combine(_savePath, baseName + "(" + n + ")" + targetExtName);
+                }
                 AllFiles.Add(new ConvertListDataStruct()
                 {
                     convertType = ConvertAddVM.Instance.functionType,
@@ -692,7 +698,7 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
                     showProgressValue = 0,
                     errorMsg = "",
                     sourcePath = file,
-                    targetPath = Path.Combine(_savePath, Path.GetFileNameWithoutExtension(file) + targetExtName),
+                    targetPath = uniqueTargetPath,
                     IsSelected = false,
                     FileName = "",
                     FileSize = 0,
@@ -1036,7 +1042,7 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
         {
             // The process name comes from the current function type, not from each item's
             // convertType.
-            string exeProcessName = ConvertAddVM.Instance.functionType == ConvertFunctionType.HeicToJpg ? "magick.exe" : "epub2pdf.exe";
+            string exeProcessName = ConvertAddVM.Instance.functionType == ConvertFunctionType.HeicToJpg ? "magick" : "epub2pdf";
             while (true)
             {
                 bool isAllEnd = true;
