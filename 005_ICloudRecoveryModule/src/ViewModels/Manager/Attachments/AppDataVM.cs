@@ -199,7 +199,8 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
             }
             // The language service outlives this view model. Refreshing Items on a language change
             // makes bound text re-render in the new language.
-            IoC.Get<ILanguageService>().LanguageChangedEvent += languageService_LanguageChangedEvent;
+            _languageRelay = new LanguageChangedRelay(this);
+            IoC.Get<ILanguageService>().LanguageChangedEvent += _languageRelay.OnLanguageChanged;
         }
 
         /// <summary>
@@ -207,11 +208,32 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
         /// </summary>
         ~AppDataVM()
         {
-            IoC.Get<ILanguageService>().LanguageChangedEvent -= this.languageService_LanguageChangedEvent;
+            IoC.Get<ILanguageService>().LanguageChangedEvent -= _languageRelay.OnLanguageChanged;
         }
         void languageService_LanguageChangedEvent(object sender, LanguageChangedEventArgs e)
         {
             Items?.Refresh();
+        }
+
+        private readonly LanguageChangedRelay _languageRelay;
+
+        private sealed class LanguageChangedRelay
+        {
+            private readonly WeakReference<AppDataVM> _target;
+
+            public LanguageChangedRelay(AppDataVM target)
+            {
+                _target = new WeakReference<AppDataVM>(target);
+            }
+
+            public void OnLanguageChanged(object sender, LanguageChangedEventArgs e)
+            {
+                AppDataVM target;
+                if (_target.TryGetTarget(out target))
+                    target.languageService_LanguageChangedEvent(sender, e);
+                else
+                    IoC.Get<ILanguageService>().LanguageChangedEvent -= OnLanguageChanged;
+            }
         }
 
 
