@@ -34,9 +34,9 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
             catch (Exception ex)
             {
                 var s = data.relative_path.LastIndexOf('.');
-                // When the path has no '.', LastIndexOf returns -1 and Substring throws inside
-                // this catch.
-                FileExtention = data.relative_path.Substring(s);
+                // When the path has no '.', LastIndexOf returns -1 and the extension is left
+                // empty.
+                FileExtention = s >= 0 ? data.relative_path.Substring(s) : string.Empty;
             }
 
             // Prefers the size of the extracted file on disk and falls back to the size in the
@@ -258,9 +258,9 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
             catch (Exception ex)
             {
                 var s = data.relative_path.LastIndexOf('.');
-                // When the path has no '.', LastIndexOf returns -1 and Substring throws inside
-                // this catch.
-                FileExtention = data.relative_path.Substring(s);
+                // When the path has no '.', LastIndexOf returns -1 and the extension is left
+                // empty.
+                FileExtention = s >= 0 ? data.relative_path.Substring(s) : string.Empty;
             }
 
             SortSize = File.Exists(data.backup_path) ? FileSizeHelper.GetSortSize(data.backup_path) : data.file_size;
