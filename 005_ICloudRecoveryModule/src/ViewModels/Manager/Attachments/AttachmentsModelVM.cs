@@ -320,9 +320,9 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
         }
         /// <summary>
         /// para must be the group itself, because a null from the cast throws on the first line. A
-        /// full tick clears everything, and a partial or empty tick selects everything. Only the
-        /// audio, document and other item types are changed here. Photo and video items are left as
-        /// they are, while the header tick still changes.
+        /// full tick clears everything, and a partial or empty tick selects everything. Photo,
+        /// video, audio, document and other item types are changed here, together with the
+        /// header tick.
         /// </summary>
         private void SelectAll(object para)
         {
@@ -346,6 +346,14 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
                     {
                         (item as AttachOtherDocModel).IsSelected = false;
                     }
+                    else if (item is AttachPhotoModel)
+                    {
+                        (item as AttachPhotoModel).IsSelected = false;
+                    }
+                    else if (item is AttachVideoModel)
+                    {
+                        (item as AttachVideoModel).IsSelected = false;
+                    }
                 }
             }
             else if (confromatt.IsChecked == null || confromatt.IsChecked == false)
@@ -364,6 +372,14 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Attachments
                     else if (item is AttachOtherDocModel)
                     {
                         (item as AttachOtherDocModel).IsSelected = true;
+                    }
+                    else if (item is AttachPhotoModel)
+                    {
+                        (item as AttachPhotoModel).IsSelected = true;
+                    }
+                    else if (item is AttachVideoModel)
+                    {
+                        (item as AttachVideoModel).IsSelected = true;
                     }
                 }
             }
