@@ -66,10 +66,16 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Calendar
                 }
 
                 // Year 1604 values are moved to the current year with the same month, day and
-                // time; a Feb 29 date throws here when the current year is not a leap year.
-                if (this.StartTime.Year == 1604)
+                // time; a Feb 29 date keeps its 1604 value when the current year is not a leap year.
+                try
                 {
-                    this.StartTime = new DateTime(DateTime.Now.Year, this.StartTime.Month, this.StartTime.Day, this.StartTime.Hour, this.StartTime.Minute, this.StartTime.Second);
+                    if (this.StartTime.Year == 1604)
+                    {
+                        this.StartTime = new DateTime(DateTime.Now.Year, this.StartTime.Month, this.StartTime.Day, this.StartTime.Hour, this.StartTime.Minute, this.StartTime.Second);
+                    }
+                }
+                catch (System.Exception ex)
+                {
                 }
                 try
                 {
