@@ -402,6 +402,10 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Contacts
             }
             catch (Exception)
             {
+                Application.Current.Dispatcher.InvokeAsync(() =>
+                {
+                    DataManageVM.Instance.SelectedDataTypeView = new SearchWithNoResult() { DataContext = Instance };
+                });
             }
         }
         /// <summary>
@@ -541,6 +545,10 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Contacts
             }
             catch (Exception)
             {
+                Application.Current.Dispatcher.InvokeAsync(() =>
+                {
+                    DataManageVM.Instance.SelectedDataTypeView = new SearchWithNoResult() { DataContext = Instance };
+                });
             }
         }
         private RelayCommand _clearSearchKeyCommand;

@@ -289,8 +289,8 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Contacts
                 else
                 {
                     // Case-insensitive substring match on last, first and middle name or any phone
-                    // value. A null name part or phone value throws, and the empty catch below
-                    // swallows it, so the view is left unchanged.
+                    // value. A null name part or phone value throws, and the catch below then
+                    // shows the no-result view.
                     var datas = ContactsFileterList.Where(
                                x => x.Data.Last.ToLower().Contains(searchKey.ToLower())
                                || x.Data.First.ToLower().Contains(searchKey.ToLower())
@@ -341,6 +341,10 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Contacts
             }
             catch (Exception ex)
             {
+                Application.Current.Dispatcher.InvokeAsync(() =>
+                {
+                    DataManageVM.Instance.SelectedDataTypeView = new SearchWithNoResult() { DataContext = Instance };
+                });
             }
         }
 
@@ -462,6 +466,10 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Contacts
             }
             catch (Exception ex)
             {
+                Application.Current.Dispatcher.InvokeAsync(() =>
+                {
+                    DataManageVM.Instance.SelectedDataTypeView = new SearchWithNoResult() { DataContext = Instance };
+                });
             }
         }
 
