@@ -475,9 +475,9 @@ namespace ICloudRecovery.Module.ViewModels.Manager.IMBackRestore
             var firstUnlock = DeviceManager.GetInstance().IsDeviceRestartUnlock();
             // An untrusted device, or one not unlocked since it restarted, is sent to the trust
             // guide. The early return below stops the backup.
-            if (!defaultDevice.IsTrust || !firstUnlock)
+            if (defaultDevice == null || !defaultDevice.IsTrust || !firstUnlock)
             {
-                if (defaultDevice.IsTrust && !firstUnlock)
+                if (defaultDevice != null && defaultDevice.IsTrust && !firstUnlock)
                 {
                     SendGAManager.GetInstance().SendGAReportAsyn(GACategory.ConnectDevice, GAction.Connecting, "NotUnlocked");
                 }
@@ -487,7 +487,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.IMBackRestore
             {
                 SendGAManager.GetInstance().SendGAReportAsyn(GACategory.ConnectDevice, GAction.ConnectionSucc, "Null");
             }
-            if (!defaultDevice.IsTrust || !firstUnlock)
+            if (defaultDevice == null || !defaultDevice.IsTrust || !firstUnlock)
             {
                 DisConnectState = 1;
                 BelieveInVM.Instance.IsShowBackBtn = true;
@@ -687,7 +687,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.IMBackRestore
                         SelectedItem.IsEncrypted = false;
                         SelectedItem.BackupPath = d.DecryptedFolder;
                         tempUnEncryptedFolder = d.DecryptedFolder;
-                        IMBackRestoreVM.Instance.dicEncryptBackups.Add(backupPath, d.DecryptedFolder);
+                        IMBackRestoreVM.Instance.dicEncryptBackups[backupPath] = d.DecryptedFolder;
                     }
                 }
             }
@@ -884,7 +884,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.IMBackRestore
                         SelectedItem.IsEncrypted = false;
                         SelectedItem.BackupPath = d.DecryptedFolder;
                         cryptoBackDir = d.DecryptedFolder; //记录解密后的备份
-                        IMBackRestoreVM.Instance.dicEncryptBackups.Add(backupPath, d.DecryptedFolder);
+                        IMBackRestoreVM.Instance.dicEncryptBackups[backupPath] = d.DecryptedFolder;
                     }
                 }
             }
@@ -1373,7 +1373,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.IMBackRestore
                         //再次进入后加密的需要将IsEncrypte 置为false
                         context1.IsEncrypted = false;
                         cryptoBackDir = d.DecryptedFolder; //记录解密后的备份
-                        IMBackRestoreVM.Instance.dicEncryptBackups.Add(backupPath, d.DecryptedFolder);
+                        IMBackRestoreVM.Instance.dicEncryptBackups[backupPath] = d.DecryptedFolder;
                     }
                 }
                 else
