@@ -183,12 +183,12 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Message
             {
 
             }
-            // Unlike the line above, this parse is not guarded: an unparsable send_date or an
-            // empty message list throws here and the constructor fails.
-            var lastMsgModel = data.messages.OrderBy(x => DateTime.Parse(x.send_date, DateTimeFormatInfo.InvariantInfo)).Last();
+            // An unparsable send_date sorts as DateTime.MinValue; an empty message list leaves no
+            // last message.
+            var lastMsgModel = data.messages.OrderBy(x => ParseSendDate(x.send_date)).LastOrDefault();
             // When a message has both attachments and text, the preview shows the last
             // attachment's label rather than the text.
-            var lastMedia = lastMsgModel.medias.Count > 0 ? lastMsgModel.medias.Last() : null;
+            var lastMedia = lastMsgModel != null && lastMsgModel.medias.Count > 0 ? lastMsgModel.medias.Last() : null;
             if (lastMedia != null)
             {
                 switch (lastMedia.mediaType)
@@ -229,12 +229,12 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Message
             }
             else
             {
-                LastMsgContent = lastMsgModel.text;
+                LastMsgContent = lastMsgModel != null ? lastMsgModel.text : null;
             }
 
             // Orders messages by parsed send date so bubbles are shown oldest first; equal dates
             // keep their stored order.
-            foreach (var smsItem in data.messages.OrderBy(x => DateTime.Parse(x.send_date, DateTimeFormatInfo.InvariantInfo)))
+            foreach (var smsItem in data.messages.OrderBy(x => ParseSendDate(x.send_date)))
             {
                 // A message with attachments yields one entry per attachment, followed by one
                 // extra text entry if it also has text.
@@ -388,6 +388,12 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Message
                     Messages.Add(mMessage);
                 }
             }
+        }
+
+        private static DateTime ParseSendDate(string sendDate)
+        {
+            DateTime result;
+            return DateTime.TryParse(sendDate, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out result) ? result : DateTime.MinValue;
         }
     }
 }
