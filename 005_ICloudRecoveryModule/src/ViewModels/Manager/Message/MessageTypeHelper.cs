@@ -24,15 +24,15 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Message
                 case "video":
                     return MessageContentType.Video;
                 case "text":
-                    // Every "text/..." subtype maps to PersonCard; a bare "text" with no slash
-                    // throws IndexOutOfRangeException.
+                    // "text/x-vlocation" maps to Location and every other "text/..." subtype to
+                    // PersonCard; a bare "text" with no slash throws IndexOutOfRangeException.
                     if (typeStr.Split('/')[1].ToLower().Equals("vcard"))
                     {
                         return MessageContentType.PersonCard;
                     }
                     else if(typeStr.Split('/')[1].ToLower().Equals("x-vlocation"))
                     {
-                        return MessageContentType.PersonCard;
+                        return MessageContentType.Location;
                     }
                     else
                     {
