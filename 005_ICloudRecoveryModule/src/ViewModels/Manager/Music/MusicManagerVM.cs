@@ -31,6 +31,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Music
         private static MusicManagerVM _instance = null;
         private static readonly object _lockObj = new object();
         private bool _isChangedLanguge = false;
+        private int _filterVersion = 0;
         #endregion
 
         #region 属性
@@ -222,21 +223,22 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Music
             string filter = cbxItem.FilterType;
             string searchKey = SearchKey;
             // The filter runs on a thread-pool task; the filter type and search text are copied
-            // first so later edits to SearchKey do not change this run. Musics was already cleared
-            // on the calling thread, so the task only appends.
-            Task.Factory.StartNew(() => OnSelectionFilter(filter, searchKey), TaskCreationOptions.PreferFairness);
+            // first so later edits to SearchKey do not change this run. The task clears Musics
+            // again before appending, and is skipped if a newer filter run has been requested.
+            int version = System.Threading.Interlocked.Increment(ref _filterVersion);
+            Task.Factory.StartNew(() => { lock (this) { if (version == System.Threading.Volatile.Read(ref _filterVersion)) OnSelectionFilter(filter, searchKey); } }, TaskCreationOptions.PreferFairness);
         }
 
         /// <summary>
         /// Synchronized locks on this instance, so filter runs started in quick succession append
-        /// one after another instead of interleaving. A run started before a Clear still appends
-        /// afterwards, so an older result can follow a newer clear.
+        /// one after another instead of interleaving. Each run clears Musics before appending.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void OnSelectionFilter(string filter, string searchKey)
         {
             try
             {
+                Musics.Clear();
                 if (string.IsNullOrEmpty(searchKey))
                 {
                     if (filter.Equals("0"))
@@ -313,7 +315,8 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Music
             //过滤转换
             string filter = cbxItem.FilterType;
             string searchKey = SearchKey;
-            Task.Factory.StartNew(() => OnTextChangeFilter(filter, searchKey), TaskCreationOptions.PreferFairness);
+            int version = System.Threading.Interlocked.Increment(ref _filterVersion);
+            Task.Factory.StartNew(() => { lock (this) { if (version == System.Threading.Volatile.Read(ref _filterVersion)) OnTextChangeFilter(filter, searchKey); } }, TaskCreationOptions.PreferFairness);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
@@ -321,6 +324,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Music
         {
             try
             {
+                Musics.Clear();
                 if (string.IsNullOrEmpty(searchKey))
                 {
                     if (filter.Equals("0"))
