@@ -203,8 +203,8 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Photos
             // partly selected, never all.
             if (group.ItemCount < allCount)
             {
-                // In the hidden-items case a PartSelect checkbox matches neither branch, so
-                // clicking it changes nothing.
+                // In the hidden-items case a PartSelect or AllSelect checkbox unticks the
+                // visible items.
                 if (checkbox.SelectType == Enum.DataSelectedType.UnSelect)
                 {
                     checkbox.SelectType = Enum.DataSelectedType.PartSelect;
@@ -213,7 +213,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Photos
                         c.IsSelected = true;
                     }
                 }
-                else if (checkbox.SelectType == Enum.DataSelectedType.AllSelect)
+                else if (checkbox.SelectType == Enum.DataSelectedType.AllSelect || checkbox.SelectType == Enum.DataSelectedType.PartSelect)
                 {
                     checkbox.SelectType = Enum.DataSelectedType.UnSelect;
                     foreach (PhotoModel c in group.Items)
