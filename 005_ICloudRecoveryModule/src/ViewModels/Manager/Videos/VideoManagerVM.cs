@@ -196,6 +196,10 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Videos
             };
         }
 
+        // Raised by every filter command, so that a queued fill started by an earlier command is
+        // dropped.
+        private int _filterVersion;
+
         private RelayCommand _selectionFilterCommand;
         public RelayCommand SelectionFilterCommand
         {
@@ -211,6 +215,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Videos
             // The list is cleared before the guard, so an empty source or a non-filter parameter
             // leaves an empty view.
             Videos?.Clear();
+            var version = System.Threading.Interlocked.Increment(ref _filterVersion);
             if (item == null || VideoList == null || VideoList.Count == 0) return;
 
             // Filter and key are captured here, so the background task works on the values at the
@@ -221,7 +226,12 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Videos
             // which relies on BindableCollection to marshal the changes.
             Task.Factory.StartNew(() =>
             {
-                OnSelectionFilter(filter, searchKey);
+                lock (this)
+                {
+                    if (version != _filterVersion) return;
+                    Videos.Clear();
+                    OnSelectionFilter(filter, searchKey);
+                }
             }, TaskCreationOptions.PreferFairness);
         }
 
@@ -308,13 +318,19 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Videos
         {
             var item = para as FilterModel;
             Videos?.Clear();
+            var version = System.Threading.Interlocked.Increment(ref _filterVersion);
             if (item == null || VideoList == null || VideoList.Count == 0) return;
 
             var filter = item.FilterType;
             var searchKey = this.SearchKey;
             Task.Factory.StartNew(() =>
             {
-                OnTextChangeFilter(filter, searchKey);
+                lock (this)
+                {
+                    if (version != _filterVersion) return;
+                    Videos.Clear();
+                    OnTextChangeFilter(filter, searchKey);
+                }
             }, TaskCreationOptions.PreferFairness);
         }
 
