@@ -94,9 +94,12 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Voice
 				catch (Exception)
 				{
 				}
-				// Outside the try block, so a non-numeric or null duration throws inside the
-				// dispatcher callback.
-				Duration = TimeHelper.NumberToDuration(int.Parse(data.duration));
+				// Outside the try block; a non-numeric or null duration leaves Duration unset.
+				int durationValue;
+				if (int.TryParse(data.duration, out durationValue))
+				{
+					Duration = TimeHelper.NumberToDuration(durationValue);
+				}
 			}));
 			IsDeleted = false;
 		}
