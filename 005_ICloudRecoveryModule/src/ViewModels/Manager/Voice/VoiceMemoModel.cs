@@ -98,12 +98,13 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Voice
 				{
 					Logger.Info(data.datetime ?? "");
 				}
-				// When filesize is positive, SortSize stays 0, so that item adds nothing to the
-				// running total.
+				// When filesize is not positive and the backup file is missing, SortSize stays 0,
+				// so that item adds nothing to the running total.
 				if (data.filesize > 0)
 				{
 					StorageConverterHelper storageConverterHelper = new StorageConverterHelper();
 					Size = storageConverterHelper.FromSizeToStorage((ulong)data.filesize);
+					SortSize = (long)data.filesize;
 				}
 				else if (data.media_backup.Length > 0 && System.IO.File.Exists(data.media_backup))
 				{
