@@ -488,7 +488,11 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
             int count = 0;
             // With no search text, only the deleted-state filter applies. In the "0" case Items is
             // assigned directly on this background thread.
-            if (string.IsNullOrEmpty(searchKey))
+            if (SelectedChatListVM == null)
+            {
+                // No account list: count stays 0 and the no-result view is shown.
+            }
+            else if (string.IsNullOrEmpty(searchKey))
             {
                 if (filter.Equals("0")) //筛选已删除和未删除的
                 {

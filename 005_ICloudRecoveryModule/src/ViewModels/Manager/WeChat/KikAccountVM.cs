@@ -481,7 +481,11 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
 		private void OnTextChangeFilter(string filter, string filterNumber, string searchKey)
 		{
 			int count = 0;
-			if (string.IsNullOrEmpty(searchKey))
+			if (SelectedChatListVM == null)
+			{
+				// No account list: count stays 0 and the no-result view is shown.
+			}
+			else if (string.IsNullOrEmpty(searchKey))
 			{
 				// With filter "0" Items is assigned directly on this background thread, unlike the
 				// other branches, which marshal through the dispatcher.

@@ -186,8 +186,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
             var filter = filterModel.FilterType;
             var filterNumber = NumberSelectedFilter.SearchCode;
             // The account is found by matching the number filter's SearchCode against
-            // UniqueIdentifyCode. If nothing matches, the worker later reads a null
-            // SelectedChatListVM.
+            // UniqueIdentifyCode. If nothing matches, the worker shows the no-result view.
             SelectedChatListVM = AccountItems.FirstOrDefault(x => x.UniqueIdentifyCode.Equals(filterNumber));
             // The visible list is emptied at once, so the old results disappear while the worker
             // computes the new ones.
@@ -404,7 +403,11 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
         private void OnTextChangeFilter(string filter, string filterNumber,string searchKey)
         {
             int count = 0;
-            if (string.IsNullOrEmpty(searchKey))
+            if (SelectedChatListVM == null)
+            {
+                // No account list: count stays 0 and the no-result view is shown.
+            }
+            else if (string.IsNullOrEmpty(searchKey))
             {
                 if (filter.Equals("0"))
                 {
