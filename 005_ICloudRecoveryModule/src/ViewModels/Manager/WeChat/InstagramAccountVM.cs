@@ -531,9 +531,9 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
                 {
                     chatids.AddRange(titleIds);
                 }
-                // If neither the store nor the names give any id, count stays 0 and the no-results
-                // page is shown.
-                if (chatids?.Count > 0)
+                // If neither the store, the names nor the time match, count stays 0 and the
+                // no-results page is shown.
+                if (chatids != null)
                 {
                     // A chat also matches when its formatted last message time contains the search
                     // text.

@@ -208,9 +208,9 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
             // because the ids are only used with Contains.
             if (chatId?.Count > 0)
                 chatids.AddRange(chatId);
-            // The time match is only tried when at least one id matched; with no ids, Items stays
-            // cleared and the no-result view is shown.
-            if (chatids?.Count > 0)
+            // The time match is tried even when no id matched; with no match at all, the
+            // no-result view is shown.
+            if (chatids != null)
             {
                 var res = SelectedChatListVM.FilterItems.Where(x => chatids.Contains(x.ChatId) || ICloudRecovery.Module.Helper.TimeHelper.ToStr(x.LastMsgTime).Contains(searchKey));
                 filterCount = res.Count();

@@ -526,8 +526,9 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
 				{
 					chatids.AddRange(temp);
 				}
-				// When neither source matches, count stays 0 and the no-result view is shown.
-				if (chatids?.Count > 0)
+				// When neither source nor the time matches, count stays 0 and the no-result view is
+				// shown.
+				if (chatids != null)
 				{
 					IEnumerable<ChatVM> datas = from x in SelectedChatListVM.FilterItems
 					where chatids.Contains(x.ChatId) || x.LastMsgTime.ToStr().Contains(searchKey)

@@ -439,9 +439,9 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
                 {
                     chatids.AddRange(chatid2);
                 }
-                // With no matching chat ids at all, no chat is shown, even one whose last message
-                // time would match. count stays 0 and the no-result view appears.
-                if(chatids?.Count>0)
+                // A chat whose last message time matches is shown even with no matching chat id.
+                // With no match at all, count stays 0 and the no-result view appears.
+                if(chatids != null)
                 {
                     var datas = SelectedChatListVM.FilterItems.Where(x =>
                        chatids.Contains(x.ChatId) ||

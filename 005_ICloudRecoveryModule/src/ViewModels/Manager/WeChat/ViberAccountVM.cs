@@ -175,7 +175,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
             }
 
 
-            if (chatids?.Count > 0)
+            if (chatids != null)
             {
                 // A chat matches when its id came from the message text search or the display name
                 // search, or when its last message time as text contains the key. Ids found by

@@ -486,9 +486,9 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
                     chatids.AddRange(tempChatIdsCN);
                 }
 
-                // LastMsgTime is only compared when at least one chat id matched. With no ids,
+                // LastMsgTime is compared even when no chat id matched. With no match at all,
                 // count stays 0 and the no-result view is shown.
-                if (chatids?.Count > 0)
+                if (chatids != null)
                 {
                     var datas = SelectedChatListVM.FilterItems.Where(x => chatids.Contains(x.ChatId) || x.LastMsgTime.ToStr().Contains(searchKey));
 

@@ -197,10 +197,9 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
 
 
             //查询、过滤消息
-            if (_chatsids?.Count > 0)
+            if (_chatsids != null)
             {
                 // A chat is kept if its id matched or its last message time text contains the key.
-                // The date match is tried only when at least one id matched by text or name.
                 var _search = SelectedChatListVM.FilterItems.Where(
                     x => 
                         _chatsids.Contains(x.ChatId) 
@@ -209,7 +208,6 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
 
                 //添加记录
                 _searchCount = _search.Count();
-                // If nothing matched, Items stays as the empty list left by TextChangeFilter.
                 SelectedChatListVM.Items = new System.Collections.ObjectModel.ObservableCollection<ChatVM>(_search);
             }
 
