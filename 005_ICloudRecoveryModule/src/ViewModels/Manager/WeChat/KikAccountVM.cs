@@ -297,9 +297,8 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
 			if (!ScanResultType.Scanning.Equals(DataManageVM.Instance.ScanResult))
 			{
 				NumberFilterModel numberFilterModel = para as NumberFilterModel;
-				// Clears the previous account's list before switching. SelectedChatListVM must
-				// already be set, because this line has no null check.
-				SelectedChatListVM.Items?.Clear();
+				// Clears the previous account's list, if any, before switching.
+				SelectedChatListVM?.Items?.Clear();
 				if (numberFilterModel != null)
 				{
 					string filter = SelectedFilter.FilterType;

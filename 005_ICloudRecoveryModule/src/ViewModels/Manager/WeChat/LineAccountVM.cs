@@ -224,7 +224,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
             if (object.Equals(ScanResultType.Scanning, DataManageVM.Instance.ScanResult))
                 return;
             var filterModel = para as NumberFilterModel;
-            SelectedChatListVM.Items?.Clear();
+            SelectedChatListVM?.Items?.Clear();
             if (filterModel == null) return;
             var filter = SelectedFilter.FilterType;
             var filterNumber = filterModel.SearchCode;
