@@ -445,7 +445,11 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
             int count = 0;
             // An empty key filters only by deleted state. A non-empty key adds a database search
             // to the name match.
-            if (string.IsNullOrEmpty(searchKey))
+            if (SelectedChatListVM == null)
+            {
+                // No account list: count stays 0 and the no-result view is shown.
+            }
+            else if (string.IsNullOrEmpty(searchKey))
             {
                 if (filter.Equals("0"))
                 {
