@@ -471,6 +471,7 @@ namespace ICloudRecovery.Module.ViewModels
                             {"Label1", "Preview"},
                             {"Label2", file?.Type.ToString()}
                 });
+            InitData();
             var progressBoxVM = new ProgressBoxVM();
 
             var id = ProgressBox.Show(_window, Components.LanSer.GetString("RecoverToPC_Exporting"), "", 100, CanCloseProgressBox, null, progressBoxVM);
