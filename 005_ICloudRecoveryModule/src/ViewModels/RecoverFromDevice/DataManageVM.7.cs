@@ -196,8 +196,8 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
             #endregion
             
             #region 数据切换逻辑
-            // Any exception thrown while building a category's views is swallowed. Only
-            // ArgumentOutOfRangeException leaves a trace in the log. A failure part-way through
+            // Any exception thrown while building a category's views is swallowed after it is
+            // written to the log. A failure part-way through
             // leaves the search view and list view from the previous category in place.
             try
             {
@@ -855,8 +855,12 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         LineAccountVM.Instance.SearchKey = string.Empty;
                         LineAccountVM.Instance.SelectedFilterItem = LineAccountVM.Instance.FiltersItems.First();
                         // First with a predicate throws InvalidOperationException when no number
-                        // filter matches the selected account's UniqueIdentifyCode, or when no
-                        // account is selected. The catch then skips the rest of this case.
+                        // filter matches the selected account's UniqueIdentifyCode, or when there
+                        // is no account. The catch then skips the rest of this case.
+                        if (LineAccountVM.Instance.SelectedChatListVM == null)
+                        {
+                            LineAccountVM.Instance.SelectedChatListVM = LineAccountVM.Instance.AccountItems.FirstOrDefault();
+                        }
                         LineAccountVM.Instance.NumberSelectedFilter = LineAccountVM.Instance.NumberFiltersItems.First(x => x.SearchCode == LineAccountVM.Instance.SelectedChatListVM.UniqueIdentifyCode);
                         LineAccountVM.Instance.SelectedChatListVM.Items = new ObservableCollection<ChatVM>(LineAccountVM.Instance.SelectedChatListVM.FilterItems);
 
@@ -868,9 +872,8 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         {
                             LineAccountVM.Instance.IsShowBusyAnimation = false;
                             #region
-                            // Falls back to the first account when none is selected. This only
-                            // helps the default-chat pick below, because the lines above already
-                            // read SelectedChatListVM.
+                            // Falls back to the first account when none is selected. The same
+                            // fallback also runs above, before SelectedChatListVM is first read.
                             if (LineAccountVM.Instance.SelectedChatListVM == null)
                             {
                                 LineAccountVM.Instance.SelectedChatListVM = LineAccountVM.Instance.AccountItems.FirstOrDefault();
@@ -919,6 +922,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         KikAccountVM.Instance.SelectedFilterItem = KikAccountVM.Instance.FiltersItems.First();
                         // Requires a number filter whose SearchCode matches the selected account,
                         // the same as for Line.
+                        if (KikAccountVM.Instance.SelectedChatListVM == null)
+                        {
+                            KikAccountVM.Instance.SelectedChatListVM = KikAccountVM.Instance.AccountItems.FirstOrDefault();
+                        }
                         KikAccountVM.Instance.NumberSelectedFilter = KikAccountVM.Instance.NumberFiltersItems.First(x => x.SearchCode == KikAccountVM.Instance.SelectedChatListVM.UniqueIdentifyCode);
                         KikAccountVM.Instance.SelectedChatListVM.Items = new ObservableCollection<ChatVM>(KikAccountVM.Instance.SelectedChatListVM.FilterItems);
 
@@ -990,6 +997,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         WeChatAccountVM.Instance.SelectedFilterItem = WeChatAccountVM.Instance.FiltersItems.First();
                         // The number filter must match the selected WeChat account. Otherwise
                         // First throws and the rest of this case is skipped.
+                        if (WeChatAccountVM.Instance.SelectedChatListVM == null)
+                        {
+                            WeChatAccountVM.Instance.SelectedChatListVM = WeChatAccountVM.Instance.AccountItems.FirstOrDefault();
+                        }
                         WeChatAccountVM.Instance.NumberSelectedFilter = WeChatAccountVM.Instance.NumberFiltersItems.First(x => x.SearchCode == WeChatAccountVM.Instance.SelectedChatListVM.UniqueIdentifyCode);
                         WeChatAccountVM.Instance.SelectedChatListVM.Items = new ObservableCollection<ChatVM>(WeChatAccountVM.Instance.SelectedChatListVM.FilterItems);
 
@@ -1047,8 +1058,8 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
             }
             catch (System.Exception ex)
             {
-                // Only this exception type leaves a log line, and that line records the time, not
-                // the exception. All other exceptions are dropped without a trace.
+                // Every exception is logged. This exception type also leaves a line with the time.
+                Logger.Info("Switch view failed: " + ex);
                 if (ex is System.ArgumentOutOfRangeException)
                 {
                     Logger.Info($"Current time: {System.DateTime.Now}");
