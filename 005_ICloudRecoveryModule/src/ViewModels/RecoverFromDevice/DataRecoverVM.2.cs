@@ -434,10 +434,13 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                     {
                         wrapper.Type = "other";
                         wrapper.Label = social.label_name;
-                        wrapper.Service = "";
-                        wrapper.User = social.deleteStr;
-                        wrap.IMs.Add(wrapper);
-                        continue;
+                        if (social.is_deleted != 0)
+                        {
+                            wrapper.Service = "";
+                            wrapper.User = social.deleteStr;
+                            wrap.IMs.Add(wrapper);
+                            continue;
+                        }
                     }
 
                     var keyvalue = social.keys.FirstOrDefault(x => x.keyName == "service");
