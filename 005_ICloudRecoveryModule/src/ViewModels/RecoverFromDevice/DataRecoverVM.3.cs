@@ -786,9 +786,9 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
               else if (msg.MessageType == MsgType.Audio)
               {
                 StructWechatMessage data = msg.Data;
-                // Unlike images and videos, an empty media path gets no fallback name here; the
-                // name is whatever follows the last '/'.
-                string fileName = data.media_path.Substring(data.media_path.LastIndexOf("/") + 1);
+                // Without a media path, a timestamp name takes the extension of the backup file;
+                // otherwise the name is whatever follows the last '/'.
+                string fileName = string.IsNullOrWhiteSpace(data.media_path) ? ((TimeHelper.ToStr(DateTime.Now, "yyyy-MM-dd HH-mm-ss")) + Path.GetExtension(data.media_backup)) : data.media_path.Substring(data.media_path.LastIndexOf("/") + 1);
                 fileName = fileName.ReplaceInvalidChars("_");
                 string showStr = System.Net.WebUtility.HtmlEncode(msg.Content) + "\"";
                 session.Add(showStr);
