@@ -542,6 +542,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                 {
                     any = true;
                 }
+                else
+                {
+                    ICR_FileHelper.DownloadProgressChanged -= FileHelper_DownloadProgressChanged;
+                }
             }
 
             return any;
