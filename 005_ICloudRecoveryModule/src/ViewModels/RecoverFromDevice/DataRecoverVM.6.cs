@@ -274,6 +274,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                     else if (noteItem.NoteType == (int)NoteTypeFromDb.NOTE_ITEM_TYPE_VIDEO)
                     {
                         string filename = ICR_FilePathHelper.ReplaceInvalidChars(noteItem.AttachName, "_");
+                        filename = Path.GetFileName(TS.Common.Helper.DiskHelper.GenerateLoadFileName(Path.Combine(attachCode, filename), 0));
                         string str = "[" + filename + "]";
                         richText += str + "\n";
                         try
