@@ -844,10 +844,14 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                     AssemblyAddress(addr, ref sb);
                                 }
                             }
+                            else
+                            {
+                                sb.Append(":;;");
+                                AssemblyAddress(addr, ref sb);
+                            }
                             sb.Append("\r\n");
                             // X-ABADR is written for every address, even one with an empty Type.
-                            // With an empty Type the ADR line is just "itemN.ADR" and carries no
-                            // value.
+                            // With an empty Type the ADR line carries no TYPE parameter.
                             sb.Append(string.Format("item{0}.X-ABADR:", itemIndex));
                             sb.Append(addr.CountryCode);
                             sb.Append("\r\n");
