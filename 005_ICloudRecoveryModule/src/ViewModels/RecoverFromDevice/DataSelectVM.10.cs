@@ -183,8 +183,8 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                     case UltDataLibs.DataAnalysis.EnumScanType.TYPE_INS_SHARE:
                         {
                             // Shared images are named by the current timestamp in the temp folder.
-                            // Two downloads in the same timestamp unit would target the same file.
-                            retpath = Path.Combine(Path.GetTempPath(), $"{ DateTime.Now.ToTimestamp()}.jpg");
+                            // A unique suffix keeps downloads in the same timestamp unit apart.
+                            retpath = Path.Combine(Path.GetTempPath(), $"{ DateTime.Now.ToTimestamp()}_{Guid.NewGuid():N}.jpg");
                             // The web client is created with a 30000 timeout, and the download is
                             // retried up to 3 times.
                             using (var web = new WebClientPro(30000))
