@@ -31,6 +31,8 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice {
         IHandle<iTunesBackupDecryptBeginMessage>, IHandle<iTunesBackupDecryptEndMessage>,
         IHandle<iTunesBackupDecryptProgressMessage>, IHandle<iTunesBackupDecryptErrorMessage> {
 
+        private readonly object _groupMergeLock = new object();
+
         /// <summary>
         /// Drains the _nodes queue about once a second and merges each batch into the iCloud groups
         /// of AttachmentsVM. It exits when IsStopped is set, when no iCloud entry exists in
@@ -131,6 +133,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice {
                     }
                 }
                 Logger.Info($" === NodesTask 8: {nodes.Count}, {dics.Count}");
+                lock (_groupMergeLock) {
                 foreach (var kv in dics) {
                     if (iCloudDataSelectVM.Instance.IsStopped) return;
                     // Groups are matched by TypeKey. An existing group is extended, and a new one
@@ -175,6 +178,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice {
                             data.FilterList.Add(model);
                         }
                     }
+                }
                 }
                 var result2 = DataManageVM.Instance.DataTypeItems.FirstOrDefault(x => object.Equals(DataManageType.iCloud, x.SwitchType));
                 // The found-item count grows by the whole batch, including items that were only
@@ -247,6 +251,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice {
                     others.Add(item);
                 }
             }
+            lock (_groupMergeLock) {
             foreach (var kv in dics) {
                 if (iCloudDataSelectVM.Instance.IsStopped) return;
                 var group = data.AppTypes.FirstOrDefault(x => x.TypeKey == kv.Key);
@@ -278,6 +283,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice {
                         data.FilterList.Add(model);
                     }
                 }
+            }
             }
             if (iCloudDataSelectVM.Instance.IsStopped) return;
             var result2 = DataManageVM.Instance.DataTypeItems.FirstOrDefault(x => object.Equals(DataManageType.iCloud, x.SwitchType));
