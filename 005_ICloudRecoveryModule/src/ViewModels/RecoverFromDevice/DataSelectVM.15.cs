@@ -39,12 +39,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
         public void BeginShowDataView()
         {
             Logger.Info("Begin show data");
-            if (DataRecoveryMode.FromiCloud == MainViewModel.Instance.DataRecoveryMode || DataRecoveryMode.Backup == MainViewModel.Instance.DataRecoveryMode)
+            if (DataRecoveryMode.FromiCloud == MainViewModel.Instance.DataRecoveryMode)
             {
-                // iCloud and Backup modes take the stop flag from the iCloud selector. Every other
-                // mode uses this view model's own m_bStopped. Backup mode shows up in both this
-                // test and the FromDevice branch below, so the stop state and the later history
-                // handling come from different sources.
+                // iCloud mode takes the stop flag from the iCloud selector. Every other
+                // mode uses this view model's own m_bStopped.
                 DataManageVM.Instance.ScanResult = iCloudDataSelectVM.Instance.IsStopped ? ScanResultType.Stoped : ScanResultType.Completed;
             }
             else
