@@ -627,7 +627,14 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
             }, TaskCreationOptions.PreferFairness);
             task.ConfigureAwait(true).GetAwaiter().OnCompleted(() =>
             {
-                SetSendVerifyError(isMsg, task.Result);
+                try
+                {
+                    SetSendVerifyError(isMsg, task.Result);
+                }
+                catch (Exception)
+                {
+                    SetCodeError(isMsg, CodeErrorType.OtherError);
+                }
             });
         }
 
