@@ -1722,8 +1722,16 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                 DataManageVM.Instance.Title = UserName;
                 this.QueryDownload(strDownloadPath);
             }
-            catch (Exception)
+            catch (Exception excp)
             {
+                Logger.Info($"DownLoadiCloudData exception: {excp.ToString()}");
+                // Shown as stopped, so no scan is reported or marked as completed.
+                IsStopped = true;
+                IsDownloadOrScanComplete = true;
+                OkMessageDialogCustom.ShowMessage(excp.Message, "",
+                    Components.LanSer.GetString("btn_ok"), MessageBoxImage.Warning,
+                    App.Current.MainWindow);
+                DataSelectVM.Instance.BeginShowDataView();
             }
             
         }
