@@ -786,8 +786,8 @@ GAction.Info_ClickScan, new System.Collections.Generic.Dictionary<string, string
                     }
                 });
                 t1.Start(TaskScheduler.Default);
-                // The continuation runs whether the scan succeeded or failed. Items is read and
-                // changed here outside the dispatcher.
+                // The continuation runs whether the scan succeeded or failed. Items is read here
+                // outside the dispatcher and changed on it.
                 t1.ContinueWith(t =>
                 {
                     try
@@ -814,8 +814,11 @@ GAction.Info_ClickScan, new System.Collections.Generic.Dictionary<string, string
                                 }
                             }
 
-                            Items.Clear();
-                            Items.Add(first);
+                            App.Current.Dispatcher.Invoke(() =>
+                            {
+                                Items.Clear();
+                                Items.Add(first);
+                            });
 
                         SendGAManager.GetInstance().SendGAReportAsyn(GACategory.iCloudHistory, GAction.HistoryList, string.Format("{0}", Items.Count));
                         }
