@@ -272,7 +272,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                     // The flag is reset so that a later recovery does not start out already
                     // stopped.
                     IsStop = false;
-                    if (RecoverToDevice) CompleteTitle = Components.LanSer.GetString("DataRecoveryComplete");
+                    if (RecoverToDevice && task.Result.Item2 != 0) CompleteTitle = Components.LanSer.GetString("DataRecoveryComplete");
                     else if (task.Result.Item2 == 0)
                     {
                         Closed?.Invoke();
