@@ -1216,6 +1216,11 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                     {
                         return;
                     }
+                    // A search or filter result is left as it is; it is rebuilt when cleared.
+                    if (!string.IsNullOrWhiteSpace(SearchKeyword) || _filterSelectIndex != 0)
+                    {
+                        return;
+                    }
                     var list = DataSource?.Source;
                     // When the list already holds every child file and subfolder of the current
                     // folder, nothing new can arrive. For example, 40 files and 2 folders against
