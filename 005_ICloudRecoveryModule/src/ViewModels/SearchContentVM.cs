@@ -40,12 +40,9 @@ namespace ICloudRecovery.Module.ViewModels
                     // here.
                     var searchtemp = p.ToString().TrimStart(new char[] { ' ' });
                     searchtemp = searchtemp.TrimEnd(new char[] { ' ' });
-                    // The keyword is updated only when the trimmed text is empty, so this clears
-                    // the highlight but never sets a new one.
-                    if (string.IsNullOrEmpty(searchtemp))
-                    {
-                        SearchKeyword = searchtemp;
-                    }
+                    // The keyword is updated with the trimmed text; empty text clears the
+                    // highlight.
+                    SearchKeyword = searchtemp;
                 }, null);
             }
         }
@@ -61,9 +58,9 @@ namespace ICloudRecovery.Module.ViewModels
                 return new RelayCommand((object p) =>
                 {
                     var searchtemp = p.ToString().TrimStart(' ');
-                    // Writes the field directly, so no change notice is raised and bound views are
-                    // not refreshed.
-                    searchKeyword = searchtemp.TrimEnd(' ');
+                    // Writes through the property, so a change notice is raised and bound views are
+                    // refreshed.
+                    SearchKeyword = searchtemp.TrimEnd(' ');
                 }, null);
             }
         }
