@@ -75,6 +75,7 @@ namespace ICloudRecovery.Module.Views.Manager.Attachments
             timer.Tick += (s, e1) =>
             {
                 timer.IsEnabled = false;//计时器停止
+                SelectFileDirectory();
                 i = 0;
                 hasDoubleClick = false;
             };
