@@ -141,6 +141,7 @@ namespace ICloudRecovery.Module.Views.Manager.Attachments
             {
                 timer.IsEnabled = false;//计时器停止
                 i = 0;
+                SelectFileDirectory();
                 hasDoubleClick = false;
             };
             timer.IsEnabled = true;//计时器启动
