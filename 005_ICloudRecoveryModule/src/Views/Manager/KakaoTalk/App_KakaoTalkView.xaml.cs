@@ -126,6 +126,10 @@ namespace ICloudRecovery.Module.Views.Manager.KakaoTalk
 			if (e.Delta > 0 && childObject.VerticalOffset == 0.0)
 			{
 				ChatVM chatVM = ic_Chats.SelectedItem as ChatVM;
+				if (chatVM == null)
+				{
+					return;
+				}
 				int count = chatVM.Messages.Count;
 				if (currentChatMsgCount <= 20)
 				{
