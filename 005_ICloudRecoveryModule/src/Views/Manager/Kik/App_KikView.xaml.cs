@@ -81,9 +81,8 @@ namespace ICloudRecovery.Module.Views.Manager.Kik
 							foreach (MsgModel item in listByCommandTextByPage)
 							{
 								// Restores each message's tick from the shared Kik state; a UniqId
-								// missing from the dictionary throws and the whole page is dropped
-								// by the outer catch.
-								item.IsSelected = (ViewModels.Common.IMMessageCheckedStateDic[IMType.Kik][item.UniqId]);
+								// past the end of the state list is left unticked.
+								item.IsSelected = ViewModels.Common.IMMessageCheckedStateDic[IMType.Kik].Count > item.UniqId && ViewModels.Common.IMMessageCheckedStateDic[IMType.Kik][item.UniqId];
 							}
 							chat.Messages = new ObservableCollection<MsgModel>(listByCommandTextByPage);
 							// Scrolls to the newest message after a one second delay, giving the
@@ -125,6 +124,10 @@ namespace ICloudRecovery.Module.Views.Manager.Kik
 			{
 				
 				ChatVM chatVM = ic_Chats.SelectedItem as ChatVM;
+				if (chatVM == null)
+				{
+					return;
+				}
 				int count = chatVM.Messages.Count;
 				if (currentChatMsgCount <= 20)
 				{
@@ -139,7 +142,7 @@ namespace ICloudRecovery.Module.Views.Manager.Kik
 					// in ascending time order at the top.
 					foreach (MsgModel item in listByCommandTextByPage.OrderByDescending((MsgModel x) => x.SendTime))
 					{
-						item.IsSelected = (ViewModels.Common.IMMessageCheckedStateDic[IMType.Kik][item.UniqId]);
+						item.IsSelected = ViewModels.Common.IMMessageCheckedStateDic[IMType.Kik].Count > item.UniqId && ViewModels.Common.IMMessageCheckedStateDic[IMType.Kik][item.UniqId];
 						chatVM.Messages.Insert(0, item);
 					}
 				}
