@@ -84,10 +84,10 @@ namespace ICloudRecovery.Module.Views.Manager.Line
                             var messages = SqliteDBHelper.Instance.GetListByCommandTextByPage(chat.ChatId, typeof(LineMessageModel), 0);
                             foreach (var message in messages)
                             {
-                                // Checked state is read from the shared dictionary; a message id
-                                // missing from it throws and is swallowed below, leaving the chat
-                                // empty.
-                                message.IsSelected = Common.IMMessageCheckedStateDic[IMType.Line][message.UniqId];
+                                // Checked state is read from the shared list; a message id past
+                                // its end keeps its current selection state.
+                                if (Common.IMMessageCheckedStateDic[IMType.Line].Count > message.UniqId)
+                                    message.IsSelected = Common.IMMessageCheckedStateDic[IMType.Line][message.UniqId];
                             }
                             chat.Messages = new System.Collections.ObjectModel.ObservableCollection<MsgModel>(messages);
                             // The one second delay gives the new items time to render before
@@ -146,7 +146,8 @@ namespace ICloudRecovery.Module.Views.Manager.Line
                     // messages already shown.
                     foreach (var msg in msgs.OrderByDescending(x => x.SendTime))
                     {
-                        msg.IsSelected = Common.IMMessageCheckedStateDic[IMType.Line][msg.UniqId];
+                        if (Common.IMMessageCheckedStateDic[IMType.Line].Count > msg.UniqId)
+                            msg.IsSelected = Common.IMMessageCheckedStateDic[IMType.Line][msg.UniqId];
                         chatVm.Messages.Insert(0, msg);
                     }
                 }

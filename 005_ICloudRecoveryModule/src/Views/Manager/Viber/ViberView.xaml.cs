@@ -69,10 +69,10 @@ namespace ICloudRecovery.Module.Views.Manager.Viber
                             var list = Helper.SqliteDBHelper.Instance.GetListByCommandTextByPage(chat.ChatId, typeof(ViberMessageModel));
                             foreach (var t in list)
                             {
-                                // Every loaded message must have a key in the checked-state
-                                // dictionary, or the indexer throws. The empty catch then silently
-                                // leaves the chat with no messages.
-                                t.IsSelected = ViewModels.Common.IMMessageCheckedStateDic[Module.Enum.IMType.Viber][t.UniqId];
+                                // A message past the end of the checked-state list keeps its
+                                // current selection state.
+                                if (ViewModels.Common.IMMessageCheckedStateDic[Module.Enum.IMType.Viber].Count > t.UniqId)
+                                    t.IsSelected = ViewModels.Common.IMMessageCheckedStateDic[Module.Enum.IMType.Viber][t.UniqId];
                             }
                             chat.Messages = new System.Collections.ObjectModel.ObservableCollection<MsgModel>(list);
                             // The scroll waits one second so the new collection can render before
@@ -120,7 +120,8 @@ namespace ICloudRecovery.Module.Views.Manager.Viber
                     //倒序插入到当前列表前面
                     foreach (var m in list.OrderByDescending(x => x.SendTime))
                     {
-                        m.IsSelected = ViewModels.Common.IMMessageCheckedStateDic[Module.Enum.IMType.Viber][m.UniqId];
+                        if (ViewModels.Common.IMMessageCheckedStateDic[Module.Enum.IMType.Viber].Count > m.UniqId)
+                            m.IsSelected = ViewModels.Common.IMMessageCheckedStateDic[Module.Enum.IMType.Viber][m.UniqId];
                         chat.Messages.Insert(0, m);
                     }
                 }

@@ -98,9 +98,10 @@ namespace ICloudRecovery.Module.Views.Manager.WeChat
                             //添加选中状态
                             foreach (var msgModel in hisMsgs)
                             {
-                                // A message missing from the checked-state dictionary throws, and
-                                // the outer catch drops the whole load, so the chat shows nothing.
-                                msgModel.IsSelected = Common.IMMessageCheckedStateDic[IMType.WeChat][msgModel.UniqId];
+                                // A message past the end of the checked-state list keeps its
+                                // current selection state.
+                                if (Common.IMMessageCheckedStateDic[IMType.WeChat].Count > msgModel.UniqId)
+                                    msgModel.IsSelected = Common.IMMessageCheckedStateDic[IMType.WeChat][msgModel.UniqId];
                             }
 
                             // A new collection replaces the old one so the binding through
@@ -114,8 +115,9 @@ namespace ICloudRecovery.Module.Views.Manager.WeChat
                     }
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    logger.Info("Ic_Chats_SelectionChanged ex: " + ex);
                 }
             });
 
@@ -172,7 +174,8 @@ namespace ICloudRecovery.Module.Views.Manager.WeChat
                         foreach (var msg in hisMsgs.OrderByDescending(x => x.SendTime))
                         {
                             //添加选中状态
-                            msg.IsSelected = Common.IMMessageCheckedStateDic[IMType.WeChat][msg.UniqId];
+                            if (Common.IMMessageCheckedStateDic[IMType.WeChat].Count > msg.UniqId)
+                                msg.IsSelected = Common.IMMessageCheckedStateDic[IMType.WeChat][msg.UniqId];
                             chat.Messages.Insert(0, msg);
                         }
                     }
@@ -181,7 +184,7 @@ namespace ICloudRecovery.Module.Views.Manager.WeChat
             }
             catch (Exception ex)
             {
-                // A lookup failure part way through leaves the messages inserted so far in place.
+                // A failure part way through leaves the messages inserted so far in place.
                 logger.Info("Sv_MouseWheel ex: "+ex);
             }
           
