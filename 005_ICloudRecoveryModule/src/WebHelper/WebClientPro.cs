@@ -33,8 +33,8 @@ namespace ICloudRecovery.Module.WebHelper
 
         /// <summary>
         /// An existing file counts as downloaded. Makes up to num attempts, and none when num is
-        /// zero or less. Success means a 200 response was seen; the flag is never cleared on this
-        /// instance.
+        /// zero or less. Success means a 200 response was seen and the transfer finished without
+        /// an exception.
         /// </summary>
         public bool Download(string address, string fileName, int num = 3)
         {
@@ -49,6 +49,7 @@ namespace ICloudRecovery.Module.WebHelper
                 catch (Exception e)
                 {
                     LogUtil.Error(address, e);
+                    _isSuccess = false;
                 }
 
                 if (_isSuccess)
