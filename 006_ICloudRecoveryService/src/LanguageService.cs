@@ -35,8 +35,8 @@ namespace ICloudRecovery.Service
 		{
 			try
 			{
-				// The saved language is read from this uninstall key, but ChangeLanguage writes to
-				// a different key.
+				// The saved language is read from this uninstall key, which ChangeLanguage also
+				// writes to.
 				string registryData = RegistryHelper.GetRegistryData(Registry.LocalMachine, "SoftWare\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\{Peldabex iCareFone}_is1", "Inno Setup: Language");
 				List<CultureInfo> cultureList = CultureInfo.GetCultures(CultureTypes.SpecificCultures).ToList();
 				string[] directories = Directory.GetDirectories(localFolder);
@@ -125,7 +125,7 @@ namespace ICloudRecovery.Service
 			Thread.CurrentThread.CurrentCulture = info2;
 			Thread.CurrentThread.CurrentUICulture = info2;
 			_CurrentLanguage = info;
-			RegistryHelper.SetRegistryData(Registry.LocalMachine, "SoftWare\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\{Peldabex UltData}_is1", "Inno Setup: Language", info.Flag);
+			RegistryHelper.SetRegistryData(Registry.LocalMachine, "SoftWare\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\{Peldabex iCareFone}_is1", "Inno Setup: Language", info.Flag);
 			// Keys are merged over the default dictionary: existing keys are replaced, and keys
 			// absent from this language stay as they were.
 			_DefaultRD.BeginInit();
