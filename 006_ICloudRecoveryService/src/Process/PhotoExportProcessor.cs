@@ -113,12 +113,12 @@ namespace ICloudRecovery.Service.Process
 					{
 						continue;
 					}
-					string text = Path.Combine(path, photoAlbum2.AlbumName);
+					string text = Path.Combine(path, string.Join("_", photoAlbum2.AlbumName.Split(Path.GetInvalidFileNameChars())));
 					if (!Directory.Exists(text))
 					{
-						// Only the characters invalid in a path are replaced, and only when the
-						// directory does not exist yet. Characters that are valid in paths but
-						// invalid in file names are kept.
+						// Characters invalid in a file name are replaced in the album name first.
+						// The characters invalid in a path are then replaced, only when the
+						// directory does not exist yet.
 						string invalidPathChars = new string(Path.GetInvalidPathChars());
 						int num7 = 0;
 						while (num7 < invalidPathChars.Length)

@@ -135,7 +135,7 @@ namespace ICloudRecovery.Service.Processor.Export
                         PhotoAlbum album = item.Value;
                         if (album != null && album.Photos != null && album.Photos.Count > 0)
                         {
-                            string strAlbum = Path.Combine(strFolder, item.Key);
+                            string strAlbum = Path.Combine(strFolder, string.Join("_", item.Key.Split(Path.GetInvalidFileNameChars())));
                             if (!IsInsideFolder(strFolder, strAlbum))
                             {
                                 _AppContext.WriteLog("LocalAlbumExportProcessor : Album Path Outside Export Folder. {0}", item.Key);
