@@ -75,8 +75,8 @@ namespace ICloudRecovery.Service.Processor.Contact
         }
         /// <summary>
         /// Returns 0 on success, -1 for a null list, -2 for an empty list or a failed XML save, -3
-        /// for an empty path and -4 when the folder cannot be created. Every return except -3
-        /// reports failure or success and then completion.
+        /// for an empty path and -4 when the folder cannot be created. Every return reports
+        /// failure or success and then completion.
         /// </summary>
         public int Process(IProgressor progressor)
         {
@@ -102,10 +102,10 @@ namespace ICloudRecovery.Service.Processor.Contact
             }
             else
             {
-                // This early return skips the failure, completion and end-log calls that every
-                // other error path makes.
-                if (string.IsNullOrEmpty(Path)) return -3;
-                if (!Directory.Exists(Path))
+                // An empty path goes through the same failure, completion and end-log calls as
+                // every other error path.
+                if (string.IsNullOrEmpty(Path)) iError = -3;
+                else if (!Directory.Exists(Path))
                 {
                     try
                     {
@@ -249,7 +249,7 @@ namespace ICloudRecovery.Service.Processor.Contact
 
         /// <summary>
         /// Writes one vCard 3.0 block per contact with CRLF line ends. Returns 0, or -2 if the file
-        /// cannot be opened or building a card throws.
+        /// cannot be opened or building or writing a card throws.
         /// </summary>
         public static int ExportToVCF(string localPath, List<ContactInfoWrapper> items)
         {
@@ -579,14 +579,15 @@ namespace ICloudRecovery.Service.Processor.Contact
 
                     sb.Append("END:VCARD");
 
-                    // If one card fails to write, the error is swallowed and the next card is
-                    // still written, so the file can miss cards and still return 0.
+                    // If one card fails to write, the error is passed on to the outer handler,
+                    // so the export returns -2.
                     try
                     {
                         _streamWriter.WriteLine(sb.ToString());
                     }
                     catch
                     {
+                        throw;
                     }
                 }
 
@@ -1121,6 +1122,7 @@ namespace ICloudRecovery.Service.Processor.Contact
                     }
                     catch
                     {
+                        throw;
                     }
                 }
 

@@ -699,8 +699,8 @@ namespace ICloudRecovery.Service.Processor.Export
                         sbCell.Append(",,");
                     }
 
-                    // A failed row write is logged and the loop moves on to the next contact
-                    // without changing the return code.
+                    // A failed row write is logged and passed on to the outer handler, so the
+                    // export returns -5.
                     try
                     {
                         swCSV.WriteLine(sbCell.ToString());
@@ -708,6 +708,7 @@ namespace ICloudRecovery.Service.Processor.Export
                     catch (Exception e)
                     {
                         _AppContext.WriteLog("Local Contact Export Processor : Write Failed. {0}", e.Message);
+                        throw;
                     }
                 }
             }
