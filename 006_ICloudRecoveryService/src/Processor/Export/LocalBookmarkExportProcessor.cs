@@ -4,6 +4,7 @@ using log4net;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Text;
 using TS.Common;
 using TS.Foundation;
@@ -259,7 +260,7 @@ namespace ICloudRecovery.Service.Processor.Export
 				this.OnProgressUpdated((double)num / (double)count, args);
 				if (!string.IsNullOrEmpty(current.Url) && !string.IsNullOrEmpty(current.Name))
 				{
-					string value = string.Format("        <DT><A HREF=\"{0}\">{1}</A>\r\n", current.Url, current.Name);
+					string value = string.Format("        <DT><A HREF=\"{0}\">{1}</A>\r\n", WebUtility.HtmlEncode(current.Url), WebUtility.HtmlEncode(current.Name));
 					stringBuilder.Append(value);
 				}
 			}
