@@ -243,7 +243,7 @@ namespace ICloudRecovery.Service.Processor.Export
 			ulong num3 = 0uL;
 			foreach (BookmarkInfoWrapper current in bookmarks)
 			{
-				if (this.Interrupted)
+				if (this.OnProgressCancelled())
 				{
 					break;
 				}

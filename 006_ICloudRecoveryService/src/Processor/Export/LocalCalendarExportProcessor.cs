@@ -255,8 +255,7 @@ namespace ICloudRecovery.Service.Processor.Export
         }
 
         /// <summary>
-        /// A local Stop wins. Otherwise the caller's progressor is asked. ExportToExcel's loop
-        /// checks only Interrupted, not this.
+        /// A local Stop wins. Otherwise the caller's progressor is asked.
         /// </summary>
         public bool OnProgressCancelled()
         {
@@ -347,8 +346,9 @@ namespace ICloudRecovery.Service.Processor.Export
 
                 foreach (var calendar in calendars)
                 {
-                    if (Interrupted)
+                    if (OnProgressCancelled())
                     {
+                        Interrupted = true;
                         break;
                     }
 

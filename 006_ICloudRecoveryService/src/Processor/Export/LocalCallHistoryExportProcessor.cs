@@ -337,8 +337,9 @@ namespace ICloudRecovery.Service.Processor.Export
 
                 foreach (var item in histories)
                 {
-                    if (Interrupted)
+                    if (OnProgressCancelled())
                     {
+                        Interrupted = true;
                         break;
                     }
 

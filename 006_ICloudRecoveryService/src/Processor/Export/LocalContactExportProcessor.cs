@@ -422,9 +422,9 @@ namespace ICloudRecovery.Service.Processor.Export
                 ulong ulProcessed = 0;
                 foreach (ContactInfoWrapper iContact in contacts)
                 {
-                    // Stop is checked once per contact. Rows already written stay in the file, and
-                    // the method still returns 0.
-                    if (Interrupted)
+                    // Stop and a cancel of the outer progressor are checked once per contact. Rows
+                    // already written stay in the file, and the method still returns 0.
+                    if (OnProgressCancelled())
                         break;
 
                     // iResult is the 1-based index of the contact being written.

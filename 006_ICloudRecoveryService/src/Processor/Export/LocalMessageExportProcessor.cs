@@ -370,7 +370,11 @@ namespace ICloudRecovery.Service.Processor.Export
 
                     foreach (MessageContentWrapper mcInfo in mInfo.Contents)
                     {
-                        if (Interrupted) break;
+                        if (OnProgressCancelled())
+                        {
+                            Interrupted = true;
+                            break;
+                        }
 
                         processed++;
                         space					+= 1024UL;

@@ -338,8 +338,9 @@ namespace ICloudRecovery.Service.Processor.Export
 
                         foreach (MessageContentWrapper content in message.Contents)
                         {
-                            if (Interrupted)
+                            if (OnProgressCancelled())
                             {
+                                Interrupted = true;
                                 break;
                             }
 

@@ -330,8 +330,9 @@ namespace ICloudRecovery.Service.Processor.Export
 
                         foreach (NoteContentInfo content in note.Contents)
                         {
-                            if (this.Interrupted)
+                            if (this.OnProgressCancelled())
                             {
+                                this.Interrupted = true;
                                 break;
                             }
 

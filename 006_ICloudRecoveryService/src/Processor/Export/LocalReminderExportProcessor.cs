@@ -325,8 +325,9 @@ namespace ICloudRecovery.Service.Processor.Export
 
                 foreach (var item in reminders)
                 {
-                    if (Interrupted)
+                    if (OnProgressCancelled())
                     {
+                        Interrupted = true;
                         break;
                     }
 
