@@ -672,6 +672,7 @@ namespace ICloudRecovery.Service.Processor.Export
             catch (Exception e)
             {
                 _AppContext.WriteLog(e.Message);
+                return -5;
             }
 
             return 0;
