@@ -81,6 +81,10 @@ namespace ICloudRecovery.Service.Processor.Photo
             }
             for (int i = 0; i < PhotoPaths.Count; i++)
             {
+                if (this.OnProgressCancelled())
+                {
+                    break;
+                }
                 ProgressMsgArgs args = new ProgressMsgArgs();
                 args.Total = PhotoPaths.Count;
                 args.Current = i + 1;
