@@ -45,6 +45,18 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void Recover_WritesMarkupCharactersOfATextMessageAsText()
+        {
+            var session = new AnalysisChatSessionInfo { Id = "s1", Title = "Ann", SessionType = SessionType.Normal };
+            session.Messages.Add(new AnalysisChatMessageInfo(AppType.WhatsApp, "Ann") { Id = "m1", ContentType = ChatContentType.Text, Content = "I <3 you" });
+            var chat = new AnalysisChatInfo();
+            chat.Sessions.Add(session);
+            new RecoverBase { ChatPath = _dir, HtmlTitle = "Chats", ChatDatas = new List<AnalysisChatInfo> { chat } }.StartRecover();
+
+            Assert.Contains("\"Msg\":\"I &lt;3 you\"", File.ReadAllText(Path.Combine(_dir, "Json", "0.json")));
+        }
+
+        [Fact]
         public void Recover_CopiesEachMediaFileIntoTheFolderOfItsType()
         {
             string photo = Path.Combine(_dir, "f1"), voice = Path.Combine(_dir, "f2");
@@ -85,6 +97,21 @@ namespace Program.Tests
             Assert.Equal("a.png", member.HeadImg);
             Assert.Equal("+86 138 1234 5678", AnalysisUtil.GetMemberName("8613812345678"));
             Assert.Equal("12345@s.whatsapp.net", AnalysisUtil.GetMemberName("12345@s.whatsapp.net"));
+        }
+
+        [Fact]
+        public void AnalysisUtil_KeepsStoredNameWhenOnlyTheHeadImageIsUpdated()
+        {
+            AnalysisUtil.AddOrUpldateMemberInfo(AppType.Line, "13900001111@s.whatsapp.net", new MemberInfo { Name = "Bob" });
+            AnalysisUtil.AddOrUpldateMemberInfo(AppType.Line, "13900001111@s.whatsapp.net", new MemberInfo { HeadImg = "b.png" });
+
+            Assert.Equal("Bob", AnalysisUtil.GetMemberInfo(AppType.Line, "13900001111@s.whatsapp.net").Name);
+        }
+
+        [Fact]
+        public void DateTimeUtil_ShowsTheHoursOfAnHourLongDuration()
+        {
+            Assert.Equal("01:02:05", DateTimeUtil.GetTimeSpan(3725000));
         }
 
         [Theory]
