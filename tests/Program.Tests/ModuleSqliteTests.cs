@@ -7,6 +7,7 @@ using System.Threading;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Model;
+using ICloudRecovery.Module.ViewModels.RecoverFromDevice;
 using Xunit;
 
 namespace Program.Tests
@@ -108,6 +109,23 @@ namespace Program.Tests
             File.Delete(file);
             Assert.Null(helper.GetItemByUrl(id));
             Assert.DoesNotContain(helper.ReadAll(), r => r.DownloadID == id);
+        }
+
+        [SqliteFact]
+        public void DataCache_GetDataTypeItems_ReturnsTheLatestSave()
+        {
+            var cache = new DataCacheHelper(_dir);
+            try
+            {
+                cache.AddDataTypeItems(new List<DataModel> { new DataModel { TypeName = "Photos" } });
+                cache.AddDataTypeItems(new List<DataModel> { new DataModel { TypeName = "Notes" } });
+
+                Assert.Equal("Notes", Assert.Single(cache.GetDataTypeItems()).TypeName);
+            }
+            finally
+            {
+                cache.Close();
+            }
         }
 
         /// <summary>AddOrReplace starts its write without waiting for it.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using AppService.Component;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Hosting;
@@ -150,6 +151,33 @@ namespace Program.Tests
             string[] lines = File.ReadAllLines(path);
             Assert.EndsWith(",Organization 1 - Department,Phone 1 - Type,Phone 1 - Value,Birthday,Notes,", lines[0]);
             Assert.Equal("Ann Lee,Ann,,Lee,,,,,,,* My Contacts,,,,mobile,555 0100,1990-05-17,\"say \"\"hi\"\", ok\",", lines[1]);
+        }
+
+        [Fact]
+        public void Html_SaveToCSV_WritesEachProfileInItsOwnImSlot()
+        {
+            string path = Path.Combine(_dir, "Contacts.csv");
+            var contact = new ContactBase
+            {
+                FirstName = "Ann",
+                Profiles = new List<LabelUser> { new LabelUser { Label = "Twitter", User = "@ann" }, new LabelUser { Label = "Flickr", User = "ann.lee" } }
+            };
+
+            Assert.Equal(0, HtmlHelper.SaveToCSV(path, new List<string> { "Ann" }, new[] { 0, 0, 0, 0, 0, 0, 2 }, new List<ContactBase> { contact }));
+
+            Assert.EndsWith(",twitter,twitter,@ann,flickr,flickr,ann.lee,,", File.ReadAllLines(path)[1]);
+        }
+
+        [Fact]
+        public void CancellableThread_End_RunsForAnActionThatHasAlreadyFinished()
+        {
+            var thread = CancellableThread.Run(() => { });
+            Thread.Sleep(500);
+
+            bool ended = false;
+            thread.End(() => ended = true);
+
+            Assert.True(ended);
         }
 
         /// <summary>Language service over a dictionary that, like the host's, returns the key itself on a miss.</summary>
