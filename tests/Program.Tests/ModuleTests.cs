@@ -3,16 +3,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using AppService.Component;
+using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Hosting;
 using ICloudRecovery.Module.Model.iCloud;
+using ICloudRecovery.Module.ViewModels.Manager.Message;
 using Xunit;
 
 namespace Program.Tests
 {
     /// <summary>
     /// The module's plain (non-WPF) rules that its start and its jobs rest on: language keys, the
-    /// config-file lookup, size strings and the HTML export.
+    /// config-file lookup, size strings, message types and the HTML export.
     /// </summary>
     public class ModuleTests : IDisposable
     {
@@ -178,6 +180,12 @@ namespace Program.Tests
             thread.End(() => ended = true);
 
             Assert.True(ended);
+        }
+
+        [Fact]
+        public void MessageType_GetMessageType_MapsLocationMimeToLocation()
+        {
+            Assert.Equal(MessageContentType.Location, MessageTypeHelper.GetMessageType("text/x-vlocation"));
         }
 
         /// <summary>Language service over a dictionary that, like the host's, returns the key itself on a miss.</summary>
