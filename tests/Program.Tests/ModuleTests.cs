@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using AppService.Component;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Hosting;
 using ICloudRecovery.Module.Model.iCloud;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
+using ICloudRecovery.Module.WebHelper;
 using Xunit;
 
 namespace Program.Tests
@@ -186,6 +190,34 @@ namespace Program.Tests
         public void MessageType_GetMessageType_MapsLocationMimeToLocation()
         {
             Assert.Equal(MessageContentType.Location, MessageTypeHelper.GetMessageType("text/x-vlocation"));
+        }
+
+        [Fact]
+        public void WebClientPro_Download_FailsWhenTheBodyIsCutShortAfterOk()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string prefix = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+            port.Stop();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(prefix);
+                listener.Start();
+                // 200 and a length of 100 bytes, then the body stalls after 10 until the timeout.
+                var done = new ManualResetEventSlim();
+                Task.Run(() =>
+                {
+                    var context = listener.GetContext();
+                    context.Response.ContentLength64 = 100;
+                    context.Response.OutputStream.Write(new byte[10], 0, 10);
+                    context.Response.OutputStream.Flush();
+                    done.Wait(10000);
+                    context.Response.Abort();
+                });
+
+                Assert.False(new WebClientPro(1000).Download(prefix + "a.jpg", Path.Combine(_dir, "a.jpg"), 1));
+                done.Set();
+            }
         }
 
         /// <summary>Language service over a dictionary that, like the host's, returns the key itself on a miss.</summary>
