@@ -205,6 +205,26 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ContactExportProcessor_EmptyPath_ReportsFailureAndCompletion()
+        {
+            var recorder = new Recorder();
+
+            Assert.Equal(-3, Job("Contacts.xml", "").Process(recorder));
+            Assert.Equal(new[] { "started", "failed", "completed" }, recorder.Events.ToArray());
+        }
+
+        [Fact]
+        public void LocalMessageExportToHtmlProcessor_FileCannotBeWritten_Fails()
+        {
+            string folder = Path.Combine(_root, "out");
+            Directory.CreateDirectory(Path.Combine(folder, "Messages.html")); // a folder where the file goes
+            var recorder = new Recorder();
+
+            Assert.NotEqual(0, Job("Messages.html", folder).Process(recorder));
+            Assert.Contains("failed", recorder.Events);
+        }
+
+        [Fact]
         public void PhotoExportProcessor_QueuesEachPhotoAndItsLiveVideo_ThenRunsTheExport()
         {
             string folder = Path.Combine(_root, "photos");
@@ -226,6 +246,22 @@ namespace Program.Tests
             Assert.Equal(new[] { "calculate started", "calculated 3/15", "export started" }, recorder.Events.ToArray());
             Assert.Equal(new[] { "IMG_0001.HEIC", "IMG_0001.MOV", "IMG_0002.JPG" }, recorder.Paths.Select(Path.GetFileName).ToArray());
             Assert.True(Directory.Exists(Path.Combine(folder, "Camera")));
+        }
+
+        [Fact]
+        public void PhotoExportProcessor_AlbumNameWithSeparator_GetsOneFolder()
+        {
+            string folder = Path.Combine(_root, "photos");
+            var albums = new List<object>
+            {
+                new PhotoAlbum { AlbumName = "Trips/2020", Photos = new List<PhotoInfo> { new PhotoInfo { Path = "/DCIM/IMG_0001.JPG", ImageSize = 10 } } },
+            };
+            var processor = new PhotoExportProcessor(Context, "device-1", folder).SetCallback(new Recorder());
+
+            Task<int> run = Task.Run(() => processor.Process(NewListDataSource(albums)));
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(20)), "the export did not finish");
+            Assert.Equal(new[] { "Trips_2020" }, Directory.GetDirectories(folder).Select(Path.GetFileName).ToArray());
         }
 
         [Fact]
