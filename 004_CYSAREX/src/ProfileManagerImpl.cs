@@ -15,9 +15,9 @@ public partial class ProfileManagerImpl : IProfileManager,IDisposable
     /// <summary>
     /// Native objects are released only on an explicit Dispose.
     /// </summary>
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-        if(A_0)
+        if(disposing)
         {
             Free();
         }

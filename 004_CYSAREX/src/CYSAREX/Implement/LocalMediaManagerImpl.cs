@@ -21,9 +21,9 @@ namespace CYSAREX.Implement
         /// <summary>
         /// Runs Unload only when disposing explicitly.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if(A_0)
+            if(disposing)
             {
                 Unload();
             }

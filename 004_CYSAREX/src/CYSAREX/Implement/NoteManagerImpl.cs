@@ -26,9 +26,9 @@ namespace CYSAREX.Implement
         /// <summary>
         /// Release runs only on explicit disposal.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if(A_0)
+            if(disposing)
             {
                 Release();
             }

@@ -43,9 +43,9 @@ namespace CYSAREX.Implement
         /// <summary>
         /// Free runs only when disposing explicitly, never from a finalizer.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if(A_0)
+            if(disposing)
             {
                 Free();
             }

@@ -95,9 +95,9 @@ namespace CYSAREX.Implement
         /// <summary>
         /// free runs only on explicit disposal.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if(A_0)
+            if(disposing)
             {
                 free();
             }

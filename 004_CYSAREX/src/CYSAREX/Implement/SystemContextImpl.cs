@@ -411,9 +411,9 @@ namespace CYSAREX.Implement
         /// <summary>
         /// Free runs only on explicit disposal; the singleton field is not cleared.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if(A_0)
+            if(disposing)
             {
                 Free();
             }

@@ -27,9 +27,9 @@ namespace CYSAREX.Implement
         /// Managed state is released only when called from Dispose(); a finalizer pass (false) does
         /// nothing here.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if(A_0)
+            if(disposing)
             {
                 Free();
             }

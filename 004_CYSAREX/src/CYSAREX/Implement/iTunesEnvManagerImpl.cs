@@ -136,9 +136,9 @@ namespace CYSAREX.Implement
         /// <summary>
         /// Only the explicit Dispose path releases native resources.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if(A_0)
+            if(disposing)
             {
                 Free();
             }
