@@ -85,7 +85,7 @@ namespace ICloudRecovery.Service
 					{
 						if (enumerator2 is IDisposable)
 						{
-							IDisposable disposable = (IDisposable)(enumerator2 as IDisposable);
+							IDisposable disposable = enumerator2 as IDisposable;
 							disposable.Dispose();
 						}
 					}

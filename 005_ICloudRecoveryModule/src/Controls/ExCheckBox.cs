@@ -103,7 +103,7 @@ namespace ICloudRecovery.Module.Controls
             set { SetValue(VisibilityNewImagProperty, value); }
         }
 
-        public static readonly DependencyProperty DatasCountProperty = DependencyProperty.Register(nameof(DatasCount), typeof(int), typeof(ExCheckBox), new PropertyMetadata((int)0));
+        public static readonly DependencyProperty DatasCountProperty = DependencyProperty.Register(nameof(DatasCount), typeof(int), typeof(ExCheckBox), new PropertyMetadata(0));
         public int DatasCount
         {
             get { return (int)GetValue(DatasCountProperty); }

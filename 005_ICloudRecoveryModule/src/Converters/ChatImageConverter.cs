@@ -20,7 +20,7 @@ namespace ICloudRecovery.Module.Converters
                 {
                     // The image is decoded from its first frame and converted to Bgra32 so every
                     // chat image reaches the view in one pixel format.
-                    var bitmap = new FormatConvertedBitmap((BitmapSource)BitmapDecoder.Create(new Uri(path, UriKind.RelativeOrAbsolute), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None).Frames[0], System.Windows.Media.PixelFormats.Bgra32, null, 0);
+                    var bitmap = new FormatConvertedBitmap(BitmapDecoder.Create(new Uri(path, UriKind.RelativeOrAbsolute), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None).Frames[0], System.Windows.Media.PixelFormats.Bgra32, null, 0);
                     // Freezing makes the bitmap read-only so it can be used across threads by the
                     // binding.
                     bitmap.Freeze();

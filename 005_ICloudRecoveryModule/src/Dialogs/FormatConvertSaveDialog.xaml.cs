@@ -175,7 +175,7 @@ namespace ICloudRecovery.Module.Dialogs
                 txt_numinfo.Text = string.Format("({0}/{1})", current, total);
                 // Assumes total is non-zero; the batch loop only calls this inside the foreach, so
                 // an empty list never reaches it.
-                _progressValue = (double)current / (double)total;
+                _progressValue = (double)current / total;
                 SaveProgress.Value = _progressValue;
             });
         }

@@ -58,7 +58,7 @@ namespace ICloudRecovery.Module.Helper
                 var info = Db.Queryable<HistoryRecord>().First(x => x.FolderPath == item.FolderPath);
                 if (info == null)
                 {                   
-                    return (int)Db.Insertable<HistoryRecord>(item).ExecuteReturnIdentity();
+                    return Db.Insertable<HistoryRecord>(item).ExecuteReturnIdentity();
                 }
                 else
                 {

@@ -108,7 +108,7 @@ namespace ICloudRecovery.Module.Helper
                         // Read straight after the failed call, before logging can overwrite the
                         // last error.
                         errorCode = Marshal.GetLastWin32Error();
-                        ICR_LogHelper.WriteLog(string.Format("Start Process failed, file={0}, workdir={1}, error={2}", (object)startInfo.FileName, (object)startInfo.WorkingDirectory, (object)errorCode));
+                        ICR_LogHelper.WriteLog(string.Format("Start Process failed, file={0}, workdir={1}, error={2}", startInfo.FileName, startInfo.WorkingDirectory, errorCode));
                     }
                     return flag;
                 }
@@ -172,7 +172,7 @@ namespace ICloudRecovery.Module.Helper
                     // 259 is STILL_ACTIVE; any other code means the process has ended.
                     if (ICR_Win32Helper.GetExitCodeProcess(this._inforrmation.hProcess, out lpExitCode) && lpExitCode != 259)
                     {
-                        this.ExitCode = (long)lpExitCode;
+                        this.ExitCode = lpExitCode;
                         this.HasExited = true;
                         return true;
                     }
@@ -201,7 +201,7 @@ namespace ICloudRecovery.Module.Helper
                     // A process that already ended keeps its real exit code instead of -1.
                     if (ICR_Win32Helper.GetExitCodeProcess(this._inforrmation.hProcess, out lpExitCode) && lpExitCode != 259)
                     {
-                        this.ExitCode = (long)lpExitCode;
+                        this.ExitCode = lpExitCode;
                         this.HasExited = true;
                         return;
                     }
@@ -250,7 +250,7 @@ namespace ICloudRecovery.Module.Helper
                     {
                         int lpExitCode;
                         ICR_Win32Helper.GetExitCodeProcess(this._inforrmation.hProcess, out lpExitCode);
-                        this.ExitCode = (long)lpExitCode;
+                        this.ExitCode = lpExitCode;
                         this.HasExited = true;
                         return true;
                     }

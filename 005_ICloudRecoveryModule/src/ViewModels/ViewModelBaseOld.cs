@@ -29,7 +29,7 @@ namespace ICloudRecovery.Module.ViewModels
             if (propertyChanged == null)
                 return;
             PropertyChangedEventArgs e = new PropertyChangedEventArgs(propertyName);
-            propertyChanged((object)this, e);
+            propertyChanged(this, e);
         }
     }
 }

@@ -103,7 +103,7 @@ namespace CYSAREX.Implement
         public unsafe void OnProcess(int iProgress,int iTotal,sbyte* pMsg,bool* bStop)
         {
             //传递到客户端UI
-            var value2 = StringConverter.ToCSharpString((sbyte*)pMsg,SystemCodePageInfo.CP_UTF8);
+            var value2 = StringConverter.ToCSharpString(pMsg,SystemCodePageInfo.CP_UTF8);
             raise_OnProcessEvent(iProgress,iTotal,value2);
         }
         /// <summary>
@@ -113,7 +113,7 @@ namespace CYSAREX.Implement
         public unsafe void OnError(int iErrorCode,sbyte* pMsg)
         {
             //传递到客户端UI
-            var value1 = StringConverter.ToCSharpString((sbyte*)pMsg,SystemCodePageInfo.CP_UTF8);
+            var value1 = StringConverter.ToCSharpString(pMsg,SystemCodePageInfo.CP_UTF8);
             raise_OnErrorEvent(iErrorCode,value1);
         }
         /// <summary>

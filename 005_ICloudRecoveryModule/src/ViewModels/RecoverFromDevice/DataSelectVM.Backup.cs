@@ -32,42 +32,42 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 			ScanDataTypeIOS13.Clear();
 			ScanDataTypeOthers.Clear();
 			// An option absent from the type lists counts as unselected.
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.ContactsLocation))?.IsSelected == true)
+			if (DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.ContactsLocation)?.IsSelected == true)
 			{
 				typeOthers |= 256u;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Location);
 			}
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.ContactsBlocked))?.IsSelected == true)
+			if (DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.ContactsBlocked)?.IsSelected == true)
 			{
 				typeOthers |= 1048576u;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Location);
 			}
 			// Photos and videos add a mask bit and a count but never add an entry to the scan list.
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Photos))?.IsSelected == true)
+			if (DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Photos)?.IsSelected == true)
 			{
 				typeOthers |= 1024u;
 				nOthers++;
 			}
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Videos))?.IsSelected == true)
+			if (DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Videos)?.IsSelected == true)
 			{
 				typeOthers |= 512u;
 				nOthers++;
 			}
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Notes))?.IsSelected == true)
+			if (DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Notes)?.IsSelected == true)
 			{
 				typeOthers |= 2048u;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Notes);
 			}
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Bookmarks))?.IsSelected == true)
+			if (DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Bookmarks)?.IsSelected == true)
 			{
 				typeOthers |= 1u;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.SafariBookmark);
 			}
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.History))?.IsSelected == true)
+			if (DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.History)?.IsSelected == true)
 			{
 				typeOthers |= 2u;
 				nOthers++;
@@ -77,7 +77,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				// nOthers is 1.
 				typeOthers |= 1u;
 			}
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.ReadingList))?.IsSelected == true)
+			if (DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.ReadingList)?.IsSelected == true)
 			{
 				typeOthers |= 128u;
 				nOthers++;
@@ -86,14 +86,14 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				// raising the count.
 				typeOthers |= 1u;
 			}
-			if (((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.WalletPasses))?.IsSelected == true)
+			if (DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.WalletPasses)?.IsSelected == true)
 			{
 				typeOthers |= 134217728u;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Calendar);
 				// Selecting wallet passes also adds the App option's own DataType value to the
 				// mask, whether or not App is selected, and counts it as a second type.
-				DataModel appModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.App));
+				DataModel appModel = DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.App);
 				typeOthers |= (uint)appModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.RecentCall);
@@ -102,7 +102,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 			{
 				// The call recording and app branches only run when wallet passes is off, and at
 				// most one of them adds its type, with call recording checked first.
-				DataModel callRecordingModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.SwitchType == DataManageType.CallRecording));
+				DataModel callRecordingModel = DataTypeItems.FirstOrDefault((DataModel x) => x.SwitchType == DataManageType.CallRecording);
 				if (callRecordingModel?.IsSelected == true)
 				{
 					typeOthers |= (uint)callRecordingModel.DataType;
@@ -111,7 +111,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				}
 				else
 				{
-					DataModel appModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.App));
+					DataModel appModel = DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.App);
 					if (appModel?.IsSelected == true)
 					{
 						typeOthers |= (uint)appModel.DataType;
@@ -120,28 +120,28 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 					}
 				}
 			}
-			DataModel callHistoryModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.CallHistory));
+			DataModel callHistoryModel = DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.CallHistory);
 			if (callHistoryModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)callHistoryModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Voicemail);
 			}
-			DataModel contactsModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Contacts));
+			DataModel contactsModel = DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Contacts);
 			if (contactsModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)contactsModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.VoiceMemos);
 			}
-			DataModel messagesModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Messages));
+			DataModel messagesModel = DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Messages);
 			if (messagesModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)messagesModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Contact);
 			}
-			DataModel messagesImageModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.MessagesImage));
+			DataModel messagesImageModel = DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.MessagesImage);
 			// These three options may be absent, so they are null-checked; any of them sets bit 1
 			// of the iOS 13 mask as well as its own value.
 			if (messagesImageModel != null && messagesImageModel.IsSelected)
@@ -151,7 +151,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				ScanDataTypeIOS13.Add(EnumScanType.SMS);
 				typeIOS13 |= 1u;
 			}
-			DataModel iMessageModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.IMessage));
+			DataModel iMessageModel = DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.IMessage);
 			if (iMessageModel != null && iMessageModel.IsSelected)
 			{
 				typeIOS13 |= (uint)iMessageModel.DataType;
@@ -159,14 +159,14 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				ScanDataTypeIOS13.Add(EnumScanType.SMS);
 				typeIOS13 |= 1u;
 			}
-			DataModel remindersModel = ((IEnumerable<DataModel>)DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Reminders));
+			DataModel remindersModel = DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Reminders);
 			if (remindersModel != null && remindersModel.IsSelected)
 			{
 				typeIOS13 |= (uint)remindersModel.DataType;
 				nIOS13++;
 				ScanDataTypeIOS13.Add(EnumScanType.Reminder);
 			}
-			DataModel whatsAppModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.WhatsApp));
+			DataModel whatsAppModel = ThreePartDataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.WhatsApp);
 			// One WhatsApp selection adds four mask values and four scan types and raises nOthers
 			// by 4, so the count is not the number of ticked boxes.
 			if (whatsAppModel?.IsSelected == true)
@@ -184,21 +184,21 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.ThirdPartyAppDocument);
 			}
-			DataModel lineModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Line));
+			DataModel lineModel = ThreePartDataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Line);
 			if (lineModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)lineModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Line);
 			}
-			DataModel whatsAppBusinessModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.WhatsAppBusiness));
+			DataModel whatsAppBusinessModel = ThreePartDataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.WhatsAppBusiness);
 			if (whatsAppBusinessModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)whatsAppBusinessModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.WhatsAppBusiness);
 			}
-			DataModel wechatModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Wechat));
+			DataModel wechatModel = ThreePartDataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Wechat);
 			if (wechatModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)wechatModel.DataType;
@@ -208,28 +208,28 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				// count.
 				typeOthers |= 256u;
 			}
-			DataModel kikModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Kik));
+			DataModel kikModel = ThreePartDataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Kik);
 			if (kikModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)kikModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Kik);
 			}
-			DataModel viberModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Viber));
+			DataModel viberModel = ThreePartDataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Viber);
 			if (viberModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)viberModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Viber);
 			}
-			DataModel tangoModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Tango));
+			DataModel tangoModel = ThreePartDataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Tango);
 			if (tangoModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)tangoModel.DataType;
 				nOthers++;
 				ScanDataTypeOthers.Add(EnumScanType.Tango);
 			}
-			DataModel babyMonitorModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.BabyMonitor));
+			DataModel babyMonitorModel = ThreePartDataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.BabyMonitor);
 			if (babyMonitorModel?.IsSelected == true)
 			{
 				typeOthers |= (uint)babyMonitorModel.DataType;
@@ -238,7 +238,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 			}
 			// object.Equals with the null-conditional operator treats a missing QQ entry as
 			// unselected instead of throwing.
-			DataModel qqModel = ((IEnumerable<DataModel>)ThreePartDataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => object.Equals(BackupOptionType.QQ, x.DataType)));
+			DataModel qqModel = ThreePartDataTypeItems.FirstOrDefault((DataModel x) => object.Equals(BackupOptionType.QQ, x.DataType));
 			if (object.Equals(true, qqModel?.IsSelected))
 			{
 				typeOthers |= (uint)qqModel.DataType;
@@ -418,9 +418,9 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 		{
 			// The special types are the iOS 13 group from GetDataTypeDetail. scanKind stays empty
 			// when nothing at all is selected.
-			bool hasSpecialType = ((IEnumerable<DataModel>)Instance.DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.MessagesImage))?.IsSelected == true || ((IEnumerable<DataModel>)Instance.DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.IMessage))?.IsSelected == true || ((IEnumerable<DataModel>)Instance.DataTypeItems).FirstOrDefault((Func<DataModel, bool>)((DataModel x) => x.DataType == BackupOptionType.Reminders))?.IsSelected == true;
-			bool hasNormalType = ((IEnumerable<DataModel>)Instance.DataTypeItems).Where((DataModel a) => a.IsSelected).Any((DataModel n) => n.DataType != BackupOptionType.MessagesImage && n.DataType != BackupOptionType.IMessage && n.DataType != BackupOptionType.Reminders);
-			bool hasThreePartType = ((IEnumerable<DataModel>)Instance.ThreePartDataTypeItems).Where((DataModel b) => b.IsSelected).Any();
+			bool hasSpecialType = Instance.DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.MessagesImage)?.IsSelected == true || Instance.DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.IMessage)?.IsSelected == true || Instance.DataTypeItems.FirstOrDefault((DataModel x) => x.DataType == BackupOptionType.Reminders)?.IsSelected == true;
+			bool hasNormalType = Instance.DataTypeItems.Where((DataModel a) => a.IsSelected).Any((DataModel n) => n.DataType != BackupOptionType.MessagesImage && n.DataType != BackupOptionType.IMessage && n.DataType != BackupOptionType.Reminders);
+			bool hasThreePartType = Instance.ThreePartDataTypeItems.Where((DataModel b) => b.IsSelected).Any();
 			bool hasOtherType = hasNormalType || hasThreePartType;
 			string deviceName = (Equals(CoreFunc.Device_iTunes, coreFunc) ? ICloudRecovery.Module.ViewModels.RecoverFromiTunes.BackupBrowserViewModel.Instance?.ViewData?.SelectedInfo?.Info?.Name : DeviceManager.GetInstance().GetCurDeviceModel(1));
 			string scanKind = "";

@@ -162,7 +162,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				{
 					this.countCalculatorMathNotes++;
 					NoteModel value = new NoteModel(data);
-					((Collection<NoteModel>)CalculatorMathNotesVM.Instance.Items).Add(value);
+					CalculatorMathNotesVM.Instance.Items.Add(value);
 					CalculatorMathNotesVM.Instance.NoteFilterList.Add(value);
 					dataModel.TypeDataCount = this.countCalculatorMathNotes;
 					CalculatorMathNotesVM.Instance.FiltersItems.FirstOrDefault((FilterModel x) => x.FilterType == "0").FilterCount = this.countCalculatorMathNotes;

@@ -99,7 +99,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                             var ret = DeviceManager.GetInstance().ExportFileFromDevice(fileName, oneFile);
                             // A nonzero result only gets logged; the loop keeps going so one bad
                             // file does not stop the rest.
-                            if ((int)ret != 0)
+                            if (ret != 0)
                             {
                                 Logger.Info("Export failed: " + ret + ", " + fileName);
                             }
@@ -136,7 +136,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                             oneFile = oneFile.Replace("/", "\\");
                             Directory.CreateDirectory(Path.GetDirectoryName(oneFile));
                             var ret = DeviceManager.GetInstance().ExportFileFromDevice(fileName, oneFile);
-                            if ((int)ret != 0)
+                            if (ret != 0)
                             {
                                 Logger.Info("Export failed: " + ret + ", " + fileName);
                             }
@@ -157,7 +157,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                 oneFile = oneFile.Replace("/", "\\");
                                 Directory.CreateDirectory(Path.GetDirectoryName(oneFile));
                                 var ret = DeviceManager.GetInstance().ExportFileFromDevice(fileName, oneFile);
-                                if ((int)ret != 0)
+                                if (ret != 0)
                                 {
                                     Logger.Info("Export failed: " + ret + ", " + fileName);
                                 }
@@ -236,7 +236,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                             oneFile = oneFile.Replace("/", "\\");
                             Directory.CreateDirectory(Path.GetDirectoryName(oneFile));
                             var ret = DeviceManager.GetInstance().ExportFileFromDevice(fileName, oneFile);
-                            if ((int)ret != 0)
+                            if (ret != 0)
                             {
                                 Logger.Info("Export failed: " + ret + ", " + fileName);
                             }
@@ -301,7 +301,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                             oneFile = oneFile.Replace("/", "\\");
                             Directory.CreateDirectory(Path.GetDirectoryName(oneFile));
                             var ret = DeviceManager.GetInstance().ExportFileFromDevice(fileName, oneFile);
-                            if ((int)ret != 0)
+                            if (ret != 0)
                             {
                                 Logger.Info("Export failed: " + ret + ", " + fileName);
                             }

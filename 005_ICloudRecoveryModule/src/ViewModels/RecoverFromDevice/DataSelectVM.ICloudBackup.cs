@@ -202,7 +202,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
             // The mapped report type is used when it is not GAShowDataType.None; otherwise the raw
             // SwitchType name is the label.
             var reportType = item.SwitchType.ThereMap();
-            if (((GAShowDataType)reportType) != GAShowDataType.None)
+            if (reportType != GAShowDataType.None)
                 return reportType.ToString();
 
             return item.SwitchType.ToString();

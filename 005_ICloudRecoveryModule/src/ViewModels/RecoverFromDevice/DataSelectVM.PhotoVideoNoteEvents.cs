@@ -293,7 +293,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				// arrive without that entry are dropped and not counted.
 				this.countNotes++;
 				NoteModel item = new NoteModel(data);
-				((Collection<NoteModel>)NoteVM.Instance.Items).Add(item);
+				NoteVM.Instance.Items.Add(item);
 				NoteVM.Instance.NoteFilterList.Add(item);
 				dataModel.TypeDataCount = this.countNotes;
 				NoteVM.Instance.FiltersItems.FirstOrDefault((FilterModel x) => x.FilterType == "0").FilterCount = this.countNotes;
@@ -331,7 +331,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				{
 					noteModel.Title = text;
 				}
-				((Collection<NoteModel>)CallRecordingVM.Instance.Items).Add(noteModel);
+				CallRecordingVM.Instance.Items.Add(noteModel);
 				CallRecordingVM.Instance.NoteFilterList.Add(noteModel);
 				dataModel.TypeDataCount = this.countCallRecording;
 				CallRecordingVM.Instance.FiltersItems.FirstOrDefault((FilterModel x) => x.FilterType == "0").FilterCount = this.countCallRecording;

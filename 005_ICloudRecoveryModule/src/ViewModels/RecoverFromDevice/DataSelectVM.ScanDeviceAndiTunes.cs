@@ -741,7 +741,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 
             // The item is matched by its numeric data type value. If the list has no such item,
             // nothing is decrypted.
-            DataModel dataModel = ThreePartDataTypeItems.FirstOrDefault(x => (int)x.DataType == (int)0x10000000);
+            DataModel dataModel = ThreePartDataTypeItems.FirstOrDefault(x => (int)x.DataType == 0x10000000);
             if (dataModel == null)
             {
                 return;

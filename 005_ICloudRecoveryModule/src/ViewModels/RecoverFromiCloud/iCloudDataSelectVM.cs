@@ -720,7 +720,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                             var sdata = new StructPhotoData()
                             {
                                 date = media?.CreateTime?.ToString("yyyy-MM-dd HH:mm:ss") ?? "",
-                                duration = (float)media.Duration,
+                                duration = media.Duration,
                                 filesize = media.FileSize,
                                 has_adjustments = 0,
                                 imageUrl = media.RelativePath ?? "",

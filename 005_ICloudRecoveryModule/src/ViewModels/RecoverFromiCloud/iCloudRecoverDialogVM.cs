@@ -340,7 +340,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                         
                         recoveredCount++;
                         // A null Size counts as 0 bytes in the total.
-                        var totalSize = (ulong)(info.Size != null ? info.Size.Value : 0);
+                        var totalSize = info.Size != null ? info.Size.Value : 0;
                         recoveredTotolSize += totalSize;
                     }
                     else
@@ -363,7 +363,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                         if (retFlag == 0)
                         {
                             recoveredCount++;
-                            var totalSize = (ulong)(info.Size != null ? info.Size.Value : 0);
+                            var totalSize = info.Size != null ? info.Size.Value : 0;
                             recoveredTotolSize += totalSize;
                         }
                     }
@@ -422,7 +422,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                     CopyFile(info.SourcePath, needRecoveryFullName, System.IO.Path.GetFileNameWithoutExtension(info.FileName), 1);
 
                     recoveredCount++;
-                    var totalSize = (ulong)(info.Size != null ? info.Size.Value : 0);
+                    var totalSize = info.Size != null ? info.Size.Value : 0;
                     recoveredTotolSize += totalSize;
 
                 }
@@ -963,7 +963,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
                 {
                     // The time is fixed at 20:00:00. If parsing fails, the joined text is kept
                     // without a time.
-                    bitth = TimeHelper.ToStr(DateTime.Parse(bitth, (IFormatProvider)DateTimeFormatInfo.InvariantInfo), "yyyy-MM-dd") + " 20:00:00";
+                    bitth = TimeHelper.ToStr(DateTime.Parse(bitth, DateTimeFormatInfo.InvariantInfo), "yyyy-MM-dd") + " 20:00:00";
                 }
             }
             catch (Exception ex) { }

@@ -30,15 +30,15 @@ namespace ICloudRecovery.Module.Views.Content
                 // model.
                 if (this.DataContext is AppMediaFilesVM vm)
                 {
-                    ((CommandBase)vm.TextChangeFilterCommand).Execute(null);
+                    vm.TextChangeFilterCommand.Execute(null);
                 }
                 else if (this.DataContext is AppDataVM vm2)
                 {
-                    ((CommandBase)vm2.TextChangeFilterCommand).Execute(vm2);
+                    vm2.TextChangeFilterCommand.Execute(vm2);
                 }
                 else if (this.DataContext is AttachmentsModelVM vm3)
                 {
-                    ((CommandBase)vm3.TextChangeFilterCommand).Execute(vm3);
+                    vm3.TextChangeFilterCommand.Execute(vm3);
                 }
             }
         }

@@ -98,7 +98,7 @@ namespace ICloudRecovery.Service.Processor.Export
 			ulong result = 0uL;
 			if (this.Bookmarks != null && this.Bookmarks.Count > 0)
 			{
-				result = (ulong)((long)this.Bookmarks.Count * 1024L);
+				result = (ulong)(this.Bookmarks.Count * 1024L);
 			}
 			return result;
 		}
@@ -257,7 +257,7 @@ namespace ICloudRecovery.Service.Processor.Export
 					TotalProcessed = num3,
 					Obj = this.TypeOfProcessor
 				};
-				this.OnProgressUpdated((double)num / (double)count, args);
+				this.OnProgressUpdated((double)num / count, args);
 				if (!string.IsNullOrEmpty(current.Url) && !string.IsNullOrEmpty(current.Name))
 				{
 					string value = string.Format("        <DT><A HREF=\"{0}\">{1}</A>\r\n", WebUtility.HtmlEncode(current.Url), WebUtility.HtmlEncode(current.Name));

@@ -367,7 +367,7 @@ namespace ICloudRecovery.Service.Processor.Export
 
                     // total is at least 1 here because Process rejects an empty list, so this
                     // division never divides by zero.
-                    OnProgressUpdated(((double)current / (double)total), args);
+                    OnProgressUpdated(((double)current / total), args);
 
 
                     #region insert message

@@ -357,7 +357,7 @@ namespace ICloudRecovery.Service.Processor.Export
                     };
 
                     // total is never 0 here because an empty list is rejected in Process.
-                    OnProgressUpdated(((double)current / (double)total), args);
+                    OnProgressUpdated(((double)current / total), args);
 
 
                     #region insert message

@@ -438,7 +438,7 @@ namespace ICloudRecovery.Service.Processor.Export
                     args.Obj = this.TypeOfProcessor;
                     // Step fraction is the contacts reached so far over the total. For example,
                     // the 2nd of 4 contacts reports 0.5 before scaling.
-                    OnProgressUpdated((double)iResult / (double)contacts.Count, args);
+                    OnProgressUpdated((double)iResult / contacts.Count, args);
 
 
                     sbCell = new StringBuilder();

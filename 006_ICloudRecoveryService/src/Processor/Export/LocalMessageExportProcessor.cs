@@ -391,7 +391,7 @@ namespace ICloudRecovery.Service.Processor.Export
                         // loop. It is reported before the empty-content skip, so skipped items
                         // still advance progress. With 4 contents and 2 processed, the fraction is
                         // 0.5, which scales to 0.425 overall.
-                        OnProgressUpdated((double)processed / (double)count, args);
+                        OnProgressUpdated((double)processed / count, args);
 
 						// Items with no Content get no row, although they have already been
 						// counted in progress.

@@ -345,7 +345,7 @@ namespace ICloudRecovery.Service.Processor.Export
                             args.TotalSpace = valueTotalDataSpace;
                             args.TotalProcessed = valueDataProcessed;
                             args.Obj = this.TypeOfProcessor;
-                            this.OnProgressUpdated((double)contentCount / (double)valueTotalContentSpace, args);
+                            this.OnProgressUpdated((double)contentCount / valueTotalContentSpace, args);
 
                             // Contents with an empty Content field are counted for progress but
                             // get no row.

@@ -364,7 +364,7 @@ namespace ICloudRecovery.Service.Processor.Export
                 args.TotalSpace   = valueTotalMessageContentSpace;
                 args.TotalProcessed = valueTotalMessageContentProcessed;
                 args.Obj          = this.TypeOfProcessor;
-                OnProgressUpdated((double)valueTotalMessageContentProcessed / (double)valueTotalMessageContentSpace, args);
+                OnProgressUpdated((double)valueTotalMessageContentProcessed / valueTotalMessageContentSpace, args);
 
                 try
                 {
@@ -460,7 +460,7 @@ namespace ICloudRecovery.Service.Processor.Export
                         args.TotalSpace = valueTotalMessageContentSpace;
                         args.TotalProcessed = valueTotalMessageContentProcessed;
                         args.Obj = this.TypeOfProcessor;
-                        OnProgressUpdated((double)valueTotalMessageContentProcessed / (double)valueTotalMessageContentSpace, args);
+                        OnProgressUpdated((double)valueTotalMessageContentProcessed / valueTotalMessageContentSpace, args);
 
                         try
                         {
@@ -528,7 +528,7 @@ namespace ICloudRecovery.Service.Processor.Export
                 args.TotalSpace = valueTotalSpace;
                 args.TotalProcessed = valueProcessed;
                 args.Obj = this.TypeOfProcessor;
-                OnProgressUpdated((double)valueProcessed / (double)valueTotalSpace, args);
+                OnProgressUpdated((double)valueProcessed / valueTotalSpace, args);
 
                 try
                 {
@@ -637,7 +637,7 @@ namespace ICloudRecovery.Service.Processor.Export
                 args.TotalSpace = valueTotalSpace;
                 args.TotalProcessed = valueProcessed;
                 args.Obj = this.TypeOfProcessor;
-                OnProgressUpdated((double)valueProcessed / (double)valueTotalSpace, args);
+                OnProgressUpdated((double)valueProcessed / valueTotalSpace, args);
 
                 try
                 {
@@ -697,7 +697,7 @@ namespace ICloudRecovery.Service.Processor.Export
                 args.TotalSpace = valueTotalSpace;
                 args.TotalProcessed = valueProcessed;
                 args.Obj = this.TypeOfProcessor;
-                OnProgressUpdated((double)valueProcessed / (double)valueTotalSpace, args);
+                OnProgressUpdated((double)valueProcessed / valueTotalSpace, args);
 
                 try
                 {
@@ -756,7 +756,7 @@ namespace ICloudRecovery.Service.Processor.Export
                 args.TotalSpace = valueTotalSpace;
                 args.TotalProcessed = valueProcessed;
                 args.Obj = this.TypeOfProcessor;
-                OnProgressUpdated((double)valueProcessed / (double)valueTotalSpace, args);
+                OnProgressUpdated((double)valueProcessed / valueTotalSpace, args);
 
                 try
                 {

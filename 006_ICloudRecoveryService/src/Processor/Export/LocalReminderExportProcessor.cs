@@ -346,7 +346,7 @@ namespace ICloudRecovery.Service.Processor.Export
 
                     // Safe from divide by zero: Process refuses an empty list before reaching
                     // here.
-                    OnProgressUpdated(((double)current / (double)total), args);
+                    OnProgressUpdated(((double)current / total), args);
 
 
                     #region insert message

@@ -89,7 +89,7 @@ namespace ICloudRecovery.Service.Processor.Photo
                 args.Total = PhotoPaths.Count;
                 args.Current = i + 1;
                 args.Obj = Path.GetFileName(PhotoPaths[i]);
-                this.OnProgressUpdated(((double)args.Current / (double)args.Total) * 100.0, args);
+                this.OnProgressUpdated(((double)args.Current / args.Total) * 100.0, args);
                 string strExt = Path.GetExtension(PhotoPaths[i]);
                 if (!string.IsNullOrEmpty(strExt))
                 {

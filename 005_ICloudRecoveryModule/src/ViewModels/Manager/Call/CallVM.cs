@@ -229,7 +229,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Call
                 {
                     if (item != null)
                     {
-                        ((CallModel)item).IsSelected = false;
+                        item.IsSelected = false;
                     }
                 }
             }
@@ -240,7 +240,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Call
                 {
                     if (item != null)
                     {
-                        ((CallModel)item).IsSelected = true;
+                        item.IsSelected = true;
                     }
                 }
             }

@@ -188,7 +188,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Music
                 files.Add(file);
             }
 
-            var pw = PreviewWindow.Show(files, item as MusicInfo, false);
+            var pw = PreviewWindow.Show(files, item, false);
             // A new handler is attached for every preview opened; checking a song inside the
             // preview refreshes the select-all state the same way a click in the list does.
             pw.CheckedChanged += (s, arg) =>

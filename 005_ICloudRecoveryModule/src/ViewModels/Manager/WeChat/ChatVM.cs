@@ -546,7 +546,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
                         }
                         else
                         {
-                            msg.FileSize = FileSizeHelper.GetFileSize((long)0);
+                            msg.FileSize = FileSizeHelper.GetFileSize(0);
                         }
 
                         msg.Content = item.title;

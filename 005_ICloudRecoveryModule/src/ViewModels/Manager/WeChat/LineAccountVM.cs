@@ -445,7 +445,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
                 {
                     var datas = SelectedChatListVM.FilterItems.Where(x =>
                        chatids.Contains(x.ChatId) ||
-                       TimeHelper.ToStr((x as ChatVM).LastMsgTime).Contains(searchKey)
+                       TimeHelper.ToStr(x.LastMsgTime).Contains(searchKey)
                     );
                     if (filter.Equals("0"))
                     {

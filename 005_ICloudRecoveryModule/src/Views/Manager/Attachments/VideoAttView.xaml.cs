@@ -103,7 +103,7 @@ namespace ICloudRecovery.Module.Views.Manager.Attachments
                     Dictionary<string, object> dic = new Dictionary<string, object>();
                     dic.Add("context1", vm);
                     dic.Add("context2", model);
-                    ((CommandBase)vm.ScanImageCommand).Execute(dic);
+                    vm.ScanImageCommand.Execute(dic);
                 }
                 else if (this.DataContext is AppDataVM appVM)
                 {
@@ -136,11 +136,11 @@ namespace ICloudRecovery.Module.Views.Manager.Attachments
             {
                 if (this.DataContext is AttachmentsModelVM vm)
                 {
-                    ((CommandBase)vm.SetDataCheckedCommand).Execute(currentModel);
+                    vm.SetDataCheckedCommand.Execute(currentModel);
                 }
                 else if (this.DataContext is AppDataVM appVM)
                 {
-                    ((CommandBase)appVM.SetDataCheckedCommand).Execute(currentModel);
+                    appVM.SetDataCheckedCommand.Execute(currentModel);
                 }
             }
         }
