@@ -12,13 +12,13 @@ namespace CYSAREX.Implement
         /// Reports conversion progress as a percentage from 0 to 100.
         /// </summary>
         public virtual event ProgressEventHandler ProgressEvent;
-        protected virtual void raise_ProgressEvent(double value0)
+        protected virtual void raise_ProgressEvent(double progress)
         {
             ProgressEventHandler handler = null;
             handler = ProgressEvent;
             if(handler != null)
             {
-                handler(value0 );
+                handler(progress );
             }
         }
 

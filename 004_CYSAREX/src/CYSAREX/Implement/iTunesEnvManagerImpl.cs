@@ -47,13 +47,13 @@ namespace CYSAREX.Implement
         /// <summary>
         /// The bool is marshalled as a single byte to match the native one-byte bool.
         /// </summary>
-        protected virtual void raise_OnEndedEvent([MarshalAs(UnmanagedType.U1)] bool value0)
+        protected virtual void raise_OnEndedEvent([MarshalAs(UnmanagedType.U1)] bool result)
         {
             iTunesEnvManagerEndedEventHandler handler = null;
             handler = OnEndedEvent;
             if(handler != null)
             {
-                handler(value0);
+                handler(result);
             }
         }
         /// <summary>
@@ -61,29 +61,29 @@ namespace CYSAREX.Implement
         /// </summary>
         public virtual event iTunesEnvManagerProcessEventHandler OnProcessEvent;
         /// <summary>
-        /// value0 is the current progress, value1 the total and value2 the message; for example 3,
-        /// 10 and text means step 3 of 10.
+        /// progress is the current step, total the number of steps and message the text; for
+        /// example 3, 10 and text means step 3 of 10.
         /// </summary>
-        protected virtual void raise_OnProcessEvent(int value0, int value1, string value2)
+        protected virtual void raise_OnProcessEvent(int progress, int total, string message)
         {
             iTunesEnvManagerProcessEventHandler handler = null;
             handler = OnProcessEvent;
             if(handler != null)
             {
-                handler(value0, value1, value2 );
+                handler(progress, total, message );
             }
         }
         /// <summary>
         /// 失败回调函数
         /// </summary>
         public virtual event iTunesEnvManagerErrorEventHandler OnErrorEvent;
-        protected virtual void raise_OnErrorEvent(int value0, string value1)
+        protected virtual void raise_OnErrorEvent(int errorCode, string message)
         {
             iTunesEnvManagerErrorEventHandler handler = null;
             handler = OnErrorEvent;
             if(handler != null)
             {
-                handler(value0, value1 );
+                handler(errorCode, message );
             }
         }
         
@@ -103,8 +103,8 @@ namespace CYSAREX.Implement
         public unsafe void OnProcess(int iProgress,int iTotal,sbyte* pMsg,bool* bStop)
         {
             //传递到客户端UI
-            var value2 = StringConverter.ToCSharpString(pMsg,SystemCodePageInfo.CP_UTF8);
-            raise_OnProcessEvent(iProgress,iTotal,value2);
+            var message = StringConverter.ToCSharpString(pMsg,SystemCodePageInfo.CP_UTF8);
+            raise_OnProcessEvent(iProgress,iTotal,message);
         }
         /// <summary>
         /// The error text is copied out as UTF-8 before raising, since the native buffer may not
@@ -113,8 +113,8 @@ namespace CYSAREX.Implement
         public unsafe void OnError(int iErrorCode,sbyte* pMsg)
         {
             //传递到客户端UI
-            var value1 = StringConverter.ToCSharpString(pMsg,SystemCodePageInfo.CP_UTF8);
-            raise_OnErrorEvent(iErrorCode,value1);
+            var message = StringConverter.ToCSharpString(pMsg,SystemCodePageInfo.CP_UTF8);
+            raise_OnErrorEvent(iErrorCode,message);
         }
         /// <summary>
         /// Every pointer starts at null so that Free can tell which native objects were actually
