@@ -11,7 +11,7 @@ namespace ICloudRecovery.Module.Helper
     /// </summary>
     public static class ICR_DataTypeMapHelper
     {
-        public static readonly Dictionary<DataManageType, GAShowDataType> _Theremap = new Dictionary<DataManageType, GAShowDataType>
+        public static readonly Dictionary<DataManageType, GAShowDataType> _gaShowDataTypes = new Dictionary<DataManageType, GAShowDataType>
         {
             {DataManageType.PhotoVideo, GAShowDataType.Videos},
             {DataManageType.Bookmarks, GAShowDataType.SafariBookmarks},
@@ -28,9 +28,9 @@ namespace ICloudRecovery.Module.Helper
         /// Returns GAShowDataType.None for any type without an entry, so callers never see a
         /// missing-key exception.
         /// </summary>
-        public static GAShowDataType ThereMap(this DataManageType sources)
+        public static GAShowDataType ToGAShowDataType(this DataManageType sources)
         {
-            if (_Theremap.TryGetValue(sources, out GAShowDataType result))
+            if (_gaShowDataTypes.TryGetValue(sources, out GAShowDataType result))
             {
                 return result;
             }

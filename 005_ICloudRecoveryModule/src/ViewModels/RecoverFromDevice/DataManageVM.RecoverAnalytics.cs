@@ -60,7 +60,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                 {
                     // Types with no mapping (None) are reported under their DataManageType name.
                     // Mapped types are reported under the GA display name.
-                    var map = ICR_DataTypeMapHelper.ThereMap(item.SwitchType);
+                    var map = ICR_DataTypeMapHelper.ToGAShowDataType(item.SwitchType);
                     iCloudMethodAction.NotifyGa("iCloudV1_DataRecover", "Info_ClickRecover",
                         iCloudMethodAction.ResolveFuncName(true),
                         new Dictionary<string, string>()
@@ -201,7 +201,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
             {
                 if (!ICR_GAHelper.IsBackRestoreModule(ICR_GAHelper.GetAllCoreFuncSource()))
                 {
-                    var map = ICR_DataTypeMapHelper.ThereMap(item.SwitchType);
+                    var map = ICR_DataTypeMapHelper.ToGAShowDataType(item.SwitchType);
                     iCloudMethodAction.NotifyGa("iCloudV1_DataRecover", "Info_ClickRecover",
                         iCloudMethodAction.ResolveFuncName(true),
                         new Dictionary<string, string>()

@@ -69,7 +69,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                 {
                     // When the map returns GAShowDataType.None, Label2 falls back to the raw
                     // DataManageType name. That way every selected type is still labelled.
-                    var dt = ICR_DataTypeMapHelper.ThereMap(item.SwitchType);
+                    var dt = ICR_DataTypeMapHelper.ToGAShowDataType(item.SwitchType);
                     iCloudMethodAction.NotifyGa(notifyVersion: "iCloudV1_DataRecover",
                     notifyAction: "Info_ClickRecover",
                     notifyLabel: iCloudMethodAction.ResolveFuncName(true),
@@ -305,7 +305,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 #region 【ICR 数据类型统计埋点】
                 if (!ICR_GAHelper.IsBackRestoreModule(ICR_GAHelper.GetAllCoreFuncSource()))
                 {
-                    var dt = ICR_DataTypeMapHelper.ThereMap(item.SwitchType);
+                    var dt = ICR_DataTypeMapHelper.ToGAShowDataType(item.SwitchType);
                     iCloudMethodAction.NotifyGa(notifyVersion: "iCloudV1_DataRecover",
                     notifyAction: "Info_ClickRecover",
                     notifyLabel: iCloudMethodAction.ResolveFuncName(true),

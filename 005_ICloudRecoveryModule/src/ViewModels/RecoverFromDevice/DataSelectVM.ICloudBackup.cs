@@ -201,7 +201,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 
             // The mapped report type is used when it is not GAShowDataType.None; otherwise the raw
             // SwitchType name is the label.
-            var reportType = item.SwitchType.ThereMap();
+            var reportType = item.SwitchType.ToGAShowDataType();
             if (reportType != GAShowDataType.None)
                 return reportType.ToString();
 

@@ -46,34 +46,34 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
             var selectedShowDataTypes = Instance.DataTypeItems.Where(x => x.IsSelected);
             foreach (var item in selectedShowDataTypes)
             {
-                // ThereMap may return None; the label then falls back to the raw switch type name.
-                GAShowDataType bingQuStatShowDataType = ICR_DataTypeMapHelper.ThereMap(item.SwitchType);
+                // ToGAShowDataType may return None; the label then falls back to the raw switch type name.
+                GAShowDataType showDataType = ICR_DataTypeMapHelper.ToGAShowDataType(item.SwitchType);
 
                 // Calculator is forced to its own analytics label rather than the mapped one.
                 if (Equals(DataManageType.Calculator, item.SwitchType))
                 {
-                    bingQuStatShowDataType = GAShowDataType.Calculator;
+                    showDataType = GAShowDataType.Calculator;
                 }
                 // One Info_ClickScan event is sent per selected item, in addition to the single
                 // ClickScan summary below.
                 SendGAManager.GetInstance().SendMultiCoreFuncLabelGAReportAsyn(coreFunc, null, 0, GACategory.DataRecover, GAction.Info_ClickScan, new Dictionary<string, string>
                 {
-                    { "Label1", Equals(GAShowDataType.None, bingQuStatShowDataType) ? item.SwitchType.ToString() : bingQuStatShowDataType.ToString() }
+                    { "Label1", Equals(GAShowDataType.None, showDataType) ? item.SwitchType.ToString() : showDataType.ToString() }
                 });
             }
 
             var selectedThreeShowDataTypes = Instance.ThreePartDataTypeItems.Where(x => x.IsSelected);
             foreach (var item in selectedThreeShowDataTypes)
             {
-                GAShowDataType bingQuStatShowDataType = ICR_DataTypeMapHelper.ThereMap(item.SwitchType);
+                GAShowDataType showDataType = ICR_DataTypeMapHelper.ToGAShowDataType(item.SwitchType);
                 // AppPhotos among third-party items is reported under OthersApps.
                 if (Equals(DataManageType.AppPhotos, item.SwitchType))
                 {
-                    bingQuStatShowDataType = GAShowDataType.OthersApps;
+                    showDataType = GAShowDataType.OthersApps;
                 }
                 SendGAManager.GetInstance().SendMultiCoreFuncLabelGAReportAsyn(coreFunc, null, 0, GACategory.DataRecover, GAction.Info_ClickScan, new Dictionary<string, string>
                 {
-                    { "Label1", Equals(GAShowDataType.None, bingQuStatShowDataType) ? item.SwitchType.ToString() : bingQuStatShowDataType.ToString() }
+                    { "Label1", Equals(GAShowDataType.None, showDataType) ? item.SwitchType.ToString() : showDataType.ToString() }
                 });
             }
                       

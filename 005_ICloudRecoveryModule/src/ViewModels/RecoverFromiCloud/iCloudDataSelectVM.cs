@@ -1596,7 +1596,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromiCloud
             foreach (var item in DataTypes)
             {
                 if (!item.IsSelected) continue;
-                var showType = ICR_DataTypeMapHelper.ThereMap(item.SwitchType);
+                var showType = ICR_DataTypeMapHelper.ToGAShowDataType(item.SwitchType);
                 if (item.SwitchType == DataManageType.Calculator)
                 {
                     showType = GAShowDataType.Calculator;//计算器类型单独上报GA
