@@ -297,7 +297,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                     Logger.Info("Recover msg to device, diskinfo: " + dinfo.TotalDataAvailable);
 
                     // The phone needs at least 100 MB free: 100 * 1024 * 1024 = 104,857,600 bytes.
-                    if (dinfo.TotalDataAvailable < 100 * 1024 * 1024)
+                    if (dinfo.TotalDataAvailable < ICloudRecovery.Service.ApplicationContext.DEVICE_RESERVED_SPACE)
                     {
                         Logger.Info("Recover msg to device, device space too small: " + dinfo.TotalDataAvailable);
 

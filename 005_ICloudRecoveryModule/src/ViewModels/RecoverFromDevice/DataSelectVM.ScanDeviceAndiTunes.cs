@@ -149,9 +149,9 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
             }
 
             Logger.Info("ScanDataFromDevice: 875");
-            // 104857600 bytes is 100 * 1024 * 1024, the 100 MB of free device space the message
-            // text asks for. Below that the scan stops before any backup starts.
-            if (ddi.TotalDataAvailable < 104857600)
+            // DEVICE_RESERVED_SPACE is the 100 MB of free device space the message text asks for.
+            // Below that the scan stops before any backup starts.
+            if (ddi.TotalDataAvailable < ICloudRecovery.Service.ApplicationContext.DEVICE_RESERVED_SPACE)
             {
                 ICloudRecovery.Module.Manager.SendGAManager.GetInstance().SendGAReportAsyn(ICloudRecovery.Module.Manager.GACategory.RecoverFormDevice,
                     ICloudRecovery.Module.Manager.GAction.AnalyzingDevice,

@@ -540,7 +540,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.IMBackRestore
                     var dvDiskInfo = DeviceManager.GetInstance().GetCurDeviceDiskInfo(false);
                     // The device also needs 100 MB free. When disk info cannot be read, this check
                     // is skipped.
-                    if (dvDiskInfo != null && dvDiskInfo.TotalDataAvailable < 100 * 1024 * 1024)
+                    if (dvDiskInfo != null && dvDiskInfo.TotalDataAvailable < ICloudRecovery.Service.ApplicationContext.DEVICE_RESERVED_SPACE)
                     {
                         Execute.OnUIThread(() =>
                         {
