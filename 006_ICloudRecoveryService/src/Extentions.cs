@@ -12,7 +12,7 @@ namespace ICloudRecovery.Service
 
 		public static int Count(this string str, char ch)
 		{
-			int num = 0;
+			int count = 0;
 			if (!string.IsNullOrEmpty(str))
 			{
 				string text = str;
@@ -20,11 +20,11 @@ namespace ICloudRecovery.Service
 				{
 					if (c == ch)
 					{
-						num++;
+						count++;
 					}
 				}
 			}
-			return num;
+			return count;
 		}
 
 		/// <summary>
@@ -40,20 +40,20 @@ namespace ICloudRecovery.Service
 			}
 			string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(tempNameWithExtend);
 			string extension = Path.GetExtension(tempNameWithExtend);
-			int num = string.IsNullOrEmpty(extension) ? 0 : extension.Length;
+			int extensionLength = string.IsNullOrEmpty(extension) ? 0 : extension.Length;
 			// Reserves room for the extension plus up to 5 characters for the "(n)" suffix.
 			// Example: with ".jpg", the cap is 255 - 4 - 5 = 246.
-			int num2 = MAX_PATH - num - 5;
+			int maxBaseLength = MAX_PATH - extensionLength - 5;
 			if (text.Length >= MAX_PATH)
 			{
 				// Truncation cuts the combined path, not just the name, so a long enough directory
 				// can itself be cut into.
 				text = Path.Combine(localDirectory, fileNameWithoutExtension);
-				if (text.Length > num2)
+				if (text.Length > maxBaseLength)
 				{
-					text = text.Substring(0, num2);
+					text = text.Substring(0, maxBaseLength);
 				}
-				if (num > 0)
+				if (extensionLength > 0)
 				{
 					text += extension;
 				}
@@ -62,16 +62,16 @@ namespace ICloudRecovery.Service
 					return text;
 				}
 			}
-			int num3 = 1;
+			int suffix = 1;
 			while (true)
 			{
 				string path = Path.Combine(localDirectory, fileNameWithoutExtension);
-				if (path.Length > num2)
+				if (path.Length > maxBaseLength)
 				{
-					path = path.Substring(0, num2);
+					path = path.Substring(0, maxBaseLength);
 				}
-				path = $"{path}({num3:D})";
-				if (num > 0)
+				path = $"{path}({suffix:D})";
+				if (extensionLength > 0)
 				{
 					path += extension;
 				}
@@ -80,10 +80,10 @@ namespace ICloudRecovery.Service
 					text = path;
 					break;
 				}
-				num3++;
+				suffix++;
 				// Gives up after "(99)". In that case the last candidate, which already exists, is
 				// returned.
-				if (num3 >= 100)
+				if (suffix >= 100)
 				{
 					break;
 				}
@@ -101,16 +101,16 @@ namespace ICloudRecovery.Service
 			{
 				return text;
 			}
-			int num = string.IsNullOrEmpty(tempExtend) ? 0 : tempExtend.Length;
-			int num2 = MAX_PATH - num - 5;
+			int extensionLength = string.IsNullOrEmpty(tempExtend) ? 0 : tempExtend.Length;
+			int maxBaseLength = MAX_PATH - extensionLength - 5;
 			if (text.Length >= MAX_PATH)
 			{
 				text = Path.Combine(localDirectory, tempName);
-				if (text.Length > num2)
+				if (text.Length > maxBaseLength)
 				{
-					text = text.Substring(0, num2);
+					text = text.Substring(0, maxBaseLength);
 				}
-				if (num > 0)
+				if (extensionLength > 0)
 				{
 					text += tempExtend;
 				}
@@ -119,16 +119,16 @@ namespace ICloudRecovery.Service
 					return text;
 				}
 			}
-			int num3 = 1;
+			int suffix = 1;
 			while (true)
 			{
 				string path = Path.Combine(localDirectory, tempName);
-				if (path.Length > num2)
+				if (path.Length > maxBaseLength)
 				{
-					path = path.Substring(0, num2);
+					path = path.Substring(0, maxBaseLength);
 				}
-				path = $"{path}({num3:D})";
-				if (num > 0)
+				path = $"{path}({suffix:D})";
+				if (extensionLength > 0)
 				{
 					path += tempExtend;
 				}
@@ -137,8 +137,8 @@ namespace ICloudRecovery.Service
 					text = path;
 					break;
 				}
-				num3++;
-				if (num3 >= 100)
+				suffix++;
+				if (suffix >= 100)
 				{
 					break;
 				}

@@ -67,7 +67,7 @@ namespace ICloudRecovery.Module.Helper
             lock (this._processLock)
             {
                 STARTUPINFO lpStartupInfo = null;
-                IntPtr nint = IntPtr.Zero;
+                IntPtr environmentBlock = IntPtr.Zero;
                 this.HasExited = false;
                 try
                 {
@@ -96,21 +96,21 @@ namespace ICloudRecovery.Module.Helper
                     // always gets an explicit directory.
                     if (string.IsNullOrWhiteSpace(startInfo.WorkingDirectory))
                         startInfo.WorkingDirectory = Environment.CurrentDirectory;
-                    nint = ICR_ProcessEx.BuildEnvironmentBlock(startInfo);
+                    environmentBlock = ICR_ProcessEx.BuildEnvironmentBlock(startInfo);
                     // The block is made of UTF-16 strings, so this flag must go with it or the
                     // child reads it as ANSI.
-                    if (nint != IntPtr.Zero)
+                    if (environmentBlock != IntPtr.Zero)
                         processCreationFlags |= ProcessCreationFlags.CREATE_UNICODE_ENVIRONMENT;
                     int errorCode;
-                    bool flag = ICR_Win32Helper.CreateProcessW(null, lpCommandLine, null, null, false, processCreationFlags, nint, startInfo.WorkingDirectory, lpStartupInfo, this._inforrmation);
-                    if (!flag)
+                    bool started = ICR_Win32Helper.CreateProcessW(null, lpCommandLine, null, null, false, processCreationFlags, environmentBlock, startInfo.WorkingDirectory, lpStartupInfo, this._inforrmation);
+                    if (!started)
                     {
                         // Read straight after the failed call, before logging can overwrite the
                         // last error.
                         errorCode = Marshal.GetLastWin32Error();
                         ICR_LogHelper.WriteLog(string.Format("Start Process failed, file={0}, workdir={1}, error={2}", startInfo.FileName, startInfo.WorkingDirectory, errorCode));
                     }
-                    return flag;
+                    return started;
                 }
                 catch (Exception ex)
                 {
@@ -120,8 +120,8 @@ namespace ICloudRecovery.Module.Helper
                 {
                     // The child gets its own copy of the environment, so the block is freed
                     // whether or not creation succeeded.
-                    if (nint != IntPtr.Zero)
-                        Marshal.FreeHGlobal(nint);
+                    if (environmentBlock != IntPtr.Zero)
+                        Marshal.FreeHGlobal(environmentBlock);
                     STARTUPINFO startupinfo = lpStartupInfo;
                     if (startupinfo != null)
                         startupinfo.Dispose();

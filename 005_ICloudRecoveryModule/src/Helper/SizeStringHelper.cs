@@ -51,7 +51,7 @@ namespace ICloudRecovery.Module.Helper
         static string ByteToString(double size, byte digits, SizeUnit unit)
         {
             string suffix = string.Empty;
-            double num = 0;
+            double amount = 0;
 
             switch (unit)
             {
@@ -62,86 +62,86 @@ namespace ICloudRecovery.Module.Helper
                     {
                         //求出值, GB为后缀 
                         suffix = " GB";
-                        num = size / GB;
+                        amount = size / GB;
                     }
                     else if (size >= MB)
                     {
                         suffix = " MB";
-                        num = size / MB;
+                        amount = size / MB;
                     }
                     else if (size >= KB)
                     {
                         suffix = " KB";
-                        num = size / KB;
+                        amount = size / KB;
                     }
                     else
                     {
-                        num = size;
+                        amount = size;
                         suffix = " Byte";
                     }
                     break;
                 case SizeUnit.GB:
                     suffix = " GB";
-                    num = size / GB;
+                    amount = size / GB;
                     break;
                 case SizeUnit.MB:
                     suffix = " MB";
-                    num = size / MB;
+                    amount = size / MB;
                     break;
                 case SizeUnit.KB:
                     suffix = " KB";
-                    num = size / KB;
+                    amount = size / KB;
                     break;
                 case SizeUnit.Byte:
-                    num = size;
+                    amount = size;
                     suffix = " Byte";
                     break;
             }
             string formatStr = string.Format("F{0}", digits);
             // Byte amounts print with no fixed decimals, e.g. "512 Byte", and use the current
             // culture rather than _defNumFormat.
-            return suffix == " Byte" ? string.Format("{0}{1}", num, suffix) : (num.ToString(formatStr, _defNumFormat) + suffix);//组合成字符串返回 
+            return suffix == " Byte" ? string.Format("{0}{1}", amount, suffix) : (amount.ToString(formatStr, _defNumFormat) + suffix);//组合成字符串返回 
         }
 
         static string ByteToStringWithoutUnit(double size, byte digits, SizeUnit unit)
         {
-            double num = 0;
+            double amount = 0;
 
             switch (unit)
             {
                 case SizeUnit.Auto:
                     if (size >= GB)  //如果当前byte的值>=1073741824(1024*1024*1024),
                     {
-                        num = size / GB;
+                        amount = size / GB;
                     }
                     else if (size >= MB)
                     {
-                        num = size / MB;
+                        amount = size / MB;
                     }
                     else if (size >= KB)
                     {
-                        num = size / KB;
+                        amount = size / KB;
                     }
                     else
                     {
-                        num = size;
+                        amount = size;
                     }
                     break;
                 case SizeUnit.GB:
-                    num = size / GB;
+                    amount = size / GB;
                     break;
                 case SizeUnit.MB:
-                    num = size / MB;
+                    amount = size / MB;
                     break;
                 case SizeUnit.KB:
-                    num = size / KB;
+                    amount = size / KB;
                     break;
                 case SizeUnit.Byte:
-                    num = size;
+                    amount = size;
                     break;
             }
             string formatStr = string.Format("F{0}", digits);
-            return num.ToString(formatStr, _defNumFormat) ?? "";//组合成字符串返回 
+            return amount.ToString(formatStr, _defNumFormat) ?? "";//组合成字符串返回 
         }
 
         public static string SecondsToHour(double seconds, byte digits = 2)
@@ -195,64 +195,64 @@ namespace ICloudRecovery.Module.Helper
 
         public static string ToString(int value)
         {
-            string value1 = string.Empty;
+            string formatted = string.Empty;
             try
             {
-                value1 = value.ToString(_defNumFormat);
+                formatted = value.ToString(_defNumFormat);
             }
             catch (Exception)
             { }
-            if (!string.IsNullOrWhiteSpace(value1))
+            if (!string.IsNullOrWhiteSpace(formatted))
             {
-                return value1;
+                return formatted;
             }
             return string.Format("{0}", value);
         }
 
         public static string ToString(uint value)
         {
-            string value1 = string.Empty;
+            string formatted = string.Empty;
             try
             {
-                value1 = value.ToString(_defNumFormat);
+                formatted = value.ToString(_defNumFormat);
             }
             catch (Exception)
             { }
-            if (!string.IsNullOrWhiteSpace(value1))
+            if (!string.IsNullOrWhiteSpace(formatted))
             {
-                return value1;
+                return formatted;
             }
             return string.Format("{0}", value);
         }
 
         public static string ToString(long value)
         {
-            string value1 = string.Empty;
+            string formatted = string.Empty;
             try
             {
-                value1 = value.ToString(_defNumFormat);
+                formatted = value.ToString(_defNumFormat);
             }
             catch (Exception)
             { }
-            if (!string.IsNullOrWhiteSpace(value1))
+            if (!string.IsNullOrWhiteSpace(formatted))
             {
-                return value1;
+                return formatted;
             }
             return string.Format("{0}", value);
         }
 
         public static string ToString(ulong value)
         {
-            string value1 = string.Empty;
+            string formatted = string.Empty;
             try
             {
-                value1 = value.ToString(_defNumFormat);
+                formatted = value.ToString(_defNumFormat);
             }
             catch (Exception)
             { }
-            if (!string.IsNullOrWhiteSpace(value1))
+            if (!string.IsNullOrWhiteSpace(formatted))
             {
-                return value1;
+                return formatted;
             }
             return string.Format("{0}", value);
         }

@@ -227,7 +227,7 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
         /// </summary>
         private int RecognizeAdd(string path, AddFileMethod afm)
         {
-            int flag = (int)DropErrorType.Noerror;
+            int result = (int)DropErrorType.Noerror;
             try
             {
                 // GetAttributes throws for a missing path; those exceptions are mapped to codes
@@ -241,13 +241,13 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
                         // folder returns Noerror.
                         foreach (var item in files)
                         {
-                            flag = ConvertListVM.Instance.AddToList(item, afm);
+                            result = ConvertListVM.Instance.AddToList(item, afm);
                         }
                     }
                 }
                 else
                 {
-                    flag = ConvertListVM.Instance.AddToList(path, afm);
+                    result = ConvertListVM.Instance.AddToList(path, afm);
                 }
             }
             catch (FileNotFoundException ex)
@@ -255,20 +255,20 @@ namespace ICloudRecovery.Module.ViewModels.FormatConvert
                 Logger.Info("RecognizeAdd exception1: " + path + ", " + ex.ToString());
                 // A missing file is reported as SameRecord, which falls into the generic retry
                 // message.
-                flag = (int)DropErrorType.SameRecord;
+                result = (int)DropErrorType.SameRecord;
             }
             catch (UnauthorizedAccessException ex)
             {
                 Logger.Info("RecognizeAdd exception2: " + path + ", " + ex.ToString());
-                flag = (int)DropErrorType.NoPermission;
+                result = (int)DropErrorType.NoPermission;
             }
             catch (Exception ex)
             {
                 Logger.Info("RecognizeAdd exception3: " + path + ", " + ex.ToString());
-                flag = (int)DropErrorType.Unknow;
+                result = (int)DropErrorType.Unknow;
             }
 
-            return flag;
+            return result;
         }
     }
 }

@@ -23,7 +23,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
         /// </summary>
         private int GetAttachmentCount(ref long lSpaceNeed, List<AttachmentsModelVM> items)
         {
-            int num = 0;
+            int count = 0;
             foreach (AttachmentsModelVM current in items.Where<AttachmentsModelVM>((AttachmentsModelVM n) =>
             {
                 bool? isChecked = n.IsChecked;
@@ -45,7 +45,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                             // its backup file is missing. So the count can be higher than the
                             // number of files whose sizes were added.
                             DataRecoverVM.Instance.AddFileCount(1, attachAudioModel.SortSize);
-                            num++;
+                            count++;
                             // File.Exists returns false for a null path, so a missing Data or
                             // backup_path adds nothing to the space total instead of throwing.
                             if (File.Exists(attachAudioModel.Data?.backup_path))
@@ -63,7 +63,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         if (attachDocumentModel.IsSelected)
                         {
                             DataRecoverVM.Instance.AddFileCount(1, attachDocumentModel.SortSize);
-                            num++;
+                            count++;
                             if (File.Exists(attachDocumentModel.Data?.backup_path))
                             {
                                 FileInfo fileInfo2 = new FileInfo(attachDocumentModel.Data?.backup_path);
@@ -77,7 +77,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         if (attachPhotoModel.IsSelected)
                         {
                             DataRecoverVM.Instance.AddFileCount(1, attachPhotoModel.SortSize);
-                            num++;
+                            count++;
                             if (File.Exists(attachPhotoModel.Data?.backup_path))
                             {
                                 FileInfo fileInfo3 = new FileInfo(attachPhotoModel.Data?.backup_path);
@@ -91,7 +91,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         if (attachVideoModel.IsSelected)
                         {
                             DataRecoverVM.Instance.AddFileCount(1, attachVideoModel.SortSize);
-                            num++;
+                            count++;
                             if (File.Exists(attachVideoModel.Data?.backup_path))
                             {
                                 FileInfo fileInfo4 = new FileInfo(attachVideoModel.Data?.backup_path);
@@ -108,7 +108,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         if (attachOtherDocModel != null && attachOtherDocModel.IsSelected)
                         {
                             DataRecoverVM.Instance.AddFileCount(1, attachOtherDocModel.SortSize);
-                            num++;
+                            count++;
                             if (File.Exists(attachOtherDocModel.Data?.backup_path))
                             {
                                 FileInfo fileInfo5 = new FileInfo(attachOtherDocModel.Data?.backup_path);
@@ -119,7 +119,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                 }
             }
 
-            return num;
+            return count;
         }
     }
 }

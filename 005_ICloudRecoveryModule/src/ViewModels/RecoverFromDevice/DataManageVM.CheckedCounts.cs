@@ -211,7 +211,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
         /// </summary>
         private int GetCheckedNum(List<AttachmentsModelVM> items)
         {
-            var num = 0;
+            var count = 0;
             foreach (var item in items)
             {
                 foreach (var attach in item.ItemsFilter)
@@ -225,10 +225,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         !(attach is AttachDocumentModel doc && doc.IsSelected) &&
                         !(attach is AttachOtherDocModel other && other.IsSelected))
                         continue;
-                    num++;
+                    count++;
                 }
             }
-            return num;
+            return count;
         }
         /// <summary>
         /// Counts selected files across every entry of one app media group's FilterList. Besides
@@ -236,7 +236,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
         /// </summary>
         private int GetCheckedNum(AppMediaFilesVM appMedias)
         {
-            var num = 0;
+            var count = 0;
             foreach (var detail in appMedias.FilterList)
             {
                 foreach (var attach in detail.ItemsFilter)
@@ -250,10 +250,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                         !(attach is AttachOtherDocModel other && other.IsSelected) &&
                         !(attach is iCloudFileModel itunes && true.Equals(itunes.IsSelected)))
                         continue;
-                    num++;
+                    count++;
                 }
             }
-            return num;
+            return count;
         }
     }
 }

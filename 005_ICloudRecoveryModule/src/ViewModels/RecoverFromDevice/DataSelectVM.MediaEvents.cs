@@ -410,10 +410,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                     break;
                             }
                             // The Line total is written only when its category entry exists.
-                            var item1 = DataManageVM.Instance.ThreePartDataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.LineAttachment);
+                            var lineAttachmentType = DataManageVM.Instance.ThreePartDataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.LineAttachment);
 
-                            if (item1 != null)
-                                item1.TypeDataCount = countAttLine;
+                            if (lineAttachmentType != null)
+                                lineAttachmentType.TypeDataCount = countAttLine;
                             UpdateMainCheckStatus(DataManageType.LineAttachment);
                             break;
                         // Whatsapp附件
@@ -494,9 +494,9 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                     UpdateFolderCheckStatus(o);
                                     break;
                             }
-                            var item2 = DataManageVM.Instance.ThreePartDataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.WhatsAppAttachment);
-                            if (item2 != null)
-                                item2.TypeDataCount = countAttWhatsApp;
+                            var whatsAppAttachmentType = DataManageVM.Instance.ThreePartDataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.WhatsAppAttachment);
+                            if (whatsAppAttachmentType != null)
+                                whatsAppAttachmentType.TypeDataCount = countAttWhatsApp;
                             UpdateMainCheckStatus(DataManageType.WhatsAppAttachment);
                             break;
                         // KakaoTalk附件
@@ -578,10 +578,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                     break;
                             }
 
-                            var item3 = DataManageVM.Instance.ThreePartDataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.KakaoTalkAttachment);
+                            var kakaoTalkAttachmentType = DataManageVM.Instance.ThreePartDataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.KakaoTalkAttachment);
 
-                            if (item3 != null)
-                                item3.TypeDataCount = countAttKakaoTalk;
+                            if (kakaoTalkAttachmentType != null)
+                                kakaoTalkAttachmentType.TypeDataCount = countAttKakaoTalk;
                             UpdateMainCheckStatus(DataManageType.KakaoTalkAttachment);
                             break;
 
@@ -715,9 +715,9 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                     UpdateFolderCheckStatus(o);
                                     break;
                             }
-                            var item4 = DataManageVM.Instance.ThreePartDataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.InstagramAttachment);
-                            if (item4 != null)
-                                item4.TypeDataCount = countAttInstagram;
+                            var instagramAttachmentType = DataManageVM.Instance.ThreePartDataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.InstagramAttachment);
+                            if (instagramAttachmentType != null)
+                                instagramAttachmentType.TypeDataCount = countAttInstagram;
                             UpdateMainCheckStatus(DataManageType.InstagramAttachment);
                             break;
                         // KIK 附件
@@ -797,10 +797,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                     UpdateFolderCheckStatus(o);
                                     break;
                             }
-                            var item5 = DataManageVM.Instance.ThreePartDataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.KikAttachment);
+                            var kikAttachmentType = DataManageVM.Instance.ThreePartDataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.KikAttachment);
 
-                            if (item5 != null)
-                                item5.TypeDataCount = countAttKik;
+                            if (kikAttachmentType != null)
+                                kikAttachmentType.TypeDataCount = countAttKik;
                             UpdateMainCheckStatus(DataManageType.KikAttachment);
                             break;
                         // WeChat附件
@@ -880,10 +880,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                     UpdateFolderCheckStatus(o);
                                     break;
                             }
-                            var item6 = DataManageVM.Instance.ThreePartDataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.WeChatAttachment);
+                            var weChatAttachmentType = DataManageVM.Instance.ThreePartDataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.WeChatAttachment);
 
-                            if (item6 != null)
-                                item6.TypeDataCount = countAttWeChat;
+                            if (weChatAttachmentType != null)
+                                weChatAttachmentType.TypeDataCount = countAttWeChat;
                             UpdateMainCheckStatus(DataManageType.WeChatAttachment);
                             break;
                         // Message附件
@@ -965,9 +965,9 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                             }
                             // Message attachments are a built-in category, so their count is kept
                             // in DataTypeItems, not ThreePartDataTypeItems.
-                            var item7 = DataManageVM.Instance.DataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.MessagesAttachment);
-                            if (item7 != null)
-                                item7.TypeDataCount = countAttSMS;
+                            var messagesAttachmentType = DataManageVM.Instance.DataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.MessagesAttachment);
+                            if (messagesAttachmentType != null)
+                                messagesAttachmentType.TypeDataCount = countAttSMS;
                             UpdateMainCheckStatus(DataManageType.MessagesAttachment);
                             break;
                         // Notes附件
@@ -1313,10 +1313,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 
                                 // The total lives in DataTypeItems and is updated only for files
                                 // that exist.
-                                var item10 = DataManageVM.Instance.DataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.CalculatorAttachement);
+                                var calculatorAttachmentType = DataManageVM.Instance.DataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.CalculatorAttachement);
 
-                                if (item10 != null)
-                                    item10.TypeDataCount = countCalculatorAttachments;
+                                if (calculatorAttachmentType != null)
+                                    calculatorAttachmentType.TypeDataCount = countCalculatorAttachments;
                                 UpdateMainCheckStatus(DataManageType.CalculatorAttachement);
                             }
 
@@ -1405,10 +1405,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                 }
                                 // The total lives in DataTypeItems and is updated only for files
                                 // that exist.
-                                var item11 = DataManageVM.Instance.DataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.CallRecordingAttachment);
+                                var callRecordingAttachmentType = DataManageVM.Instance.DataTypeItems.FirstOrDefault(x => x.SwitchType == DataManageType.CallRecordingAttachment);
 
-                                if (item11 != null)
-                                    item11.TypeDataCount = countCallRecordingAttachments;
+                                if (callRecordingAttachmentType != null)
+                                    callRecordingAttachmentType.TypeDataCount = countCallRecordingAttachments;
                                 UpdateMainCheckStatus(DataManageType.CallRecordingAttachment);
                             }
                             break;

@@ -43,19 +43,19 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 						// When has_adjustments is 1 the edited rendition at mutation_device_path
 						// is exported and keeps its extension, otherwise the original is copied
 						// under the record's own name.
-						bool flag = object.Equals(1, structPhotoData.has_adjustments);
-						string sourceFileName = flag ? structPhotoData.mutation_device_path : structPhotoData.origin_file_path;
-						string destFileName = Path.Combine(Path.GetDirectoryName(structPhotoData.thumb_file_path), flag ? (structPhotoData.name + Path.GetExtension(structPhotoData.mutation_device_path)) : structPhotoData.name);
+						bool hasAdjustments = object.Equals(1, structPhotoData.has_adjustments);
+						string sourceFileName = hasAdjustments ? structPhotoData.mutation_device_path : structPhotoData.origin_file_path;
+						string destFileName = Path.Combine(Path.GetDirectoryName(structPhotoData.thumb_file_path), hasAdjustments ? (structPhotoData.name + Path.GetExtension(structPhotoData.mutation_device_path)) : structPhotoData.name);
 						try
 						{
 							// GenerateLoadFileName is given the path before export, so a name
 							// already on disk does not overwrite an earlier batch's copy.
 							destFileName = DiskHelper.GenerateLoadFileName(destFileName, 0);
-							int num = AppService.Core.Singleton<ICloudRecovery.Module.Manager.DeviceManager>.GetInstance().ExportFileFromDevice(sourceFileName, destFileName);
+							int exportResult = AppService.Core.Singleton<ICloudRecovery.Module.Manager.DeviceManager>.GetInstance().ExportFileFromDevice(sourceFileName, destFileName);
 							// origin_file_path is replaced only after a zero result and the file
 							// exists, so a failed export leaves the record pointing at the device
 							// path.
-							if (object.Equals(0, num) && File.Exists(destFileName))
+							if (object.Equals(0, exportResult) && File.Exists(destFileName))
 							{
 								structPhotoData.origin_file_path = destFileName;
 							}

@@ -316,12 +316,12 @@ namespace ICloudRecovery.Service.Processor.Export
 
         public bool OnProgressCancelled()
         {
-            bool flag = this.Interrupted;
-            if (!flag && Progressor != null)
+            bool cancelled = this.Interrupted;
+            if (!cancelled && Progressor != null)
             {
-                flag = Progressor.OnProgressCancelled();
+                cancelled = Progressor.OnProgressCancelled();
             }
-            return flag;
+            return cancelled;
         }
         #endregion
     }

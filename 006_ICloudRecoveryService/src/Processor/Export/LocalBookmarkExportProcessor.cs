@@ -216,19 +216,19 @@ namespace ICloudRecovery.Service.Processor.Export
 
 		public bool OnProgressCancelled()
 		{
-			bool flag = this.Interrupted;
-			if (!flag && this.Progressor != null)
+			bool cancelled = this.Interrupted;
+			if (!cancelled && this.Progressor != null)
 			{
-				flag = this.Progressor.OnProgressCancelled();
+				cancelled = this.Progressor.OnProgressCancelled();
 			}
-			return flag;
+			return cancelled;
 		}
 
 		private int ExportToHtml(List<BookmarkInfoWrapper> bookmarks, string localPath)
 		{
 			int result = 0;
 			int count = bookmarks.Count;
-			int num = 0;
+			int processed = 0;
 			this.Step = LocalBookmarkExportProcessor.WorkStep.Format;
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.Append("<!DOCTYPE NETSCAPE-Bookmark-file-1>\r\n");
@@ -239,25 +239,25 @@ namespace ICloudRecovery.Service.Processor.Export
 			stringBuilder.Append("<DL><p>\r\n");
 			stringBuilder.Append("    <DT><H3>书签栏</H3>\r\n");
 			stringBuilder.Append("    <DL><p>\r\n");
-			ulong num2 = this.Weight();
-			ulong num3 = 0uL;
+			ulong totalSpace = this.Weight();
+			ulong processedSpace = 0uL;
 			foreach (BookmarkInfoWrapper current in bookmarks)
 			{
 				if (this.OnProgressCancelled())
 				{
 					break;
 				}
-				num++;
-				num3 += 1024uL;
+				processed++;
+				processedSpace += 1024uL;
 				ProgressMsgArgs args = new ProgressMsgArgs
 				{
 					Total = count,
-					Current = num,
-					TotalSpace = num2,
-					TotalProcessed = num3,
+					Current = processed,
+					TotalSpace = totalSpace,
+					TotalProcessed = processedSpace,
 					Obj = this.TypeOfProcessor
 				};
-				this.OnProgressUpdated((double)num / count, args);
+				this.OnProgressUpdated((double)processed / count, args);
 				if (!string.IsNullOrEmpty(current.Url) && !string.IsNullOrEmpty(current.Name))
 				{
 					string value = string.Format("        <DT><A HREF=\"{0}\">{1}</A>\r\n", WebUtility.HtmlEncode(current.Url), WebUtility.HtmlEncode(current.Name));

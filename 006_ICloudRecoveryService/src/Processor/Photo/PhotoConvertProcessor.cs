@@ -180,12 +180,12 @@ namespace ICloudRecovery.Service.Processor.Photo
 
         public bool OnProgressCancelled()
         {
-            bool flag = this.Interrupted;
-            if (!flag && Progressor != null)
+            bool cancelled = this.Interrupted;
+            if (!cancelled && Progressor != null)
             {
-                flag = Progressor.OnProgressCancelled();
+                cancelled = Progressor.OnProgressCancelled();
             }
-            return flag;
+            return cancelled;
         }
 
         #endregion

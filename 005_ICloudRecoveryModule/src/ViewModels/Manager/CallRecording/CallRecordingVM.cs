@@ -291,16 +291,17 @@ namespace ICloudRecovery.Module.ViewModels.Manager.CallRecording
             // Counts are taken from NoteFilterList, the full source, not from the filtered Items.
             // Hidden items therefore affect the tri-state. For example, 3 selected out of 5 gives
             // PartSelect and null.
-            int num = NoteFilterList.Count(x => x.IsSelected);
-            int num2 = NoteFilterList.Count(x => !x.IsSelected);
-            int num3 = NoteFilterList.Count;
-            // An empty list gives num == num3 == 0, so it reports AllSelect and true.
-            if (num == num3)
+            int selectedCount = NoteFilterList.Count(x => x.IsSelected);
+            int unselectedCount = NoteFilterList.Count(x => !x.IsSelected);
+            int totalCount = NoteFilterList.Count;
+            // An empty list gives selectedCount == totalCount == 0, so it reports AllSelect and
+            // true.
+            if (selectedCount == totalCount)
             {
                 notesmodel.SelectedType = DataSelectedType.AllSelect;
                 IsAllSelected = true;
             }
-            else if (num2 == num3)
+            else if (unselectedCount == totalCount)
             {
                 notesmodel.SelectedType = DataSelectedType.UnSelect;
                 IsAllSelected = false;

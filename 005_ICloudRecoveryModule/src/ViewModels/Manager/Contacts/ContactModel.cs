@@ -82,9 +82,9 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Contacts
             {
                 // Only thumbnails outside the app folder are checked. Presumably files inside it
                 // were produced by the app itself.
-                var flag = data.thumb_path.Contains(AppDomain.CurrentDomain.BaseDirectory) == false ? true : false;
+                var isOutsideAppFolder = data.thumb_path.Contains(AppDomain.CurrentDomain.BaseDirectory) == false ? true : false;
                 var isBig = false;
-                if (flag == true)
+                if (isOutsideAppFolder == true)
                 {
                     try
                     {
@@ -99,7 +99,7 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Contacts
                             }
                         }
                         //创建压缩图
-                        if (flag == true && isBig == true)
+                        if (isOutsideAppFolder == true && isBig == true)
                         {
                             ICloudRecovery.Module.Helper.ImageHelper.SaveThubmFile(data.thumb_path, data.thumb_path + ".jpg", 122, false);
                             data.image_path = data.thumb_path;

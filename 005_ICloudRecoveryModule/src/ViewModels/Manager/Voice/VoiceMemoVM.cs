@@ -238,15 +238,15 @@ namespace ICloudRecovery.Module.ViewModels.Manager.Voice
 		public void SetDataChecked()
 		{
             DataModel dataModel = DataManageVM.Instance.DataTypeItems.FirstOrDefault((DataModel x) => x.SwitchType == DataManageType.VoiceMemos);
-            int num = Instance.VoiceMemoFilterList.Count((VoiceMemoModel x) => x.IsSelected);
-            int num2 = Instance.VoiceMemoFilterList.Count((VoiceMemoModel x) => !x.IsSelected);
+            int selectedCount = Instance.VoiceMemoFilterList.Count((VoiceMemoModel x) => x.IsSelected);
+            int unselectedCount = Instance.VoiceMemoFilterList.Count((VoiceMemoModel x) => !x.IsSelected);
             int count = Instance.VoiceMemoFilterList.Count;
-            if (num == count)
+            if (selectedCount == count)
             {
                 dataModel.SelectedType = DataSelectedType.AllSelect;
                 Instance.SelectedType = DataSelectedType.AllSelect;
             }
-            else if (num2 == count)
+            else if (unselectedCount == count)
             {
                 dataModel.SelectedType = DataSelectedType.UnSelect;
                 Instance.SelectedType = DataSelectedType.UnSelect;
