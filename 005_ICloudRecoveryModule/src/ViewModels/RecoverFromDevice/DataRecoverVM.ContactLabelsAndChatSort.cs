@@ -610,15 +610,15 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
         // rendered body, and a trailing blank. For example, a chat with two selected messages
         // yields 4 + 2 × 5 = 14 entries.
         List<string> session = new List<string>();
-        // The flag list runs alongside the session: the first entry marks the chat as deleted,
+        // The delMask list runs alongside the session: the first entry marks the chat as deleted,
         // then one entry per exported message marks that message as deleted, 1 for deleted and 0
         // otherwise.
-        List<int> flag = new List<int>();
+        List<int> delMask = new List<int>();
         session.Add(chat.HeadImage);
         session.Add(chat.DisplayName);
         session.Add("");
         session.Add("");
-        flag.Add(chat.IsDeleted ? 1 : 0);
+        delMask.Add(chat.IsDeleted ? 1 : 0);
         Type messageType = null;
         // For any IM type outside the switch, messageType stays null and checkType stays WeChat,
         // so the WeChat check states would be consulted.
@@ -910,13 +910,13 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
               }
 
               session.Add("");
-              flag.Add(msg.IsDelete ? 1 : 0);
+              delMask.Add(msg.IsDelete ? 1 : 0);
             }
           }
         }
 
         chatSessions.Add(session);
-        chatFlags.Add(flag);
+        chatFlags.Add(delMask);
       }
       // The source list is emptied after every chat has been turned into a session, so callers
       // must not expect the chats to remain in it afterwards.

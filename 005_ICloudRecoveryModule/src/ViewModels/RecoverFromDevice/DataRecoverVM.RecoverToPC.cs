@@ -256,7 +256,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                             contactInfos.Add(this.ConvertContactStruct(data));
 
                             var conDatas = new List<string>();
-                            var flag = new List<int>();
+                            var delMask = new List<int>();
                             if (!string.IsNullOrEmpty(data.image_path) && File.Exists(data.image_path))
                             {
                                 // Photo files are named by their position in export order. index
@@ -282,53 +282,53 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                 conDatas.Add("User.png");
                                 imagePaths.Add(string.Empty);
                             }
-                            // Row layout is: image, display name, then label/value pairs. flag
+                            // Row layout is: image, display name, then label/value pairs. delMask
                             // holds one entry for the name and exactly one per pair, so each pair
                             // keeps its own deleted marker. Every new pair must add a flag too.
                             conDatas.Add(taskListItem.DisplayName);
-                            flag.Add(taskListItem.IsDeleted ? 1 : 0);
+                            delMask.Add(taskListItem.IsDeleted ? 1 : 0);
 
                             if (!string.IsNullOrEmpty(data.FirstPhonetic))
                             {
                                 conDatas.Add(LanSer.GetString("ICR_Contact_FirstNamePY"));
                                 conDatas.Add(data.FirstPhonetic);
-                                flag.Add(taskListItem.IsDeleted ? 1 : 0);
+                                delMask.Add(taskListItem.IsDeleted ? 1 : 0);
                             }
                             if (!string.IsNullOrEmpty(data.MiddlePhonetic))
                             {
                                 conDatas.Add(LanSer.GetString("ICR_Contact_CenterNamePY"));
                                 conDatas.Add(data.MiddlePhonetic);
-                                flag.Add(taskListItem.IsDeleted ? 1 : 0);
+                                delMask.Add(taskListItem.IsDeleted ? 1 : 0);
                             }
                             if (!string.IsNullOrEmpty(data.LastPhonetic))
                             {
                                 conDatas.Add(LanSer.GetString("ICR_Contact_LastNamePY"));
                                 conDatas.Add(data.LastPhonetic);
-                                flag.Add(taskListItem.IsDeleted ? 1 : 0);
+                                delMask.Add(taskListItem.IsDeleted ? 1 : 0);
                             }
                             if (!string.IsNullOrEmpty(data.Nickname))
                             {
                                 conDatas.Add(LanSer.GetString("ICR_Contact_NickName"));
                                 conDatas.Add(data.Nickname);
-                                flag.Add(taskListItem.IsDeleted ? 1 : 0);
+                                delMask.Add(taskListItem.IsDeleted ? 1 : 0);
                             }
                             if (!string.IsNullOrEmpty(data.Organization))
                             {
                                 conDatas.Add(LanSer.GetString("ICR_ListView_Head_Company"));
                                 conDatas.Add(data.Organization);
-                                flag.Add(taskListItem.IsDeleted ? 1 : 0);
+                                delMask.Add(taskListItem.IsDeleted ? 1 : 0);
                             }
                             if (!string.IsNullOrEmpty(data.Department))
                             {
                                 conDatas.Add(LanSer.GetString("ICR_Contact_Department"));
                                 conDatas.Add(data.Department);
-                                flag.Add(taskListItem.IsDeleted ? 1 : 0);
+                                delMask.Add(taskListItem.IsDeleted ? 1 : 0);
                             }
                             if (!string.IsNullOrEmpty(data.JobTitle))
                             {
                                 conDatas.Add(LanSer.GetString("ICR_Contact_JobTitle"));
                                 conDatas.Add(data.JobTitle);
-                                flag.Add(taskListItem.IsDeleted ? 1 : 0);
+                                delMask.Add(taskListItem.IsDeleted ? 1 : 0);
                             }
                             // 电话
                             foreach (StructContactItem p in data.phones)
@@ -343,7 +343,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                 // Phone, email, URL, date and related-name entries are marked
                                 // deleted per entry through tag. The name and the simple text
                                 // fields use the contact's own IsDeleted.
-                                flag.Add(p.tag == "deleted" ? 1 : 0);
+                                delMask.Add(p.tag == "deleted" ? 1 : 0);
 
                             }
                             // 邮箱 
@@ -352,7 +352,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                 string str = t.label_name.Replace("_$!<", "").Replace(">!$_", "");
                                 conDatas.Add(EmailTypeConverter.Convert(str));
                                 conDatas.Add(t.values);
-                                flag.Add(t.tag == "deleted" ? 1 : 0);
+                                delMask.Add(t.tag == "deleted" ? 1 : 0);
 
                             }
                             // url
@@ -361,7 +361,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                 string str = t.label_name.Replace("_$!<", "").Replace(">!$_", "");
                                 conDatas.Add(UrlTypeConverter.Convert(str));
                                 conDatas.Add(t.values);
-                                flag.Add(t.tag == "deleted" ? 1 : 0);
+                                delMask.Add(t.tag == "deleted" ? 1 : 0);
 
                             }
                             // add
@@ -410,7 +410,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                 conDatas.Add(val);
                                 // Addresses, IMs and socials carry their own is_deleted value
                                 // instead of a "deleted" tag.
-                                flag.Add(t.is_deleted);
+                                delMask.Add(t.is_deleted);
 
                             }
 
@@ -418,7 +418,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                             {
                                 conDatas.Add(LanSer.GetString("ICR_ListView_Birthday_Birthday"));
                                 conDatas.Add(data.birthday);
-                                flag.Add(taskListItem.IsDeleted ? 1 : 0);
+                                delMask.Add(taskListItem.IsDeleted ? 1 : 0);
                             }
                             // date
                             foreach (StructContactItem t in data.dates)
@@ -427,7 +427,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 
                                 conDatas.Add(new DateTypeConverter().Convert(new object[] { _Label_name }, null, null, null).ToString());
                                 conDatas.Add(t.values);
-                                flag.Add(t.tag == "deleted" ? 1 : 0);
+                                delMask.Add(t.tag == "deleted" ? 1 : 0);
                             }
                             // relate name
                             foreach (StructContactItem t in data.relatenames)
@@ -436,7 +436,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 
                                 conDatas.Add(RelateNameTypeConverter.Convert(_Label_name));
                                 conDatas.Add(t.values);
-                                flag.Add(t.tag == "deleted" ? 1 : 0);
+                                delMask.Add(t.tag == "deleted" ? 1 : 0);
                             }
 
                             foreach (StructContactAddress addr in data.ims)
@@ -460,7 +460,7 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                 }
 
                                 conDatas.Add(val);
-                                flag.Add(addr.is_deleted);
+                                delMask.Add(addr.is_deleted);
                             }
                             foreach (StructContactAddress addr in data.socials)
                             {
@@ -479,18 +479,18 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                                 }
 
                                 conDatas.Add(val);
-                                flag.Add(addr.is_deleted);
+                                delMask.Add(addr.is_deleted);
                             }
 
                             if (!string.IsNullOrEmpty(data.Note))
                             {
                                 conDatas.Add(LanSer.GetString("ICR_ListView_Notes_Notes"));
                                 conDatas.Add(data.Note);
-                                flag.Add(taskListItem.IsDeleted ? 1 : 0);
+                                delMask.Add(taskListItem.IsDeleted ? 1 : 0);
                             }
 
                             contactDatas.Add(conDatas);
-                            delMasks.Add(flag);
+                            delMasks.Add(delMask);
                             isdels.Add(taskListItem.IsDeleted ? 1 : 0);
 
                             index++;
@@ -565,25 +565,25 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
                             var data = taskListItem.Data;
 
                             var conDatas = new List<string>();
-                            var flag = new List<int>();
+                            var delMask = new List<int>();
 
                             // Messenger rows always use the placeholder avatar and the "Others"
                             // label for every number. Per-number entries are never marked deleted.
                             conDatas.Add("User.png");
                             conDatas.Add(taskListItem.DisplayName);
-                            flag.Add(taskListItem.IsDeleted ? 1 : 0);
+                            delMask.Add(taskListItem.IsDeleted ? 1 : 0);
                             // 电话
                             foreach (StructContactItem p in data.phones)
                             {
                                 conDatas.Add(LanSer.GetString("ICR_ListView_Document_Others"));
                                 conDatas.Add(p.values);
 
-                                flag.Add(0);
+                                delMask.Add(0);
 
                             }
 
                             contactDatas.Add(conDatas);
-                            delMasks.Add(flag);
+                            delMasks.Add(delMask);
                         }
 
                         if (new ExportHtmlWrapper().ExportContacts(Path.Combine(myMessengerDir, "Messenger.html"), "Messenger",
