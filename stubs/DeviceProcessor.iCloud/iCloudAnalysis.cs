@@ -1,4 +1,4 @@
-// Stand-in for the iCloud analysis of the DeviceProcessor.iCloud assembly, which 003's factories load for DeviceType.iCloud,
+// Stand-in for the iCloud analysis of the DeviceProcessor.iCloud assembly, which DeviceProcessor's factories load for DeviceType.iCloud,
 // and for the iCloud sign-in and iCloud data engine it wraps (Apple sign-in,
 // iCloud Drive/Photos/Contacts/Notes/Reminders/Calendars download). The engine and Apple's servers
 // are not part of the project: sign-in is refused as "no network" and nothing is found, through the
