@@ -89,7 +89,8 @@ namespace ICloudRecovery.Module.Helper
 
         /// <summary>
         /// Only a response with Content-Type application/octet-stream is saved. Any other content
-        /// type calls ErrorCallBack. An error, cancellation or empty body calls neither callback.
+        /// type, or no response at all, calls ErrorCallBack. An error, cancellation or empty body
+        /// that still came with that content type calls neither callback.
         /// </summary>
         public static void DownLoadEmoje(string resourceName, string url, Action ErrorCallBack = null, Action SuccessCallBack = null)
         {
