@@ -149,8 +149,7 @@ namespace ICloudRecovery.Service
 			stringBuilder.Append(type.ToString());
 			stringBuilder.Append(":");
 			stringBuilder.Append("\n{\n");
-			PropertyInfo[] array = properties;
-			foreach (PropertyInfo prop in array)
+			foreach (PropertyInfo prop in properties)
 			{
 				try
 				{

@@ -92,10 +92,10 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				// The count is set from this batch alone; a second call would overwrite it, while
 				// the lists below would grow.
 				dataModel.TypeDataCount = data.CalculatorRecords.Count;
-				List<CalculatorInfo> list2 = new List<CalculatorInfo>();
+				List<CalculatorInfo> calculators = new List<CalculatorInfo>();
 				foreach (StructCalculatorRecord structCalculatorRecord in data.CalculatorRecords)
 				{
-					list2.Add(new CalculatorInfo
+					calculators.Add(new CalculatorInfo
 					{
 						ResultValue = structCalculatorRecord.ResultValue,
 						Mode = structCalculatorRecord.Mode,
@@ -107,11 +107,11 @@ namespace ICloudRecovery.Module.ViewModels.RecoverFromDevice
 				}
 				// Records are sorted newest first before being added, so the lists show the latest
 				// calculation at the top.
-				list2 = (from x in list2
+				calculators = (from x in calculators
 				orderby x.CreateTime descending
 				select x).ToList<CalculatorInfo>();
-				CalculatorVM.Instance.FilterList.AddRange(list2);
-				CalculatorVM.Instance.Items.AddRange(list2, -1);
+				CalculatorVM.Instance.FilterList.AddRange(calculators);
+				CalculatorVM.Instance.Items.AddRange(calculators, -1);
 				CalculatorVM.Instance.FiltersItems.FirstOrDefault((FilterModel x) => x.FilterType == "0").FilterCount = CalculatorVM.Instance.FilterList.Count;
 				// Calculator records have no deleted flag, so the existing count equals the total
 				// and filter "1" is left untouched.

@@ -576,11 +576,10 @@ namespace ICloudRecovery.Module.ViewModels.Manager.WeChat
                             if (strs.Length > 1)
                             {
                                 string p1 = strs[1];
-                                string num2 = item.duration;
                                 // The count shown is one less than the number held in duration.
                                 // For example, a duration of "3" gives "name and 2 others".
                                 // int.Parse throws if duration is empty or not numeric.
-                                msg.Content = string.Format(Components.LanSer.GetString("ICR_WhatsApp_Add_One_Contact"), p1, int.Parse(num2) - 1);
+                                msg.Content = string.Format(Components.LanSer.GetString("ICR_WhatsApp_Add_One_Contact"), p1, int.Parse(item.duration) - 1);
                             }
                             else
                             {
