@@ -1,6 +1,4 @@
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
 using UltDataLibs.DataAnalysis;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
 using AppService.Core;
@@ -55,7 +53,7 @@ namespace ICloudRecovery.Module.Helper
             }
             // Output is named after the source file plus a key of its full path, so sources with the
             // same base name in different folders get separate JPEGs.
-            string strAfterConvert = Path.Combine(tempPath, Path.GetFileNameWithoutExtension(originFile) + "_" + PathKey(originFile) + ".jpg");
+            string strAfterConvert = Path.Combine(tempPath, Path.GetFileNameWithoutExtension(originFile) + "_" + CmdHelper.GenerateMD5ForString(originFile.ToLowerInvariant()) + ".jpg");
             if (!File.Exists(strAfterConvert))
             {
                 // Conversion is queued on the UI dispatcher and not awaited, so the returned file
@@ -100,7 +98,7 @@ namespace ICloudRecovery.Module.Helper
             }
             // An existing JPEG for this source is reused without converting again; the name
             // carries a key of the full path, as for messages.
-            string strAfterConvert = Path.Combine(tempPath, Path.GetFileNameWithoutExtension(originFile) + "_" + PathKey(originFile) + ".jpg");
+            string strAfterConvert = Path.Combine(tempPath, Path.GetFileNameWithoutExtension(originFile) + "_" + CmdHelper.GenerateMD5ForString(originFile.ToLowerInvariant()) + ".jpg");
             if (!File.Exists(strAfterConvert))
             {
                 App.Current.Dispatcher.BeginInvoke(new System.Action(() =>
@@ -109,15 +107,6 @@ namespace ICloudRecovery.Module.Helper
                 }));
             }
             return strAfterConvert;
-        }
-
-        private static string PathKey(string path)
-        {
-            using (MD5 md5 = MD5.Create())
-            {
-                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(path.ToLowerInvariant()));
-                return System.BitConverter.ToString(hash).Replace("-", "");
-            }
         }
     }
 }
