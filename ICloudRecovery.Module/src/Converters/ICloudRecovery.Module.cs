@@ -345,7 +345,7 @@ namespace ICloudRecovery.Module.Hosting
             {
                 try
                 {
-                    var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new AppConfigBinder() };
                     if (formatter.Deserialize(stream) is AppService.AppConfig config)
                     {
                         config.Version = typeof(ICloudRecoveryDebugApp).Assembly.GetName().Version;
@@ -359,6 +359,26 @@ namespace ICloudRecovery.Module.Hosting
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Lets the config file name only the config type and its Version, so the file cannot
+        /// make the formatter build any other object.
+        /// </summary>
+        private sealed class AppConfigBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override System.Type BindToType(string assemblyName, string typeName)
+            {
+                if (typeName == typeof(AppService.AppConfig).FullName)
+                {
+                    return typeof(AppService.AppConfig);
+                }
+                if (typeName == typeof(System.Version).FullName)
+                {
+                    return typeof(System.Version);
+                }
+                throw new System.Runtime.Serialization.SerializationException(typeName);
+            }
         }
 
         public void RegisterRequiredTypes(TS.MvvmLight.Ioc.ISimpleIoc ioc)
