@@ -9,6 +9,7 @@ using AppService.Component;
 using ICloudRecovery.Module.Enum;
 using ICloudRecovery.Module.Helper;
 using ICloudRecovery.Module.Hosting;
+using ICloudRecovery.Module.Model;
 using ICloudRecovery.Module.Model.iCloud;
 using ICloudRecovery.Module.ViewModels.Manager.Message;
 using ICloudRecovery.Module.WebHelper;
@@ -217,6 +218,32 @@ namespace Program.Tests
 
                 Assert.False(new WebClientPro(1000).Download(prefix + "a.jpg", Path.Combine(_dir, "a.jpg"), 1));
                 done.Set();
+            }
+        }
+
+        [Fact]
+        public void FileHelper_Stop_EndsARunningDownloadAsFailed()
+        {
+            // The server takes the connection and never answers, so the download hangs.
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            try
+            {
+                var item = new InsFileInfo { Url = $"http://127.0.0.1:{((IPEndPoint)server.LocalEndpoint).Port}/a.jpg", Path = Path.Combine(_dir, "a.jpg") };
+                ICR_FileHelper.PushRange(new List<InsFileInfo> { item });
+                for (int i = 0; i < 100 && item.Status != DownloadFileStatus.Downloading; i++)
+                {
+                    Thread.Sleep(50);
+                }
+
+                ICR_FileHelper.Stop();
+
+                Assert.Equal(DownloadFileStatus.DownloadFailed, item.Status);
+                Assert.False(ICR_FileHelper.HasDownloading);
+            }
+            finally
+            {
+                server.Stop();
             }
         }
 

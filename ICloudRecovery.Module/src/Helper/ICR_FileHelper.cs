@@ -179,11 +179,16 @@ namespace ICloudRecovery.Module.Helper
                 return;
             }
 
-            CancellableThread.Run(() =>
+            var thread = CancellableThread.Run(() =>
             {
                 DownloadFile(item);
 
-            }).End(() =>
+            });
+            lock (_treads)
+            {
+                _treads.Add(thread);
+            }
+            thread.End(() =>
             {
                 Interlocked.Increment(ref _args._currentProgress);
 
@@ -285,7 +290,10 @@ namespace ICloudRecovery.Module.Helper
             _isChanged = false;
             _isStop = false;
 
-            _treads.Clear();
+            lock (_treads)
+            {
+                _treads.Clear();
+            }
         }
 
         /// <summary>
@@ -351,13 +359,16 @@ namespace ICloudRecovery.Module.Helper
             _batchInsFileInfos.Clear();
             _batchNum = 0;
 
-            foreach (var c in _treads)
+            lock (_treads)
             {
-                c.Stop();
+                foreach (var c in _treads)
+                {
+                    c.Stop();
+                }
+
+
+                _treads.Clear();
             }
-
-
-            _treads.Clear();
 
             // Slots are released here because downloads that were stopped never reach their own
             // Release.
