@@ -9,13 +9,9 @@ namespace TS.Common.PList
 {
     public static class PList
     {
-        /// <summary>Reads the whole stream; a seekable stream is read from its start.</summary>
+        /// <summary>Reads the stream from its current position.</summary>
         public static PNode Load(Stream stream)
         {
-            if (stream.CanSeek)
-            {
-                stream.Position = 0;
-            }
             return ToNode(PropertyListParser.Parse(stream));
         }
 

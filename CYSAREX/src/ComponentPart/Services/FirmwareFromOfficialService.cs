@@ -96,6 +96,7 @@ namespace ComponentPart.Services
                     using (MemoryStream memoryStream = new MemoryStream())
                     {
                         gzipStream.CopyTo(memoryStream);
+                        memoryStream.Position = 0;
                         dic = PList.Load(memoryStream) as DictionaryNode;
                     }
                 }
