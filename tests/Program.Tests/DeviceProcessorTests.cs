@@ -122,5 +122,19 @@ namespace Program.Tests
         {
             Assert.Equal(expected, code.ToChatContentType());
         }
+
+        [Fact]
+        public void CommonExtend_Clear_RemovesEveryHandlerOfTheCallersEvent()
+        {
+            EventHandler<int> deviceEvent = (s, e) => { };
+            deviceEvent += (s, e) => { };
+            EventHandler<int> previewEvent = deviceEvent;
+
+            CommonExtend.Clear(ref deviceEvent);
+            CYSAREX.Preview.Extends.CommonExtend.Clear(ref previewEvent);
+
+            Assert.Null(deviceEvent);
+            Assert.Null(previewEvent);
+        }
     }
 }

@@ -5,10 +5,9 @@ namespace DeviceProcessor.Extends
     public static class CommonExtend
     {
         /// <summary>
-        /// The parameter is a copy of the delegate reference, so removing handlers here leaves the
-        /// caller's event and its subscribers unchanged.
+        /// The event is passed by reference, so the handlers are removed from the caller's event.
         /// </summary>
-        public static void Clear<T>(this EventHandler<T> events)
+        public static void Clear<T>(ref EventHandler<T> events)
         {
             if (events == null) return;
             Delegate[] dels = events.GetInvocationList();
