@@ -123,8 +123,7 @@ namespace ICloudRecovery.Module.Behaviours
         }
 
         /// <summary>
-        /// Clears Storyboard after stopping it, so a later Loaded finds none and the animation does
-        /// not come back unless the property is set again.
+        /// Stops Storyboard and keeps it, so a later Loaded starts it again.
         /// </summary>
         private void OnAssociatedObjectUnloaded(object sender, RoutedEventArgs e)
         {
@@ -132,7 +131,6 @@ namespace ICloudRecovery.Module.Behaviours
             {
                 _isLoaded = false;
                 Storyboard?.Stop();
-                Storyboard = null;
             }
             catch
             {
