@@ -67,8 +67,8 @@ namespace ICloudRecovery.Module.Adorners
            };
             panel.Children.Add(img);
             var tip = GetTip(adornedElement);
-            // A UIElement tip is hosted as is. Anything else is shown as text, so a null Tip (the
-            // default) throws here; set Tip before IsShow.
+            // A UIElement tip is hosted as is. Anything else is shown as text; a null Tip (the
+            // default) shows none.
             if (tip is UIElement tipUiElement)
             {
                 Grid.SetRow(tipUiElement, 1);
@@ -78,7 +78,7 @@ namespace ICloudRecovery.Module.Adorners
             {
                 var textBlock = new TextBlock()
                 {
-                    Text = tip.ToString(),
+                    Text = tip?.ToString(),
                     FontSize = 11,
                     Foreground = (Brush)brushConverter.ConvertFromString("#111111"),
                     TextWrapping = TextWrapping.Wrap,
