@@ -370,8 +370,8 @@ namespace ICloudRecovery.Module.Helper
                 _treads.Clear();
             }
 
-            // Slots are released here because downloads that were stopped never reach their own
-            // Release.
+            // Stopped downloads release their slots in their end step above; any slot still
+            // taken, such as one the loop has just taken, is released here.
             while (HasDownloading)
             {
                 _semaphore.Release();
